@@ -124,6 +124,9 @@ namespace RtmsApp
             {
                 // set UpdateService property and create the UpdateClient for client comm
                 Driver = new RTMSDriver(RtmsDriverName);
+                // Host this app's service here, on the GUI thread, so the driver's calls run on the
+                // dispatcher, and hand its address to the driver for those calls.
+                ((RTMSDriver)Driver).CreateCallbackInterface(CreateServiceHost());
                 // Read once here so the value is in place before the driver opens any dialog.
                 DefaultFreqHz = Driver.GetDefaultFreq();
 
@@ -185,7 +188,7 @@ namespace RtmsApp
 
         /// <summary>
         /// Create a WCF ServiceHost for this singleton Service, with automatically generated ID.
-        /// Called by the client when the main window is loaded.
+        /// Called at startup when a driver is given; the address goes to the driver.
         /// </summary>
         /// <returns>Created ID for this service instance, which must be used by the client to send comm requests.</returns>
         public string CreateServiceHost()
@@ -284,9 +287,10 @@ namespace RtmsApp
         {
             // close these windows since they need the culture info on initialization
             LineDiffController.DeleteMainWindow();
-            // These two windows read the culture only when built. Deleting them makes the next
+            // These windows read the culture only when built. Deleting them makes the next
             // show rebuild them in the new culture.
             RelaySettingsController.DeleteMainWindow();
+            ALLERIAController.DeleteMainWindow();
 
             // This affects only the calling thread. Call it on the GUI thread for windows to pick
             // it up.
@@ -542,19 +546,19 @@ namespace RtmsApp
 
             // Registering a ClassHandler for a TextBox so that all TextBoxes will call SelectAll when they get focus.
             // NumericTextBox and KeypadTextBox controls are ignored by that handler and get their own handling below.
-            EventManager.RegisterClassHandler(typeof(TextBox), GotFocusEvent, new RoutedEventHandler(TextBox_GotFocus));
+            EventManager.RegisterClassHandler(typeof(TextBox), UIElement.GotFocusEvent, new RoutedEventHandler(TextBox_GotFocus));
             // In touch mode this handler marks the preview handled. That cancels the focus change,
             // so a NumericTextBox never takes keyboard focus.
-            EventManager.RegisterClassHandler(typeof(NumericTextBox), PreviewGotKeyboardFocusEvent, new RoutedEventHandler(NumericTextBox_PreviewGotKeyboardFocus));
-            EventManager.RegisterClassHandler(typeof(NumericTextBox), GotFocusEvent, new RoutedEventHandler(NumericTextBox_GotFocus));
+            EventManager.RegisterClassHandler(typeof(NumericTextBox), UIElement.PreviewGotKeyboardFocusEvent, new RoutedEventHandler(NumericTextBox_PreviewGotKeyboardFocus));
+            EventManager.RegisterClassHandler(typeof(NumericTextBox), UIElement.GotFocusEvent, new RoutedEventHandler(NumericTextBox_GotFocus));
             // Marking this preview handled keeps focus in the box, which holds the user on a field
             // with a validation error.
-            EventManager.RegisterClassHandler(typeof(NumericTextBox), PreviewLostKeyboardFocusEvent, new RoutedEventHandler(NumericTextBox_PreviewLostKeyboardFocus));
-            EventManager.RegisterClassHandler(typeof(NumericTextBox), MouseLeftButtonUpEvent, new RoutedEventHandler(NumericTextBox_MouseLeftButtonUp));
+            EventManager.RegisterClassHandler(typeof(NumericTextBox), UIElement.PreviewLostKeyboardFocusEvent, new RoutedEventHandler(NumericTextBox_PreviewLostKeyboardFocus));
+            EventManager.RegisterClassHandler(typeof(NumericTextBox), UIElement.MouseLeftButtonUpEvent, new RoutedEventHandler(NumericTextBox_MouseLeftButtonUp));
             // Registered on every FrameworkElement as a tunnelling handler. The outermost element
             // on the route with a command key handles it first, and the handled flag then stops
             // the inner elements' class handlers.
-            EventManager.RegisterClassHandler(typeof(FrameworkElement), PreviewMouseRightButtonUpEvent, new RoutedEventHandler(FrameworkElement_PreviewMouseRightButtonUp));
+            EventManager.RegisterClassHandler(typeof(FrameworkElement), UIElement.PreviewMouseRightButtonUpEvent, new RoutedEventHandler(FrameworkElement_PreviewMouseRightButtonUp));
 
             // This raises Startup, so Application_Startup runs only after the handlers and touch
             // mode are set.
@@ -675,9 +679,9 @@ namespace RtmsApp
             if (string.IsNullOrEmpty(CmdKey))
                 return;
 
-            // The main window's DataContext must implement IAddToScriptHandler, because the direct
-            // cast throws otherwise. No main window, or a null DataContext, just returns.
-            IAddToScriptHandler Control = (IAddToScriptHandler)Application.Current.MainWindow?.DataContext;
+            // The handler is the DataContext of the element's own window. A window whose
+            // DataContext is no IAddToScriptHandler just returns.
+            IAddToScriptHandler Control = Window.GetWindow(fe)?.DataContext as IAddToScriptHandler;
             if (Control == null)
                 return;
 

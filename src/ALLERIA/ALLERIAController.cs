@@ -48,6 +48,10 @@ namespace RtmsApp.ALLERIA
             if (CurveList == null || CurveList.Count == 0) { App.Driver.ALLERIA_LoadCurves(ref CurveList); }
             NPData.SetDefaultTestNames();
             if (_alleriaVM == null) { _alleriaVM = new EZIVM(); }
+            // The view model loaded the curve when it was built, from the driver in place then:
+            // reload it from the current driver (nothing is reloaded when nothing changed).
+            CurvePointData.UpdateCurvePoints(NPData.ALLERIASettings, App.Driver);
+            _alleriaVM.UpdateAllTimFromCurve();
 
             if (_alleriaMainWindow == null)
             {
@@ -95,6 +99,10 @@ namespace RtmsApp.ALLERIA
         /// </summary>
         public static void HideWindow()
         {
+            // Hiding a visible window calls back here through IsVisibleChanged, which tells the
+            // driver once.
+            if (_alleriaMainWindow != null && _alleriaMainWindow.IsVisible) { _alleriaMainWindow.Hide(); return; }
+
             // Reseting Last GUI test
             App.Driver.ALLERIA_SaveData("", PassFailTypes.Empty, "");
 

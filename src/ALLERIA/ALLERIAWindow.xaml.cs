@@ -7,7 +7,7 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using static RtmsApp.Settings;
+using RtmsApp.Settings;
 using static RtmsApp.ALLERIA.ViewModels.EZIVM;
 using RtmsApp.ALLERIA.ViewModels;
 

@@ -1,6 +1,3 @@
-using MeggerSpace.LTFCommon;
-using MeggerSpace.LTFCommon.TestProfile;
-using MeggerSpace.LTFCommon.WPFControls.Converters;
 using RtmsApp.Driver;
 using RtmsApp.Settings;
 using System;

@@ -1340,6 +1340,44 @@ namespace RtmsApp.Controls
                         break;
                     }
 
+                case ChartDataSymbolTypes.Bar:
+                    {
+                        // A horizontal bar, Size long and Size/4 thick; RotationDeg turns it.
+                        RectangleGeometry bar = new RectangleGeometry(
+                                        new Rect()
+                                        {
+                                            X = SymbolPoint.X - (SymbolInfo.Size / 2.0),
+                                            Y = SymbolPoint.Y - (SymbolInfo.Size / 8.0),
+                                            Width = SymbolInfo.Size,
+                                            Height = SymbolInfo.Size / 4.0
+                                        });
+                        symbol.Children.Add(bar);
+                        break;
+                    }
+
+                case ChartDataSymbolTypes.Star4:
+                    {
+                        // Four points at Size/2 on the axes, joined through inner corners at a
+                        // quarter of that on the diagonals.
+                        double radius = SymbolInfo.Size / 2.0;
+                        double inner = radius / 4.0;
+                        PathGeometry geometry = new PathGeometry();
+
+                        PathFigure figure = new PathFigure();
+                        figure.StartPoint = new Point(SymbolPoint.X, SymbolPoint.Y - radius);
+                        figure.Segments.Add(new LineSegment(new Point(SymbolPoint.X + inner, SymbolPoint.Y - inner), true));
+                        figure.Segments.Add(new LineSegment(new Point(SymbolPoint.X + radius, SymbolPoint.Y), true));
+                        figure.Segments.Add(new LineSegment(new Point(SymbolPoint.X + inner, SymbolPoint.Y + inner), true));
+                        figure.Segments.Add(new LineSegment(new Point(SymbolPoint.X, SymbolPoint.Y + radius), true));
+                        figure.Segments.Add(new LineSegment(new Point(SymbolPoint.X - inner, SymbolPoint.Y + inner), true));
+                        figure.Segments.Add(new LineSegment(new Point(SymbolPoint.X - radius, SymbolPoint.Y), true));
+                        figure.Segments.Add(new LineSegment(new Point(SymbolPoint.X - inner, SymbolPoint.Y - inner), true));
+                        figure.Segments.Add(new LineSegment(figure.StartPoint, true));
+                        geometry.Figures.Add(figure);
+                        symbol.Children.Add(geometry);
+                        break;
+                    }
+
                 case ChartDataSymbolTypes.None:
                     {
                         // No symbol required.

@@ -11,6 +11,8 @@ namespace RtmsApp.Controls
         Triangle,
         OffsetTriangle,
         Arrow,
-        X
+        X,
+        Bar,
+        Star4
     }
 }

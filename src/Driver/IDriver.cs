@@ -1,6 +1,6 @@
 namespace RtmsApp.Driver
 {
-    using DallenoSpace;
+    using MeggerSpace;
     using RtmsApp.Settings;
     using System;
     using System.Collections.Generic;
@@ -115,7 +115,7 @@ namespace RtmsApp.Driver
         /// <param name="PrefaultMs">Prefault Time</param>
         /// <param name="fPrefaultCurrent">Prefault Current</param>
         /// <param name="fPrefaultVoltage">Prefault Voltage</param>
-        void ApplyVectors(VectorArray CurrentVectors, VectorArray VoltageVectors, bool bPhaseReset, int PrefaultMs, float fPrefaultCurrent, float fPrefaultVoltage);
+        void ApplyVectors(VectorArray CurrentVectors, VectorArray VoltageVectors, bool bPhaseReset = false, int PrefaultMs = 0, float fPrefaultCurrent = 0f, float fPrefaultVoltage = 0f);
 
         /// <summary>
         /// Apply Fault with preconfigured parameters.
@@ -251,7 +251,7 @@ namespace RtmsApp.Driver
         /// Gets the current IRIG countdown in milliseconds.
         /// </summary>
         /// <value>
-        /// Remaining IRIG time in milliseconds, or 0 if IRIG expired or not set.
+        /// Remaining IRIG time in milliseconds; negative (the time since) once IRIG has started, 0 if not set.
         /// </value>
         int IrigMsRemaining { get; }
 
@@ -309,7 +309,7 @@ namespace RtmsApp.Driver
         /// <param name="CurrentVectors">Current <see cref="VectorArray"/> to be validated.</param>
         /// <param name="fApplyTimeMs">Time in Milliseconds to ApplyOut Current.</param>
         /// <returns>True if the Current is permissible, False if not.</returns>
-        bool ValidateCurrentVectors(VectorArray CurrentVectors, float fApplyTimeMs);
+        bool ValidateCurrentVectors(VectorArray CurrentVectors, float fApplyTimeMs = 0);
 
         
         /// <summary>
@@ -493,7 +493,7 @@ namespace RtmsApp.Driver
         /// <param name="TestType">The string identifier for the type of test that is ending.</param>
         /// <param name="TestPassFail">Indicates whether the test passed or failed.</param>
         /// <param name="TestName">The name that describes the test being ended.</param>
-        void ALLERIA_EndTest(string TestType, PassFailTypes TestPassFail, string TestName);
+        void ALLERIA_EndTest(string TestType, PassFailTypes TestPassFail, string TestName = "");
 
         /// <summary>
         /// Loads the curves to the list box picker in ALLERIA.

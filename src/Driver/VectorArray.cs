@@ -9,7 +9,7 @@ namespace RtmsApp.Driver
     {
         public ObservableCollection<Vector> Vectors { get; protected set; } = new ObservableCollection<Vector>();
 
-        public VectorArray(int NumVectors)
+        public VectorArray(int NumVectors = 0)
         {
             for (int i = 0; i < NumVectors; i++)
                 Vectors.Add(new Vector());
@@ -52,7 +52,7 @@ namespace RtmsApp.Driver
         /// Each null override keeps the copied value; a null Src returns null rather than an empty
         /// array.
         /// </summary>
-        public static VectorArray MakeDeepCopy(VectorArray Src, float? SetAmp, float? SetPhase, bool? SetOn)
+        public static VectorArray MakeDeepCopy(VectorArray Src, float? SetAmp, float? SetPhase = null, bool? SetOn = null)
         {
             VectorArray Ret = null;
             if (Src != null)

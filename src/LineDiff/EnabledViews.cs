@@ -38,13 +38,13 @@ namespace RtmsApp.LineDiff
             }
         }
         /// <summary>
-        /// Returns the lowest-index enabled view and falls back to the default only when none is
-        /// enabled; flags [false, true, true] give (Views)1.
+        /// Returns the lowest-index enabled test view and falls back to the default only when none
+        /// is enabled. Previous, Settings and Connections are not test views and are skipped.
         /// </summary>
         public Views GetFirstEnabledOrDefault(Views DefaultFaultType)
         {
             Views returnVal = DefaultFaultType;
-            for (int i = 0; i < _isViewEnabled.Length; i++)
+            for (int i = (int)Views.Stabilization; i < _isViewEnabled.Length; i++)
             {
                 if (_isViewEnabled[i])
                 {
@@ -63,12 +63,12 @@ namespace RtmsApp.LineDiff
         #region - View Enable Flags -
         public bool IsEnabledStab
         {
-            get { return _isViewEnabled[(int)Views.Stab]; }
+            get { return _isViewEnabled[(int)Views.Stabilization]; }
             set
             {
                 // When the value differs, onChanged raises ViewEnableChanged first and then this
                 // property's own name.
-                SetProperty(ref _isViewEnabled[(int)Views.Stab], value, onChanged: () =>
+                SetProperty(ref _isViewEnabled[(int)Views.Stabilization], value, onChanged: () =>
                 {
                     OnPropertyChanged(nameof(ViewEnableChanged));
                 });
@@ -131,11 +131,10 @@ namespace RtmsApp.LineDiff
         }
         public bool IsEnabledShot
         {
-            // This flag is stored under the CompleteShotAlpha view.
-            get { return _isViewEnabled[(int)Views.CompleteShotAlpha]; }
+            get { return _isViewEnabled[(int)Views.Shot]; }
             set
             {
-                SetProperty(ref _isViewEnabled[(int)Views.CompleteShotAlpha], value, onChanged: () =>
+                SetProperty(ref _isViewEnabled[(int)Views.Shot], value, onChanged: () =>
                 {
                     OnPropertyChanged(nameof(ViewEnableChanged));
                 });
@@ -154,11 +153,10 @@ namespace RtmsApp.LineDiff
         }
         public bool IsEnabledAlphaPlaneShot
         {
-            // This flag is stored under the AlphaPlaneTest view.
-            get { return _isViewEnabled[(int)Views.AlphaPlaneTest]; }
+            get { return _isViewEnabled[(int)Views.AlphaPlaneShot]; }
             set
             {
-                SetProperty(ref _isViewEnabled[(int)Views.AlphaPlaneTest], value, onChanged: () =>
+                SetProperty(ref _isViewEnabled[(int)Views.AlphaPlaneShot], value, onChanged: () =>
                 {
                     OnPropertyChanged(nameof(ViewEnableChanged));
                 });

@@ -112,7 +112,7 @@ namespace RtmsApp.PdbTableEditor
             rawData = rawData.Replace("\r\n", "\n").Replace('\r', '\n')
                          .Replace("\n", "\"" + _ScriptLineSuffix + "\r\n    \"");
             // Final: CRLF everywhere
-            string rVal = string.Format($"{_ScriptPreLayout}layout = _\r\n    \"{rawData}\"\r\n{_ScriptPostLayout}");
+            string rVal = $"{_ScriptPreLayout}layout = _\r\n    \"{rawData}\"\r\n{_ScriptPostLayout}";
             return rVal;
         }
 
@@ -178,10 +178,6 @@ namespace RtmsApp.PdbTableEditor
             {
                 string rawLine = lines[i];
                 charsConsumed += rawLine.Length + 1; // include newline separator
-
-                // The first line is the assignment itself - skip it.
-                if (i == 0)
-                    continue;
 
                 if (string.IsNullOrWhiteSpace(rawLine))
                     continue; // ignore blank lines

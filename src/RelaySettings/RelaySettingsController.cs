@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows;
 using Newtonsoft.Json;
-using RtmsApp.Utilities.RepetitionEngine;
-using RtmsApp.Utilities.RepetitionEngine.DataTracking;
 using System.Runtime.CompilerServices;
 using System.Windows.Controls;
 using System.Windows.Markup;
 using RtmsApp.Settings;
-using MeggerSpace.Lib.Util;
 using LiveChartsCore.Kernel;
 using System.Diagnostics.Eventing.Reader;
 

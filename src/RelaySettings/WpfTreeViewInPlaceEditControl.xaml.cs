@@ -57,7 +57,7 @@ namespace RtmsApp.RelaySettings
         public void OnTreeDelete(object sender, RoutedEventArgs e)
         {
             SettingTreeItem sti = AtTree();
-            if (!EditCheck())
+            if (sti == null || !EditCheck())
             {
                 return;
             }
@@ -142,7 +142,7 @@ namespace RtmsApp.RelaySettings
         }
         public void BaseTreePaste(bool bAsChild)
         {
-            if (!EditCheck(true))
+            if (AtTree() == null || !EditCheck(true))
             {
                 return;
             }

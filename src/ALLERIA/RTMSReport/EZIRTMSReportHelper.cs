@@ -140,8 +140,8 @@ namespace RtmsApp.ALLERIA.RTMSReport
             {
                 // Suffixes are 1-based: the first point becomes "CurvePoints_X_1".
                 string suffix = string.Format(@"_{0}", ++i);
-                sb.AppendLine(string.Format(@".{0}CurvePoints_X{1} = {2}", Prefix, suffix, point.X));
-                sb.AppendLine(string.Format(@".{0}CurvePoints_Y{1} = {2}", Prefix, suffix, point.Y));
+                sb.AppendLine(string.Format(_ci, @".{0}CurvePoints_X{1} = {2}", Prefix, suffix, point.X));
+                sb.AppendLine(string.Format(_ci, @".{0}CurvePoints_Y{1} = {2}", Prefix, suffix, point.Y));
             }
             return sb.ToString();
         }
@@ -179,8 +179,8 @@ namespace RtmsApp.ALLERIA.RTMSReport
                 // These are named "ConvertedCurvePoints" so they do not collide with the raw
                 // "CurvePoints" tags. The NumCurvePoints tag above is separated only by its
                 // subform prefix.
-                sb.AppendLine(string.Format(@".{0}ConvertedCurvePoints_X{1} = {2}", Prefix, suffix, xCvt));
-                sb.AppendLine(string.Format(@".{0}ConvertedCurvePoints_Y{1} = {2}", Prefix, suffix, yCvt));
+                sb.AppendLine(string.Format(_ci, @".{0}ConvertedCurvePoints_X{1} = {2}", Prefix, suffix, xCvt));
+                sb.AppendLine(string.Format(_ci, @".{0}ConvertedCurvePoints_Y{1} = {2}", Prefix, suffix, yCvt));
             }
             return sb.ToString();
         }
@@ -432,8 +432,8 @@ namespace RtmsApp.ALLERIA.RTMSReport
             // Add Timing
             AddToReport(Prefix, Prefix + @"Timing__", _npData.ALLERIASettings, _npData.TimingSettings, _resData.TimingResults, sbNp, sbRes, ALLERIAViews.Timing);
 
-            // Add Inst (only if EM or EM with Inst, and Inst is set)
-            if (_npData.ALLERIASettings.RelayType == EZIEMRelayTypes.EM || _npData.ALLERIASettings.RelayType == EZIEMRelayTypes.EMWithInst)
+            // Add Inst (only if Numerical or EM with Inst, and Inst is set)
+            if (_npData.ALLERIASettings.RelayType != EZIEMRelayTypes.EM)
             {
                 // An Inst value of zero or below means the instantaneous element is not set, so no
                 // Inst subform is added and its lookups keep any earlier values.
@@ -446,9 +446,9 @@ namespace RtmsApp.ALLERIA.RTMSReport
             // Add TSI (only if EM or EM with Inst, with TSI)
             if (_npData.ALLERIASettings.RelayType == EZIEMRelayTypes.EM || _npData.ALLERIASettings.RelayType == EZIEMRelayTypes.EMWithInst)
             {
-                // TSI is only reported when a TSI type is selected. None means there are no TSI
+                // TSI is only reported when a TSI type is selected. NoTSI means there are no TSI
                 // tags and no TSI subform.
-                if (_npData.ALLERIASettings.EMTSIType != EMTSITypes.None)
+                if (_npData.ALLERIASettings.EMTSIType != EMTSITypes.NoTSI)
                 {
                     AddToReport(Prefix, Prefix + @"TSI__", _npData.ALLERIASettings, _npData.TSISettings, _resData.TSIResults, sbNp, sbRes, ALLERIAViews.TSI);
                 }

@@ -30,7 +30,7 @@ namespace RtmsApp.ALLERIA.RTMSReport
                 //pickup amps
                 _cmdLookup.Add("ALLERIA_PICKUP_AMPS", new CmdInfo("'SET ALLERIA_PICKUP_AMPS = ", (x) =>
                 {
-                    return TryParseAndSetIfValid(x.Arg2, (value) => { alleriaSet.Pickup = value;  });
+                    return TryParseAndSetIfValid(x.Arg2, (float value) => { alleriaSet.Pickup = value;  });
                 }));
                 //electrical units
                 _cmdLookup.Add("ALLERIA_SETTINGS_I_UNIT", new CmdInfo("'SET ALLERIA_SETTINGS_I_UNIT = <\"MILLI\",\"BASE\",\"KILO\",\"XNOM\"> or <0,1,2,3>", (x) =>
@@ -40,17 +40,17 @@ namespace RtmsApp.ALLERIA.RTMSReport
                 //time dial
                 _cmdLookup.Add("ALLERIA_TIME_DIAL", new CmdInfo("'SET ALLERIA_TIME_DIAL = ", (x) =>
                 {
-                    return TryParseAndSetIfValid(x.Arg2, (value) => { alleriaSet.TimeDial = value; });
+                    return TryParseAndSetIfValid(x.Arg2, (float value) => { alleriaSet.TimeDial = value; });
                 }));
                 //inst amps
                 _cmdLookup.Add("ALLERIA_INST_AMPS", new CmdInfo("'SET ALLERIA_INST_AMPS = ", (x) =>
                 {
-                    return TryParseAndSetIfValid(x.Arg2, (value) => { alleriaSet.Inst = value; });
+                    return TryParseAndSetIfValid(x.Arg2, (float value) => { alleriaSet.Inst = value; });
                 }));
                 //inst delay seconds
                 _cmdLookup.Add("ALLERIA_INST_DELAY_SECONDS", new CmdInfo("'SET ALLERIA_INST_DELAY_SECONDS = ", (x) =>
                 {
-                    return TryParseAndSetIfValid(x.Arg2, (value) => { alleriaSet.InstDelaySeconds = value; });
+                    return TryParseAndSetIfValid(x.Arg2, (float value) => { alleriaSet.InstDelaySeconds = value; });
                 }));
                 //time units
                 _cmdLookup.Add("ALLERIA_SETTINGS_TIME_UNITS", new CmdInfo("'SET ALLERIA_SETTINGS_TIME_UNITS = <\"SECONDS\",\"MILLISECONDS\",\"CYCLES\"> or <0,1,2>", (x) =>
@@ -75,7 +75,7 @@ namespace RtmsApp.ALLERIA.RTMSReport
                 //reset seconds
                 _cmdLookup.Add("ALLERIA_RESET_SECONDS", new CmdInfo("'SET ALLERIA_RESET_SECONDS = ", (x) =>
                 {
-                    return TryParseAndSetIfValid(x.Arg2, (value) => { alleriaSet.ResetSeconds = value; });
+                    return TryParseAndSetIfValid(x.Arg2, (float value) => { alleriaSet.ResetSeconds = value; });
                 }));
                 //curve name
                 _cmdLookup.Add("ALLERIA_CURVE_NAME", new CmdInfo("'SET ALLERIA_CURVE_NAME = '\"TYPE|MANUFACTURER|MODEL|NAME\" like \"Overcurrent|ANSI|All|Extremely Inverse\"", (x) =>
@@ -110,7 +110,7 @@ namespace RtmsApp.ALLERIA.RTMSReport
                 //pass tolerance
                 _cmdLookup.Add("ALLERIA_PICKUP_TOLERANCE_PCT", new CmdInfo("'SET ALLERIA_PICKUP_TOLERANCE_PCT = ", (x) =>
                 {
-                    return TryParseAndSetIfValid(x.Arg2, (value) => { pkpSet.PctTolerance = value; });
+                    return TryParseAndSetIfValid(x.Arg2, (float value) => { pkpSet.PctTolerance = value; });
                 }));
                 //pickup current result units
                 _cmdLookup.Add("ALLERIA_PICKUP_I_UNIT", new CmdInfo("'SET ALLERIA_PICKUP_I_UNIT = <\"MILLI\",\"BASE\",\"KILO\",\"XNOM\"> or <0,1,2,3>", (x) =>
@@ -129,12 +129,12 @@ namespace RtmsApp.ALLERIA.RTMSReport
                 //pass tolerance pct
                 _cmdLookup.Add("ALLERIA_TIMING_TOLERANCE_PCT", new CmdInfo("'SET ALLERIA_TIMING_TOLERANCE_PCT = ", (x) =>
                 {
-                    return TryParseAndSetIfValid(x.Arg2, (value) => { timSet.TolerancePct = value; });
+                    return TryParseAndSetIfValid(x.Arg2, (float value) => { timSet.TolerancePct = value; });
                 }));
                 //pass tolerance ms
                 _cmdLookup.Add("ALLERIA_TIMING_TOLERANCE_MS", new CmdInfo("'SET ALLERIA_TIMING_TOLERANCE_MS = ", (x) =>
                 {
-                    return TryParseAndSetIfValid(x.Arg2, (value) => { timSet.ToleranceMs = value; });
+                    return TryParseAndSetIfValid(x.Arg2, (float value) => { timSet.ToleranceMs = value; });
                 }));
                 //current units
                 _cmdLookup.Add("ALLERIA_TIMING_I_UNIT", new CmdInfo("'SET ALLERIA_TIMING_I_UNIT = <\"MILLI\",\"BASE\",\"KILO\",\"XNOM\"> or <0,1,2,3>", (x) =>
@@ -188,7 +188,7 @@ namespace RtmsApp.ALLERIA.RTMSReport
                 //pass tolerance pct
                 _cmdLookup.Add("ALLERIA_INST_TOLERANCE_PCT", new CmdInfo("'SET ALLERIA_INST_TOLERANCE_PCT = ", (x) =>
                 {
-                    return TryParseAndSetIfValid(x.Arg2, (value) => { instSet.PctTolerance = value; });
+                    return TryParseAndSetIfValid(x.Arg2, (float value) => { instSet.PctTolerance = value; });
                 }));
                 //inst current units
                 _cmdLookup.Add("ALLERIA_INST_I_UNIT", new CmdInfo("'SET ALLERIA_INST_I_UNIT = <\"MILLI\",\"BASE\",\"KILO\",\"XNOM\"> or <0,1,2,3>", (x) =>

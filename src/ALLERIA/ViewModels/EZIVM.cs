@@ -260,6 +260,7 @@ namespace RtmsApp.ALLERIA.ViewModels
                         break;
 
                     case nameof(ALLERIASettingsModel.Pickup):
+                        UpdateCurvePointsWithInst();
                         UpdateAllTimFromCurve();
                         break;                        
 
@@ -1399,7 +1400,7 @@ namespace RtmsApp.ALLERIA.ViewModels
                                 {
                                     Res = ftRow,
                                     RampStart = ftRow.PickupResultA,
-                                    RampIncrement = Math.Max(0.0010F, (PickupExp / (PickupExp * 100.0F))),
+                                    RampIncrement = Math.Max(0.0010F, (PickupExp / 100.0F)),
                                     RampStop = maxOpv2,
                                 };
 
@@ -1960,13 +1961,9 @@ namespace RtmsApp.ALLERIA.ViewModels
                         }
                         break;
                     case FaultTypes.FT_N:
-                        // Neutral uses channel 3 only with more than three channels. Channel 3 is
-                        // never built, though, because the vector array holds at most three
+                        // Neutral is driven on channel A: the vector array holds at most three
                         // channels.
-                        if (NumRelayCurrents > 3)
-                            faultedPhases[(int)FaultTypes.FT_N] = true;
-                        else
-                            faultedPhases[(int)FaultTypes.FT_A] = true;
+                        faultedPhases[(int)FaultTypes.FT_A] = true;
                         break;
                     case FaultTypes.FT_AB:
                         faultedPhases[(int)FaultTypes.FT_A] = true;
@@ -2315,6 +2312,8 @@ namespace RtmsApp.ALLERIA.ViewModels
                         {
                             ftRow.DropoutMin = 0.10F * sealIn;
                         }
+                        ftRow.PickupExpectedA = sealIn;
+                        ftRow.DropoutExpectedA = TSIDropout;
                     });
 
                     VectorArray faultCurrents = new VectorArray(2);
@@ -2424,6 +2423,11 @@ namespace RtmsApp.ALLERIA.ViewModels
                                 Driver.AllOff();
                                 Driver.EnableDeviationAlarm(true);
                             }
+                        }
+                        else if (!Driver.IsAborted)
+                        {
+                            // The seal-in never picked up: switch both channels off.
+                            Driver.AllOff();
                         }
                     }
                     if (!bTripped)
@@ -3077,7 +3081,7 @@ namespace RtmsApp.ALLERIA.ViewModels
             }
         }
 
-        private void UpdateAllTimFromCurve()
+        public void UpdateAllTimFromCurve()
         {
             foreach (var rows in TimSettings.Rows)
             {

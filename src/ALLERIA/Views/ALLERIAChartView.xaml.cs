@@ -9,10 +9,9 @@ using LiveChartsCore.SkiaSharpView.Painting;
 using LiveChartsCore.SkiaSharpView.WPF;
 using Newtonsoft.Json;
 using RtmsApp.ALLERIA.Models.Timing;
-using RtmsApp.ALLERIA.ViewModels.EZIVM;
+using static RtmsApp.ALLERIA.ViewModels.EZIVM;
 using RtmsApp.Settings;
 using RtmsApp.Tools;
-using RtmsApp.Views.ViewModels;
 using SkiaSharp;
 using System;
 using System.Collections.Generic;
@@ -32,7 +31,7 @@ namespace RtmsApp.ALLERIA.Views
     /// <summary>
     /// Interaction logic for ALLERIAChartView.xaml
     /// </summary>
-    public partial class ALLERIAChartView : UserControl
+    public partial class ALLERIAChartView : UserControl, INotifyPropertyChanged
     {
         #region -- Constants / Static --
         private static readonly int s_logBase = 10;
@@ -946,7 +945,7 @@ namespace RtmsApp.ALLERIA.Views
             if (!IsPlotVsMultiple)
             {
                 x = x * Pickup;
-                x = ElectricalConverterCalcs.ConvertFromBase((float)x, IUnits, false, ShowPrimary, SecondaryI, PrimaryI);
+                x = ElectricalConverterCalcs.ConvertFromBase((float)x, IUnits, false, ShowPrimary, SecondaryI, PrimaryI, 1f);
             }
 
             y = TimeUnitConverterCalcs.Convert((float)y, TimeUnits.Seconds, TimeUnits, SystemFreq);
@@ -1110,7 +1109,7 @@ namespace RtmsApp.ALLERIA.Views
                 // Converts back to base units before dividing by Pickup, because the mapping
                 // multiplies first and converts second. Example with no unit change and Pickup 5:
                 // exponent 1 gives 10, then 10 / 5 gives a multiple of 2.
-                loc.X = ElectricalConverterCalcs.ConvertToBase((float)loc.X, IUnits, false, ShowPrimary, SecondaryI, PrimaryI);
+                loc.X = ElectricalConverterCalcs.ConvertToBase((float)loc.X, IUnits, false, ShowPrimary, SecondaryI, PrimaryI, 1f);
                 loc.X /= Pickup;
             }
 

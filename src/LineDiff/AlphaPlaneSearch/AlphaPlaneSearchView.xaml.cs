@@ -51,5 +51,21 @@ namespace RtmsApp.LineDiff.AlphaPlaneSearch
 			}
 		}
 
+		private void PreviousPage_Button_Click(object sender, RoutedEventArgs e)
+		{
+			if(this.DataContext is AlphaPlaneSearchViewModel vm)
+			{
+				vm.PagedRows.CurrentPage--;
+			}
+		}
+
+		private void NextPage_Button_Click(object sender, RoutedEventArgs e)
+		{
+			if(this.DataContext is AlphaPlaneSearchViewModel vm)
+			{
+				vm.PagedRows.CurrentPage++;
+			}
+		}
+
 	}
 }

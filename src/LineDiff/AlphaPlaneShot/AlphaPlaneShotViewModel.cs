@@ -121,10 +121,11 @@ namespace RtmsApp.LineDiff.AlphaPlaneShot {
             // Until UpdateShotChartPoints has set a geometry, ExpectedResult stays as it was.
             if (ShotChartPoints.Geometry is null) return;
             var chartPoint = default(Point).FromPolarDegrees(Set.Ratio, Set.Angle);
-            // A point inside the slope geometry is expected to trip. The hit test allows 0.0001
-            // chart units of absolute tolerance.
+            // The slope geometry is the restraint region (as in the alpha plane search, whose test
+            // lines start inside on a non-operate point), so a point outside it is expected to
+            // trip. The hit test allows 0.0001 chart units of absolute tolerance.
             var isInside = ShotChartPoints.Geometry.FillContains(chartPoint, 0.0001, System.Windows.Media.ToleranceType.Absolute);
-            Set.ExpectedResult = isInside ? TripStatusTypes.Trip : TripStatusTypes.NoTrip;
+            Set.ExpectedResult = isInside ? TripStatusTypes.NoTrip : TripStatusTypes.Trip;
         }
 
         public AlphaPlaneShotSettingsModel TestSettingsModel { get; }
@@ -492,7 +493,7 @@ namespace RtmsApp.LineDiff.AlphaPlaneShot {
                     // Prefault is always balanced three-phase (FT_ABC) at PrefaultLevelPct,
                     // whatever fault type the row has.
                     LineDiffController.DiffMath.CalcStabCurrents(FaultTypes.FT_ABC, SettingsModel.PrefaultLevelPct, preFaultCurrents, preFaultVoltages);
-                    var preFaults = new Driver.VectorArray();
+                    var preFaults = new Driver.VectorArray(0);
                     preFaults.Append(preFaultCurrents, 0, 3, true);
                     preFaults.Append(preFaultVoltages, 0, 3, true);
 
@@ -595,7 +596,7 @@ namespace RtmsApp.LineDiff.AlphaPlaneShot {
             var currents = new Driver.VectorArray(3);
             var voltages = new Driver.VectorArray(3);
             LineDiffController.DiffMath.CalcAlphaPlaneCurrents(FaultType, (float)Ratio, (float)Angle, currents, voltages);
-            var faultVectors = new Driver.VectorArray();
+            var faultVectors = new Driver.VectorArray(0);
             faultVectors.Append(currents, 0, 3, true);
             faultVectors.Append(voltages, 0, 3, true);
             return faultVectors;

@@ -113,7 +113,7 @@ namespace RtmsApp.LineDiff.Common
             // The per-unit base is the full-load secondary current (W1 or W2) or the CT secondary
             // rating, depending on the per-unit divisor setting. fIPct is a percentage of that
             // base, so 50 on a 1 A base gives 0.5 A.
-            var fAmps = m_Settings.AmpstoPerUnitDivisor == AmpstoPerUnitDivisorTypes.I_FLC ? (bLocal ? m_Settings.W1Current : m_Settings.W2Current) 
+            var fAmps = m_Settings.AmpstoPerUnitDivisor == AmpsToPerUnitDivisorTypes.ProtectedObject ? (bLocal ? m_Settings.W1Current : m_Settings.W2Current) 
                                                                                            : (bLocal ? m_Settings.CTRatioLocalSecondaryA : m_Settings.CTRatioRemoteSecondaryA);
             fAmps *= (fIPct / 100);
             for (int iCnt = 0; iCnt < VArray.Vectors.Count; ++iCnt)

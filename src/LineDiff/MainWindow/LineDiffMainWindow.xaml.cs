@@ -1,10 +1,8 @@
 using System.Windows;
 using System.Windows.Input;
-using RtmsApp.Views.DetailWindows.WindowItems;
 using System.ServiceModel.Channels;
 using System;
 using RtmsApp.Settings;
-using RtmsApp.Data;
 using System.ComponentModel;
 using System.Windows.Controls;
 using System.Linq;
@@ -20,6 +18,15 @@ namespace RtmsApp.LineDiff.MainWindow
         public LineDiffMainWindow()
         {
             InitializeComponent();
+            var viewModel = new LineDiffMainWindowViewModel();
+            // The frame navigates to each page the view model shows, so the pages get the
+            // NavigationService their Loaded handlers use.
+            viewModel.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == nameof(LineDiffMainWindowViewModel.CurrentPage) && viewModel.CurrentPage != null)
+                    MainFrame.Navigate(viewModel.CurrentPage);
+            };
+            DataContext = viewModel;
         }
         #endregion
         #region - Events -

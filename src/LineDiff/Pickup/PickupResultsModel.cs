@@ -1,4 +1,3 @@
-using MeggerSpace.CU;
 using Newtonsoft.Json;
 using RtmsApp.Settings;
 using System;

@@ -1,4 +1,3 @@
-using RtmsApp.Applications;
 using System.Windows;
 using System.Windows.Controls;
 

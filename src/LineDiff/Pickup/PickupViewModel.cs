@@ -136,9 +136,8 @@ namespace RtmsApp.LineDiff.Pickup
         }
         public PassFailTypes GetPassFailForFaultType(FaultTypes FT)
         {
-            // Relies on FaultTypeResults holding each fault type at the index of its enum value.
-            // Disabled types are not filtered here.
-            return TestResultsModel.FaultTypeResults[(int)FT].PassFail;
+            // Disabled types are not filtered here. A fault type without a result row gives Empty.
+            return TestResultsModel.FaultTypeResults.FirstOrDefault(x => x.FaultType == FT)?.PassFail ?? PassFailTypes.Empty;
         }
         public PassFailTypes GetOverallPassFailType()
         {
@@ -203,9 +202,9 @@ namespace RtmsApp.LineDiff.Pickup
 
             float FaultDurationMs = LineDiffController.DiffMath.CalcTimingFaultDurationMs();
 
-            // Only a Current_A setting goes through ToAmps, with the local or remote side. Any
-            // other unit's value is used as set.
-            float UnitAdjustedPickup = LineDiffController.NPData.LineDiffSettings.PickupUnit == PickupUnitType.Current_A ? 
+            // The ramp runs in amps: a per-unit setting goes through ToAmps, with the local or
+            // remote side. An amps setting is used as set.
+            float UnitAdjustedPickup = LineDiffController.NPData.LineDiffSettings.PickupUnit == PickupUnitTypes.PerUnit ? 
                             LineDiffController.DiffMath.ToAmps(LineDiffController.NPData.LineDiffSettings.Pickup,
                                 TestSettingsModel.IsLocal) : LineDiffController.NPData.LineDiffSettings.Pickup;
 

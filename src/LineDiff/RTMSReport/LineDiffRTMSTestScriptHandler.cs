@@ -43,19 +43,19 @@ namespace RtmsApp.LineDiff.RTMSReport
                 // Which TryParseAndSetIfValid overload runs is chosen by the type of the property
                 // being assigned. Enum properties go to the string tables in this class, and
                 // numeric and bool properties go to overloads in the base class.
-                _cmdLookup.Add("LINE_RATED_VOLTAGE_KV", new CmdInfo("'SET LINE_RATED_VOLTAGE_KV = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (value) => { settings.LineRatedVoltageKV = value; }); }));
-                _cmdLookup.Add("NOMINAL_VOLTAGE_V", new CmdInfo("'SET NOMINAL_VOLTAGE_V = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (value) => { settings.NominalVoltageV = value; }); }));
-                _cmdLookup.Add("FULL_LOAD_CURRENT_A", new CmdInfo("'SET FULL_LOAD_CURRENT_A = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (value) => { settings.FullLoadCurrentA = value; }); }));
-                _cmdLookup.Add("CT_RATIO_LOCAL_PRIMARY_A", new CmdInfo("'SET CT_RATIO_LOCAL_PRIMARY_A = ", (value) => { return TryParseAndSetIfValid(value.Arg2, (val) => { settings.CTRatioLocalPrimaryA = val; }); }));
-                _cmdLookup.Add("CT_RATIO_LOCAL_SECONDARY_A", new CmdInfo("'SET CT_RATIO_LOCAL_SECONDARY_A = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (value) => { settings.CTRatioLocalSecondaryA = value; }); }));
-                _cmdLookup.Add("CT_RATIO_REMOTE_PRIMARY_A", new CmdInfo("'SET CT_RATIO_REMOTE_PRIMARY_A = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (value) => { settings.CTRatioRemotePrimaryA = value; }); }));
-                _cmdLookup.Add("CT_RATIO_REMOTE_SECONDARY_A", new CmdInfo("'SET CT_RATIO_REMOTE_SECONDARY_A = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (value) => { settings.CTRatioRemoteSecondaryA = value; }); }));
-                _cmdLookup.Add("CT_MULTIPLIER_LOCAL", new CmdInfo("'SET CT_MULTIPLIER_LOCAL = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (value) => { settings.CTMultLocal = value; }); }));
-                _cmdLookup.Add("CT_MULTIPLIER_REMOTE", new CmdInfo("'SET CT_MULTIPLIER_REMOTE = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (value) => { settings.CTMultRemote = value; }); }));
-                _cmdLookup.Add("SINGLE_PHASE_PICKUP_FACTOR_LOCAL", new CmdInfo("'SET SINGLE_PHASE_PICKUP_FACTOR_LOCAL = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (value) => { settings.SinglePhasePickupFactorLocal = value; }); }));
-                _cmdLookup.Add("SINGLE_PHASE_PICKUP_FACTOR_REMOTE", new CmdInfo("'SET SINGLE_PHASE_PICKUP_FACTOR_REMOTE = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (value) => { settings.SinglePhasePickupFactorRemote = value; }); }));
-                _cmdLookup.Add("W1_CURRENT", new CmdInfo("'SET W1_CURRENT = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (value) => { settings.W1Current = value; }); }));
-                _cmdLookup.Add("W2_CURRENT", new CmdInfo("'SET W2_CURRENT = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (value) => { settings.W2Current = value; }); }));
+                _cmdLookup.Add("LINE_RATED_VOLTAGE_KV", new CmdInfo("'SET LINE_RATED_VOLTAGE_KV = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (float value) => { settings.LineRatedVoltageKV = value; }); }));
+                _cmdLookup.Add("NOMINAL_VOLTAGE_V", new CmdInfo("'SET NOMINAL_VOLTAGE_V = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (float value) => { settings.NominalVoltageV = value; }); }));
+                _cmdLookup.Add("FULL_LOAD_CURRENT_A", new CmdInfo("'SET FULL_LOAD_CURRENT_A = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (float value) => { settings.FullLoadCurrentA = value; }); }));
+                _cmdLookup.Add("CT_RATIO_LOCAL_PRIMARY_A", new CmdInfo("'SET CT_RATIO_LOCAL_PRIMARY_A = ", (value) => { return TryParseAndSetIfValid(value.Arg2, (float val) => { settings.CTRatioLocalPrimaryA = val; }); }));
+                _cmdLookup.Add("CT_RATIO_LOCAL_SECONDARY_A", new CmdInfo("'SET CT_RATIO_LOCAL_SECONDARY_A = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (float value) => { settings.CTRatioLocalSecondaryA = value; }); }));
+                _cmdLookup.Add("CT_RATIO_REMOTE_PRIMARY_A", new CmdInfo("'SET CT_RATIO_REMOTE_PRIMARY_A = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (float value) => { settings.CTRatioRemotePrimaryA = value; }); }));
+                _cmdLookup.Add("CT_RATIO_REMOTE_SECONDARY_A", new CmdInfo("'SET CT_RATIO_REMOTE_SECONDARY_A = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (float value) => { settings.CTRatioRemoteSecondaryA = value; }); }));
+                _cmdLookup.Add("CT_MULTIPLIER_LOCAL", new CmdInfo("'SET CT_MULTIPLIER_LOCAL = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (float value) => { settings.CTMultLocal = value; }); }));
+                _cmdLookup.Add("CT_MULTIPLIER_REMOTE", new CmdInfo("'SET CT_MULTIPLIER_REMOTE = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (float value) => { settings.CTMultRemote = value; }); }));
+                _cmdLookup.Add("SINGLE_PHASE_PICKUP_FACTOR_LOCAL", new CmdInfo("'SET SINGLE_PHASE_PICKUP_FACTOR_LOCAL = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (float value) => { settings.SinglePhasePickupFactorLocal = value; }); }));
+                _cmdLookup.Add("SINGLE_PHASE_PICKUP_FACTOR_REMOTE", new CmdInfo("'SET SINGLE_PHASE_PICKUP_FACTOR_REMOTE = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (float value) => { settings.SinglePhasePickupFactorRemote = value; }); }));
+                _cmdLookup.Add("W1_CURRENT", new CmdInfo("'SET W1_CURRENT = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (float value) => { settings.W1Current = value; }); }));
+                _cmdLookup.Add("W2_CURRENT", new CmdInfo("'SET W2_CURRENT = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (float value) => { settings.W2Current = value; }); }));
                 // The text in each CmdInfo is the usage hint for the command. For enum commands it
                 // has to list the same names and numbers that the matching parser accepts, in the
                 // same order.
@@ -66,7 +66,7 @@ namespace RtmsApp.LineDiff.RTMSReport
                 _cmdLookup.Add("INTERPOSING_CTS", new CmdInfo("'SET INTERPOSING_CTS = <\"FALSE\",\"TRUE\"> or <0,1 or -1> or <false,true>", (x) => { return TryParseAndSetIfValid(x.Arg2, (value) => { settings.IsInterposingCTs = value; }); }));
                 _cmdLookup.Add("IS_LEAD_PHASE_ANGLE_REFERENCE", new CmdInfo("'SET IS_LEAD_PHASE_ANGLE_REFERENCE = <\"FALSE\",\"TRUE\"> or <0,1 or -1> or <false,true>", (x) => { return TryParseAndSetIfValid(x.Arg2, (value) => { settings.IsLeadPhaseAngleReference = value; }); }));
                 _cmdLookup.Add("LOCAL_IS_A_REMOTE_IS_B", new CmdInfo("'SET LOCAL_IS_A_REMOTE_IS_B = <\"FALSE\",\"TRUE\"> or <0,1 or -1> or <false,true>", (x) => { return TryParseAndSetIfValid(x.Arg2, (value) => { settings.LocalIsARemoteIsB = value; }); }));
-                _cmdLookup.Add("PICKUP", new CmdInfo("'SET PICKUP = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (value) => { settings.Pickup = value; }); }));
+                _cmdLookup.Add("PICKUP", new CmdInfo("'SET PICKUP = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (float value) => { settings.Pickup = value; }); }));
                 _cmdLookup.Add("PICKUP_UNIT", new CmdInfo("'SET PICKUP_UNIT = <\"pu\",\"A\"> or <0,1>", (x) => { return TryParseAndSetIfValid(x.Arg2, (value) => { settings.PickupUnit = value; }); }));
                 _cmdLookup.Add("TRIP_TIME_MS", new CmdInfo("'SET TRIP_TIME_MS = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (value) => { settings.TripTimeMs = value; }); }));
                 _cmdLookup.Add("SLOPE_TYPE", new CmdInfo("'SET SLOPE_TYPE = <\"LINE_SEGMENTS\",\"THROUGH_ORIGIN\",\"X_AXIS\",\"FROM_BASE_POINT\",\"CUBIC_SPLINE\",\"ALPHA_PLANE\"> or <0,1,2,3,4,5>", (x) => { return TryParseAndSetIfValid(x.Arg2, (value) => { settings.SlopeType = value; }); }));
@@ -74,26 +74,26 @@ namespace RtmsApp.LineDiff.RTMSReport
                 // has spaces and "(Ip+Is)/2" does not, and a script using the other spacing is
                 // rejected.
                 _cmdLookup.Add("IBIAS_EQ_TYPE", new CmdInfo("'SET IBIAS_EQ_TYPE = <\"(|Ip|+|Is|)\",\"(|Ip|+|Is|)/2\",\"(|Ip|+|Is|)/3\",\"(Ip+Is)\",\"(Ip+Is)/2\",\">|Ip|or|Is|\",\"<|Ip|or|Is|\",\"(Ip - Is)/2\",\"(Ip + Is - Idiff)/2\"> or <0,1,2,3,4,5,6,7,8>", (x) => { return TryParseAndSetIfValid(x.Arg2, (value) => { settings.IBiasEquationType = value; }); }));
-                _cmdLookup.Add("UNRESTRAINED_PICKUP", new CmdInfo("'SET UNRESTRAINED_PICKUP = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (value) => { settings.UnrestrainedPickup = value; }); }));
+                _cmdLookup.Add("UNRESTRAINED_PICKUP", new CmdInfo("'SET UNRESTRAINED_PICKUP = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (float value) => { settings.UnrestrainedPickup = value; }); }));
                 _cmdLookup.Add("UNRESTRAINED_PICKUP_UNIT", new CmdInfo("'SET UNRESTRAINED_PICKUP_UNIT = <\"pu\",\"A\"> or <0,1>", (x) => { return TryParseAndSetIfValid(x.Arg2, (value) => { settings.UnrestrainedPickupUnit = value; }); }));
-                _cmdLookup.Add("STARTING_IDIFF", new CmdInfo("'SET STARTING_IDIFF = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (value) => { settings.StartingIdiff = value; }); }));
+                _cmdLookup.Add("STARTING_IDIFF", new CmdInfo("'SET STARTING_IDIFF = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (float value) => { settings.StartingIdiff = value; }); }));
                 _cmdLookup.Add("STARTING_PICKUP_UNIT", new CmdInfo("'SET STARTING_PICKUP_UNIT = <\"pu\",\"A\"> or <0,1>", (x) => { return TryParseAndSetIfValid(x.Arg2, (value) => { settings.StartingIdiffUnit = value; }); }));
                 // Table commands put the row number in Arg1 and the value in Arg3. The row count
                 // is read once per call and passed in for the bounds check, so rows must already
                 // exist in SlopeTableItems; the command does not add rows.
                 _cmdLookup.Add("SLOPE_TABLE_IBIAS_PU", new CmdInfo("'SET SLOPE_TABLE_IBIAS_PU <ROWNUM> = ", (x) => { return TableTryParseAndSetIfValid(x.Arg1, x.Arg3, settings.SlopeTableItems.Count, (rowNdx, value) => { settings.SlopeTableItems[rowNdx].IBiasPu = value; }); }));
                 _cmdLookup.Add("SLOPE_TABLE_GRAD_PCT", new CmdInfo("'SET SLOPE_TABLE_GRAD_PCT <ROWNUM> = ", (x) => { return TableTryParseAndSetIfValid(x.Arg1, x.Arg3, settings.SlopeTableItems.Count, (rowNdx, value) => { settings.SlopeTableItems[rowNdx].GradientPct = value; }); }));
-                _cmdLookup.Add("ALPHA_PLANE_RADIUS", new CmdInfo("'SET ALPHA_PLANE_RADIUS = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (value) => { settings.AlphaPlaneRadius = value; }); }));
-                _cmdLookup.Add("ALPHA_PLANE_BLOCKING_ANGLE", new CmdInfo("'SET ALPHA_PLANE_BLOCKING_ANGLE = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (value) => { settings.AlphaPlaneBlockingAngle = value; }); }));
+                _cmdLookup.Add("ALPHA_PLANE_RADIUS", new CmdInfo("'SET ALPHA_PLANE_RADIUS = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (double value) => { settings.AlphaPlaneRadius = value; }); }));
+                _cmdLookup.Add("ALPHA_PLANE_BLOCKING_ANGLE", new CmdInfo("'SET ALPHA_PLANE_BLOCKING_ANGLE = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (double value) => { settings.AlphaPlaneBlockingAngle = value; }); }));
                 _cmdLookup.Add("AMPS_TO_PER_UNIT_DIVISOR", new CmdInfo("'SET AMPS_TO_PER_UNIT_DIVISOR = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (value) => { settings.AmpstoPerUnitDivisor = value; }); }));
-                _cmdLookup.Add("PREFAULT_LEVEL_PCT", new CmdInfo("'SET PREFAULT_LEVEL_PCT = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (value) => { settings.PrefaultLevelPct = value; }); }));
+                _cmdLookup.Add("PREFAULT_LEVEL_PCT", new CmdInfo("'SET PREFAULT_LEVEL_PCT = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (float value) => { settings.PrefaultLevelPct = value; }); }));
                 _cmdLookup.Add("PREFAULT_TIME_MS", new CmdInfo("'SET PREFAULT_TIME_MS = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (value) => { settings.PrefaultTimeMs = value; }); }));
                 _cmdLookup.Add("IRIGB_START_DELAY_S", new CmdInfo("'SET IRIGB_START_DELAY_S = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (value) => { settings.IrigBStartDelaySeconds = value; }); }));
-                _cmdLookup.Add("THROUGH_FAULT_CURRENT_PCT", new CmdInfo("'SET THROUGH_FAULT_CURRENT_PCT = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (value) => { settings.ThroughFaultCurrentPct = value; }); }));
+                _cmdLookup.Add("THROUGH_FAULT_CURRENT_PCT", new CmdInfo("'SET THROUGH_FAULT_CURRENT_PCT = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (float value) => { settings.ThroughFaultCurrentPct = value; }); }));
                 _cmdLookup.Add("FAULT_DURATION_MS", new CmdInfo("'SET FAULT_DURATION_MS = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (value) => { settings.FaultDurationMs = value; }); }));
-                _cmdLookup.Add("CURRENT_TOLERANCE_PCT", new CmdInfo("'SET CURRENT_TOLERANCE_PCT = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (value) => { settings.CurrentTolerancePct = value; }); }));
-                _cmdLookup.Add("TRIP_TIME_TOLERANCE_PCT", new CmdInfo("'SET TRIP_TIME_TOLERANCE_PCT = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (value) => { settings.TripTimeTolerancePct = value; }); }));
-                _cmdLookup.Add("TRIP_TIME_TOLERANCE_ABS", new CmdInfo("'SET TRIP_TIME_TOLERANCE_ABS = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (value) => { settings.TripTimeToleranceAbs = value; }); }));
+                _cmdLookup.Add("CURRENT_TOLERANCE_PCT", new CmdInfo("'SET CURRENT_TOLERANCE_PCT = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (float value) => { settings.CurrentTolerancePct = value; }); }));
+                _cmdLookup.Add("TRIP_TIME_TOLERANCE_PCT", new CmdInfo("'SET TRIP_TIME_TOLERANCE_PCT = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (float value) => { settings.TripTimeTolerancePct = value; }); }));
+                _cmdLookup.Add("TRIP_TIME_TOLERANCE_ABS", new CmdInfo("'SET TRIP_TIME_TOLERANCE_ABS = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (float value) => { settings.TripTimeToleranceAbs = value; }); }));
                 // Whether this command is accepted depends on SLOPE_TYPE, so a script must set
                 // SLOPE_TYPE before it enables SLOPE, SHOT or the alpha plane tests.
                 _cmdLookup.Add("ENABLE_TEST_TYPE", new CmdInfo("'SET ENABLE_TEST_TYPE <STABILIZATION,TIMING_LOCAL,TIMING_REMOTE,PICKUP_LOCAL,PICKUP_REMOTE,SLOPE,SHOT,ALPHA_PLANE_SEARCH,ALPHA_PLANE_SHOT> = <\"FALSE\",\"TRUE\"> or <0,1 or -1> or <false,true>", (x) => { return TryParseAndSetIfValid(x.Arg1, x.Arg3, (vw, bEnabled) => { settings.EnabledViews.SetViewEnabled(vw, bEnabled); }); }));
@@ -121,7 +121,7 @@ namespace RtmsApp.LineDiff.RTMSReport
                 // The fault types A, B, C, AB, BC, CA and ABC go to the base class parser. Each
                 // command enables or disables one fault type for this test only.
                 _cmdLookup.Add("STABILIZATION_FAULT_TYPE_ENABLE", new CmdInfo("'SET STABILIZATION_FAULT_TYPE_ENABLE <A,B,C,AB,BC,CA,ABC> = <\"FALSE\",\"TRUE\"> or <0,1 or -1> or <false,true>", (x) => { return TryParseAndSetIfValid(x.Arg1, x.Arg3, (ft, bEnabled) => { stabSet.EnabledFaultTypes.SetFaultTypeEnabled(ft, bEnabled); }); }));
-                _cmdLookup.Add("STABILIZATION_I_PCT", new CmdInfo("'SET STABILIZATION_I_PCT = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (value) => { stabSet.StabIPct = value; }); }));
+                _cmdLookup.Add("STABILIZATION_I_PCT", new CmdInfo("'SET STABILIZATION_I_PCT = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (float value) => { stabSet.StabIPct = value; }); }));
                 _cmdLookup.Add("STABILIZATION_SHOW_IN_PRIMARY", new CmdInfo("'SET STABILIZATION_SHOW_IN_PRIMARY = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (value) => { stabSet.IsShowPrimary = value; }); }));
             }
 
@@ -159,8 +159,8 @@ namespace RtmsApp.LineDiff.RTMSReport
 
                 _cmdLookup.Add("SLOPE_TEST_NAME", new CmdInfo("'SET SLOPE_TEST_NAME = ", (x) => { return SetStringIfNotNullOrWhiteSpace(x.Arg2, (value) => { slopeSet.TestName = value; }); }));
                 _cmdLookup.Add("SLOPE_FAULT_TYPE_ENABLE", new CmdInfo("'SET SLOPE_FAULT_TYPE_ENABLE <A,B,C,AB,BC,CA,ABC> = <\"FALSE\",\"TRUE\"> or <0,1 or -1> or <false,true>", (x) => { return TryParseAndSetIfValid(x.Arg1, x.Arg3, (ft, bEnabled) => { slopeSet.EnabledFaultTypes.SetFaultTypeEnabled(ft, bEnabled); }); }));
-                _cmdLookup.Add("SLOPE_RAMP_START_PCT_OF_EXPECTED", new CmdInfo("'SET SLOPE_RAMP_START_PCT_OF_EXPECTED = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (value) => { slopeSet.RampStartPctOfExpected = value; }); }));
-                _cmdLookup.Add("SLOPE_RAMP_STOP_PCT_OF_EXPECTED", new CmdInfo("'SET SLOPE_RAMP_STOP_PCT_OF_EXPECTED = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (value) => { slopeSet.RampStopPctOfExpected = value; }); }));
+                _cmdLookup.Add("SLOPE_RAMP_START_PCT_OF_EXPECTED", new CmdInfo("'SET SLOPE_RAMP_START_PCT_OF_EXPECTED = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (double value) => { slopeSet.RampStartPctOfExpected = value; }); }));
+                _cmdLookup.Add("SLOPE_RAMP_STOP_PCT_OF_EXPECTED", new CmdInfo("'SET SLOPE_RAMP_STOP_PCT_OF_EXPECTED = ", (x) => { return TryParseAndSetIfValid(x.Arg2, (double value) => { slopeSet.RampStopPctOfExpected = value; }); }));
                 // The ramp type is limited to PULSE and BINARY_SEARCH here, so "STEP" or "0" is
                 // rejected for this test even though the ramp parser knows Step.
                 _cmdLookup.Add("SLOPE_RAMP_TYPE", new CmdInfo("'SET SLOPE_RAMP_TYPE = <\"PULSE\",\"BINARY_SEARCH\">", (x) => { return TryParseAndSetIfValid(x.Arg2, (value) => { slopeSet.RampType = value; }, new string[] { "PULSE", "BINARY_SEARCH" }); }));

@@ -25,9 +25,9 @@ namespace RtmsApp.LineDiff.Settings
 			CTRatioSecondaryCommand = new RelayCommand<string>((string b) => HandleCTRatioSecondary(b));
 			AmpstoPerUnitDivisorCommand = new RelayCommand<string>((string b) => HandleAmpstoPerUnitDivisor(b));
 			PhaseSequenceTypeCommand = new RelayCommand<string>((string b) => HandlePhaseSequenceType(b));
-			TogglePickupUnitCommand = new RelayCommand<string>((string _) => SettingsModel.PickupUnit = SettingsModel.PickupUnit == PickupUnitTypes.Percent ? PickupUnitTypes.Amperes : PickupUnitTypes.Percent);
-			ToggleUnrestrainedPickupUnitCommand = new RelayCommand<string>((string _) => SettingsModel.UnrestrainedPickupUnit = SettingsModel.UnrestrainedPickupUnit == PickupUnitTypes.Percent ? PickupUnitTypes.Amperes : PickupUnitTypes.Percent);
-			ToggleStartingIdiffUnitCommand = new RelayCommand<string>((string _) => SettingsModel.StartingIdiffUnit = SettingsModel.StartingIdiffUnit == PickupUnitTypes.Percent ? PickupUnitTypes.Amperes : PickupUnitTypes.Percent);
+			TogglePickupUnitCommand = new RelayCommand<string>((string _) => SettingsModel.PickupUnit = SettingsModel.PickupUnit == PickupUnitTypes.PerUnit ? PickupUnitTypes.Amps : PickupUnitTypes.PerUnit);
+			ToggleUnrestrainedPickupUnitCommand = new RelayCommand<string>((string _) => SettingsModel.UnrestrainedPickupUnit = SettingsModel.UnrestrainedPickupUnit == PickupUnitTypes.PerUnit ? PickupUnitTypes.Amps : PickupUnitTypes.PerUnit);
+			ToggleStartingIdiffUnitCommand = new RelayCommand<string>((string _) => SettingsModel.StartingIdiffUnit = SettingsModel.StartingIdiffUnit == PickupUnitTypes.PerUnit ? PickupUnitTypes.Amps : PickupUnitTypes.PerUnit);
 			SlopeTypeCommand = new RelayCommand<string>((string b) => HandleSlopeType(b));
 			IBiasEquationCommand = new RelayCommand<string>((string b) => HandleIBiasEquation(b));
 			UpdateSlopeTableCommand = new RelayCommand<string>((string b) => HandleUpdateSlopeTable(b));
@@ -108,7 +108,7 @@ namespace RtmsApp.LineDiff.Settings
 		public ICommand PhaseSequenceTypeCommand { get; }
 		private void HandlePhaseSequenceType(string b)
 		{
-			SettingsModel.PhaseSequenceType = SettingsModel.PhaseSequenceType == RtmsApp.Settings.PhaseSequenceTypes.Clockwise ? RtmsApp.Settings.PhaseSequenceTypes.CounterClockwise : RtmsApp.Settings.PhaseSequenceTypes.Clockwise;
+			SettingsModel.PhaseSequenceType = SettingsModel.PhaseSequenceType == RtmsApp.Settings.PhaseSequenceTypes.ABC ? RtmsApp.Settings.PhaseSequenceTypes.ACB : RtmsApp.Settings.PhaseSequenceTypes.ABC;
 		}
 		public ICommand TogglePickupUnitCommand {  get; }
 		public ICommand ToggleUnrestrainedPickupUnitCommand { get; }
@@ -246,7 +246,7 @@ namespace RtmsApp.LineDiff.Settings
 		public ICommand ToggleNameplateFormatCommand { get; }
 		private void HandleToggleNameplateFormat(string b)
 		{
-			SettingsModel.NameplateFormat = SettingsModel.NameplateFormat == RtmsApp.Settings.NameplateFormats.ABC ? RtmsApp.Settings.NameplateFormats.ACB : RtmsApp.Settings.NameplateFormats.ABC;
+			SettingsModel.NameplateFormat = SettingsModel.NameplateFormat == RtmsApp.Settings.NameplateFormats.IEC ? RtmsApp.Settings.NameplateFormats.ANSI : RtmsApp.Settings.NameplateFormats.IEC;
 		}
 		#region INotifyPropertyChanged
 		/// <summary>

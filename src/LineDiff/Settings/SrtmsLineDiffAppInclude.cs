@@ -545,6 +545,8 @@ namespace RtmsApp.LineDiff.Settings
             CTRatioLocalSecondaryA = Src.CTRatioLocalSecondaryA;
             CTRatioRemotePrimaryA = Src.CTRatioRemotePrimaryA;
             CTRatioRemoteSecondaryA = Src.CTRatioRemoteSecondaryA;
+            CTMultLocal = Src.CTMultLocal;
+            CTMultRemote = Src.CTMultRemote;
             // These two assignments have no effect, because the ratios already follow from the
             // four ratings copied above.
             CTRatioLocal = Src.CTRatioLocal;
@@ -599,6 +601,7 @@ namespace RtmsApp.LineDiff.Settings
             EnabledViews.Copy(Src.EnabledViews);
             IsShowSettingsInReportEnabled = Src.IsShowSettingsInReportEnabled;
             PhaseSequenceType = Src.PhaseSequenceType;
+            FaultLabelType = Src.FaultLabelType;
         }
 
         /// <summary>

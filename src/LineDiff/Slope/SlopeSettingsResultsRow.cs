@@ -89,7 +89,7 @@ namespace RtmsApp.LineDiff.Slope
         }
 
         /// <summary>
-        /// Pass and Fail draw the measured point at (IBiasPU, IDiffPU). NoTest and Infinity draw a
+        /// Pass and Fail draw the measured point at (IBiasPU, IDiffPU). Empty and Incomplete draw a
         /// vertical line across the ramp band at the bias instead. Any other state hides the
         /// symbol. For example, bias 2.0, expected 1.0 and 20/20 give a line from (2.0, 0.8) to
         /// (2.0, 1.2).
@@ -109,8 +109,8 @@ namespace RtmsApp.LineDiff.Slope
                     Symbol.Visibility = Visibility.Visible;
                     break;
 
-                case PassFailTypes.NoTest:
-                case PassFailTypes.Infinity:
+                case PassFailTypes.Empty:
+                case PassFailTypes.Incomplete:
                     Symbol.FillColor = Symbol.StrokeColor = Brushes.Cyan;
                     var (min, max) = _testSettings.GetMinMaxOfExpected(IDiffPUExpected);
                     // The line runs from the ramp band's min to its max at a fixed bias.

@@ -54,5 +54,21 @@ namespace RtmsApp.LineDiff.Slope
                 }
             }
         }
+
+        private void PreviousPage_Button_Click(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is SlopeViewModel viewModel)
+            {
+                viewModel.PagedRows.CurrentPage--;
+            }
+        }
+
+        private void NextPage_Button_Click(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is SlopeViewModel viewModel)
+            {
+                viewModel.PagedRows.CurrentPage++;
+            }
+        }
     }
 }

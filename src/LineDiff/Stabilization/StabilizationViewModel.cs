@@ -229,7 +229,7 @@ namespace RtmsApp.LineDiff.Stabilization
         private void PlayTests(List<FaultTypes> FaultTypesToRun)
         {
             Driver.LineDiff_StartTest(Views.Stabilization.ToString());
-            Driver.Configure(BinaryInput);
+            Driver.Configure(BinaryInput, 6);
 
             foreach (var FaultType in FaultTypesToRun)
             {

@@ -1,8 +1,6 @@
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using RtmsApp.LineDiff.Status;
-using RtmsApp.Models;
 
 namespace RtmsApp.LineDiff.Timing
 {

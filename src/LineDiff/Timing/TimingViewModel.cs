@@ -1,4 +1,3 @@
-using LineDiffController;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using RtmsApp.Controls;
@@ -160,11 +159,10 @@ namespace RtmsApp.LineDiff.Timing
         }
 
         /// <summary>
-        /// Indexing by the enum value assumes FaultTypeResults holds one entry per fault type, in
-        /// enum order.
+        /// A fault type without a result row gives Empty.
         /// </summary>
         public PassFailTypes GetPassFailForFaultType(FaultTypes FT) 
-            => TestResultsModel.FaultTypeResults[(int)FT].PassFail;
+            => TestResultsModel.FaultTypeResults.FirstOrDefault(x => x.FaultType == FT)?.PassFail ?? PassFailTypes.Empty;
 
         public PassFailTypes GetOverallPassFailType() => GetOverallPassFailType(TestSettingsModel, TestResultsModel);
 
@@ -220,7 +218,7 @@ namespace RtmsApp.LineDiff.Timing
             Driver.Configure(BinaryInput, 6);
 
             // The fault duration is computed once and shared by every row in this run.
-            float faultDurationMS = DiffMath.CalcTimingFaultDurationMs();
+            float faultDurationMS = LineDiffController.DiffMath.CalcTimingFaultDurationMs();
             foreach (var tableRow in RowsToRun)
             {
                 // Current to be applied in this test execution
@@ -241,7 +239,7 @@ namespace RtmsApp.LineDiff.Timing
                 // Prefault currents
                 VectorArray prefaultCurrentsIa = new VectorArray(3);
                 VectorArray prefaultCurrentsIb = new VectorArray(3);
-                DiffMath.CalcStabCurrents(FaultTypes.FT_ABC, SettingsModel.PrefaultLevelPct, prefaultCurrentsIa, prefaultCurrentsIb);
+                LineDiffController.DiffMath.CalcStabCurrents(FaultTypes.FT_ABC, SettingsModel.PrefaultLevelPct, prefaultCurrentsIa, prefaultCurrentsIb);
                 // Pre-test prefault: supply both Ia and Ib. The test execution will select the range for us
                 VectorArray preTestPrefaultCurrents = new VectorArray(0);
                 // Ia comes first and then Ib, three vectors each, giving six entries. The fault
@@ -253,7 +251,7 @@ namespace RtmsApp.LineDiff.Timing
                 // Timing only provides currents for one side of the line (because we usually don't know which side the relay is on). So we have to calculate what the LineDiff units are doing for fault currents
                 VectorArray faultCurrentsIa = new VectorArray(3);
                 VectorArray faultCurrentsIb = new VectorArray(3);
-                DiffMath.CalcTimingCurrents(tableRow.FaultType, tableRow.FaultCurrentPctIb, faultCurrentsIa, faultCurrentsIb, TestSettingsModel.IsLocal);
+                LineDiffController.DiffMath.CalcTimingCurrents(tableRow.FaultType, tableRow.FaultCurrentPctIb, faultCurrentsIa, faultCurrentsIb, TestSettingsModel.IsLocal);
                 // Fault execution just accepts Ia, Ib
                 VectorArray faultCurrents = new VectorArray(0);
                 faultCurrents.Append(faultCurrentsIa, 0, 3, true);

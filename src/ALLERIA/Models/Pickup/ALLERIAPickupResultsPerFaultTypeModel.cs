@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Collections.Generic;
 
-using RtmsApp.DALLENO.Models.TimeCurrentCurves;
 using RtmsApp.Settings;
 using RtmsApp.Tools;
 

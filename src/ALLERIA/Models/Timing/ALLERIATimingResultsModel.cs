@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 
 using RtmsApp.Settings;
+using RtmsApp.Tools;
 
 namespace RtmsApp.ALLERIA.Models.Timing
 {
@@ -268,6 +270,69 @@ namespace RtmsApp.ALLERIA.Models.Timing
       }
     }
 
+
+    public event PropertyChangedEventHandler PropertyChanged;
+    protected bool SetProperty<T>(
+      ref T backingStore,
+      T value,
+      [CallerMemberName] string propertyName = "",
+      Action onChanged = null)
+    {
+      if (EqualityComparer<T>.Default.Equals(backingStore, value))
+        return false;
+
+      backingStore = value;
+      onChanged?.Invoke();
+      OnPropertyChanged(propertyName);
+      return true;
+    }
+
+    protected void OnPropertyChanged([CallerMemberName] string propertyName = "")
+    {
+      PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+    }
+  }
+
+  /// <summary>
+  /// Timing results: one row per timing setting row, paired with it by SettingGuid.
+  /// </summary>
+  public class ALLERIATimingResultsModel : INotifyPropertyChanged
+  {
+    public ObservableCollection<ALLERIATimingResultsRowModel> Rows { get; } = new ObservableCollection<ALLERIATimingResultsRowModel>();
+
+    /// <summary>
+    /// Rows are reset in place, so they keep their SettingGuid and stay paired with the settings.
+    /// </summary>
+    public void Init()
+    {
+      foreach (ALLERIATimingResultsRowModel row in Rows)
+      {
+        row.Init();
+      }
+    }
+
+    public void Copy(ALLERIATimingResultsModel Src)
+    {
+      // Resize
+      CollectionHelpers.ResizeList(Rows, Src.Rows.Count, () => new ALLERIATimingResultsRowModel());
+      // Existing row objects are reused and take the source rows' SettingGuids.
+      for (int i = 0; i < Rows.Count; i++)
+      {
+        Rows[i].Copy(Src.Rows[i]);
+      }
+    }
+
+    /// <summary>
+    /// Old results are dropped; each setting row gets a new result row tied to it by its Guid.
+    /// </summary>
+    public void UpdateFromSettings(ALLERIATimingSettingsModel set)
+    {
+      Rows.Clear();
+      foreach (ALLERIATimingSettingsRowModel setRow in set.Rows)
+      {
+        Rows.Add(new ALLERIATimingResultsRowModel() { SettingGuid = setRow.Guid });
+      }
+    }
 
     public event PropertyChangedEventHandler PropertyChanged;
     protected bool SetProperty<T>(

@@ -1,0 +1,81 @@
+using RtmsApp.Settings;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace RtmsApp.LineDiff.Timing
+{
+    /// <summary>
+    /// Interaction logic for TimingOptionsWindow.xaml
+    /// </summary>
+    public partial class TimingOptionsWindow : Window, INotifyPropertyChanged
+    {
+        /// <summary>
+        /// Dialog that edits local copies of the timing settings. They are written back to the
+        /// TimingSettingsModel only when the check button is pressed.
+        /// </summary>
+        private TimingSettingsModel _timingSettings;
+        private bool _isPhaseResetEnabled;
+
+        public EnabledFaultTypes EnabledFTInfo { get; set; } = new EnabledFaultTypes();
+
+        public TimingOptionsWindow(TimingSettingsModel TimingSettings, LineDiff.Settings.SettingsModel LDSM)
+        {
+            InitializeComponent();
+            _timingSettings = TimingSettings;
+
+            IsPhaseResetEnabled = _timingSettings.IsPhaseResetEnabled;
+            EnabledFTInfo.Copy(_timingSettings.EnabledFaultTypes);
+
+            // One check box per fault type the results hold, labelled in the configured phase
+            // letters.
+            foreach (var ft in new[] { FaultTypes.FT_A, FaultTypes.FT_B, FaultTypes.FT_C, FaultTypes.FT_ABC })
+                FaultTypesPanel.Children.Add(new CheckBox() { Margin = new Thickness(2), Tag = ft, IsChecked = EnabledFTInfo.IsFaultTypeEnabled(ft), Content = FaultTypeStrings.GetFaultTypesLabel(ft, LDSM.FaultLabelType) });
+
+            this.DataContext = this;
+        }
+
+        public bool IsPhaseResetEnabled
+        {
+            get => _isPhaseResetEnabled;
+            set => SetProperty(ref _isPhaseResetEnabled, value);
+        }
+
+        private void Check_Button_Click(object sender, RoutedEventArgs e)
+        {
+            DialogResult = true;
+
+            foreach (CheckBox cb in FaultTypesPanel.Children)
+                EnabledFTInfo.SetFaultTypeEnabled((FaultTypes)cb.Tag, cb.IsChecked == true);
+            _timingSettings.IsPhaseResetEnabled = IsPhaseResetEnabled;
+            _timingSettings.EnabledFaultTypes.Copy(EnabledFTInfo);
+
+            Close();
+        }
+
+        private void Exit_Button_Click(object sender, RoutedEventArgs e)
+        {
+            // Cancel discards all edits and leaves _timingSettings untouched.
+            DialogResult = false;
+            Close();
+        }
+
+        #region Notification Helpers
+        public event PropertyChangedEventHandler PropertyChanged;
+        protected bool SetProperty<T>(ref T backingStore, T value, [CallerMemberName]string propertyName = "", Action onChanged = null)
+        {
+            if (EqualityComparer<T>.Default.Equals(backingStore, value))
+                return false;
+
+            backingStore = value;
+            onChanged?.Invoke();
+            OnPropertyChanged(propertyName);
+            return true;
+        }
+        protected void OnPropertyChanged([CallerMemberName]string propertyName = "") => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        #endregion Notification Helpers
+    }
+}
