@@ -107,6 +107,10 @@ namespace RtmsApp.LineDiff
 
 		public static void HideWindow()
 		{
+			// Hiding a visible window calls back here through IsVisibleChanged, which tells the
+			// driver once.
+			if (_lineDiffMainWnd != null && _lineDiffMainWnd.IsVisible) { _lineDiffMainWnd.Hide(); return; }
+
 			// An empty test type, Empty pass/fail and empty results are reported on every hide.
 			App.Driver.LineDiff_SaveData("", PassFailTypes.Empty, "");
 			_lineDiffMainWnd?.Hide();

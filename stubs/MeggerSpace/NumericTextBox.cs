@@ -19,9 +19,12 @@ namespace MeggerSpace
     /// </summary>
     public class KeypadTextBox : NumericTextBox
     {
-        protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
+        /// <summary>
+        /// The preview is used because the text box handles the click itself.
+        /// </summary>
+        protected override void OnPreviewMouseLeftButtonUp(MouseButtonEventArgs e)
         {
-            base.OnMouseLeftButtonUp(e);
+            base.OnPreviewMouseLeftButtonUp(e);
             if (e.Handled || mg.m_bTouchMode)
                 return;
 

@@ -56,7 +56,7 @@ namespace RtmsDriver
         public static int Main(string[] args)
         {
             string name = args.Length > 0 ? args[0] : "RtmsDriver";
-            string appExe = args.Length > 1 ? args[1] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"..\..\..\..\..\src\bin\Debug\net48\RtmsApp.exe");
+            string appExe = Path.GetFullPath(args.Length > 1 ? args[1] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"..\..\..\..\..\src\bin\Debug\net48\RtmsApp.exe"));
 
             var service = new DriverService();
             var host = new ServiceHost(service);

@@ -65,7 +65,7 @@ namespace RtmsApp.LineDiff.Pickup
             if (TripStatus == TripStatusTypes.NotDefinedOrTested || TripStatus == TripStatusTypes.TestInProgress)
                 PassFail = PassFailTypes.Empty;
             else
-                PassFail = TripStatus == TripStatusTypes.Trip && Math.Abs(UpdateErrorPct()) <= LineDiffController.NPData.LineDiffSettings.CurrentTolerancePct
+                PassFail = Math.Abs(UpdateErrorPct()) <= LineDiffController.NPData.LineDiffSettings.CurrentTolerancePct && TripStatus == TripStatusTypes.Trip
                     ? PassFailTypes.Pass : PassFailTypes.Fail;
         }
 

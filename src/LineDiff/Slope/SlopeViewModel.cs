@@ -495,9 +495,6 @@ namespace RtmsApp.LineDiff.Slope
                     Increment = (TestSettingsModel.RampType == RampTypes.Pulse) ? (rampStop - rampStart) / 20 : Math.Max(tableRow.IDiffPUExpected / 100, 0.001)
                 };
 
-                VectorArray AllOff = new VectorArray(6);
-                AllOff.AllOnOff(false);
-
                 DriverTestExecution dte = new DriverTestExecution(Driver);
                 DriverRampTestExecutionParams dp = new DriverRampTestExecutionParams()
                 {

@@ -63,9 +63,11 @@ namespace RtmsApp.Tests.LineDiff
         public void CalcSlopeCurrents_SplitsDiffAndBiasByTheBiasEquation(IBiasEquationTypes equation, float expectedLocal, float expectedRemote)
         {
             // Unit bases (1600 A full load on 1600/1 CTs); operate 0.4 pu at a bias of 1 pu.
-            var sm = new SettingsModel { FullLoadCurrentA = 1600, IBiasEquationType = equation };
+            var sm = new SettingsModel { IBiasEquationType = equation };
+            var math = new DiffMath(sm);
+            sm.FullLoadCurrentA = 1600;
 
-            (float local, float remote) = new DiffMath(sm).CalcSlopeCurrents(RtmsApp.Settings.FaultTypes.FT_ABC, 0.4f, 1.0f, new VectorArray(0), new VectorArray(0));
+            (float local, float remote) = math.CalcSlopeCurrents(RtmsApp.Settings.FaultTypes.FT_ABC, 0.4f, 1.0f, new VectorArray(0), new VectorArray(0));
 
             Assert.Equal(expectedLocal, local, 4);
             Assert.Equal(expectedRemote, remote, 4);
@@ -122,6 +124,21 @@ namespace RtmsApp.Tests.LineDiff
             src.SlopeType = SlopeTypes.AlphaPlane;
             dst.Copy(src);
             Assert.Empty(dst.SlopeTableItems);
+        }
+
+        [Fact]
+        public void SetDefaultTestNames_NameEachEndAndKeepUserNames()
+        {
+            var np = new LineDiffNPData();
+            np.PkpSettings_Remote.TestName = "Relay B pickup";
+
+            np.SetDefaultTestNames();
+
+            Assert.False(string.IsNullOrWhiteSpace(np.StabSettings.TestName));
+            Assert.False(string.IsNullOrWhiteSpace(np.TimSettings_Local.TestName));
+            Assert.NotEqual(np.TimSettings_Local.TestName, np.TimSettings_Remote.TestName);
+            Assert.NotEqual(np.TimSettings_Local.TestName, np.PkpSettings_Local.TestName);
+            Assert.Equal("Relay B pickup", np.PkpSettings_Remote.TestName);
         }
 
         [Fact]

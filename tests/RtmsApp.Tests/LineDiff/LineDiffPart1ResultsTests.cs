@@ -37,6 +37,7 @@ namespace RtmsApp.Tests.LineDiff
         [Fact]
         public void TimingViewModel_PassFailIsLookedUpByFaultType()
         {
+            // The results hold A, B, C and ABC only, so the value of a fault type is no index.
             var results = new TimingResultsModel(true, true);
             var vm = new TimingViewModel(new SettingsModel(), new TimingSettingsModel(true), results, null);
             var abc = results.FaultTypeResults[3];

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Newtonsoft.Json;
 using RtmsApp.LineDiff;
 using RtmsApp.LineDiff.Shot;
 using RtmsApp.LineDiff.Slope;
@@ -55,9 +56,15 @@ namespace RtmsApp.Tests.LineDiff
             np.ShotSettings.EnabledFaultTypes.IsEnabledB = false;
             np.ShotSettings.IsPhaseResetEnabled = true;
 
+            // The steps LineDiffNPData.Load takes for these two tests (its stabilisation step
+            // reaches the window's controller, which Mono cannot load).
+            var saved = JsonConvert.DeserializeObject<LineDiffNPData>(JsonConvert.SerializeObject(np));
             var loaded = new LineDiffNPData();
+            loaded.SlopeSettings.Copy(saved.SlopeSettings);
+            loaded.ShotSettings.Copy(saved.ShotSettings);
             var res = new LineDiffResultData(false);
-            loaded.Load(np.Save(res), res);
+            res.SlopeResults.UpdateFromSettings(loaded.SlopeSettings);
+            res.ShotResults.UpdateFromSettings(loaded.ShotSettings);
 
             var slope = loaded.SlopeSettings.Rows.Single();
             Assert.Equal((np.SlopeSettings.Rows[0].Guid, 2.0, 0.8, 0.76, 0.84), (slope.Guid, slope.IBiasPU, slope.IDiffPUExpected, slope.IDiffPUMin, slope.IDiffPUMax));
