@@ -293,9 +293,13 @@ namespace RtmsApp.Driver
             set => SetProperty(ref _batteryOn, value);
         }
 
+        /// <summary>
+        /// Keeps the state asked for, as BatteryOn and BatteryVoltage give it back.
+        /// </summary>
         public void TurnBatSimOn(bool bFlag, int Voltage)
         {
-            // No test set: there is no battery simulator.
+            BatteryOn = bFlag;
+            BatteryVoltage = Voltage;
         }
 
         public void OnRTMSConfig()

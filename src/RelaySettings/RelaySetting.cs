@@ -9,6 +9,7 @@ namespace RtmsApp.RelaySettings
     /// A relay setting as the settings CSV file holds it: one line per setting,
     /// "Folders,Name,Value,Units,InReport,IsEditable", after a header line. Folders is the setting's folder
     /// path joined with "|" (as <see cref="SettingTreeItem.GetFolders"/> gives it); the two flags are "1" or "0".
+    /// A folder with no settings and no child folders is a line with its path and an empty name.
     /// </summary>
     public class RelaySetting
     {
@@ -35,6 +36,14 @@ namespace RtmsApp.RelaySettings
             Units = src.Units;
             InReport = src.InReport;
             IsEditable = src.IsEditable;
+        }
+
+        /// <summary>
+        /// The line that keeps an empty folder.
+        /// </summary>
+        public RelaySetting(string folders)
+        {
+            Folders = folders;
         }
 
         private RelaySetting(List<string> fields)

@@ -35,7 +35,12 @@ namespace RtmsApp.RelaySettings
             SettingsTree.m_ParentWindow = this;
             SettingsTree.treeView.ItemsSource = SettingsData;
             foreach (RelaySetting Setting in RelaySetting.ReadCsv(CsvFileName))
-                GetFolder(Setting.Folders).m_Settings.Add(Setting);
+            {
+                // A line with no setting name holds only its folder.
+                SettingTreeItem Folder = GetFolder(Setting.Folders);
+                if (Setting.Name.Length > 0)
+                    Folder.m_Settings.Add(Setting);
+            }
         }
 
         /// <summary>
@@ -59,13 +64,17 @@ namespace RtmsApp.RelaySettings
         }
 
         /// <summary>
-        /// The settings of the folders and their children, each given its folder's current path.
+        /// The settings of the folders and their children, each given its folder's current path; an empty folder
+        /// gives a line with only its path.
         /// </summary>
         private IEnumerable<RelaySetting> GetSettings(TreeItems Items)
         {
             foreach (SettingTreeItem Folder in Items)
             {
                 string Folders = Folder.GetFolders();
+                // A folder with neither settings nor child folders is written as a line of its own, so it is kept.
+                if (Folder.m_Settings.Count == 0 && Folder.Items.Count == 0)
+                    yield return new RelaySetting(Folders);
                 foreach (RelaySetting Setting in Folder.m_Settings)
                 {
                     Setting.Folders = Folders;

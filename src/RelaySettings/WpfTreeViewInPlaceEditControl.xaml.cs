@@ -57,7 +57,7 @@ namespace RtmsApp.RelaySettings
         public void OnTreeDelete(object sender, RoutedEventArgs e)
         {
             SettingTreeItem sti = AtTree();
-            if (sti == null || !EditCheck())
+            if (!EditCheck())
             {
                 return;
             }
@@ -142,7 +142,7 @@ namespace RtmsApp.RelaySettings
         }
         public void BaseTreePaste(bool bAsChild)
         {
-            if (AtTree() == null || !EditCheck(true))
+            if (!EditCheck(true))
             {
                 return;
             }

@@ -76,10 +76,22 @@ namespace RtmsDriver
         public readonly SavedWindowData LineDiff = new SavedWindowData();
         public readonly SavedWindowData ALLERIA = new SavedWindowData();
 
+        private ChannelFactory<IRtmsAppInterface> _appFactory;
+        private IRtmsAppInterface _app;
+
         /// <summary>
-        /// The app's service, once the app has given its address.
+        /// The app's service, once the app has given its address. A call that fails in the app
+        /// faults the session, so a faulted channel is replaced by a new one.
         /// </summary>
-        public IRtmsAppInterface App { get; private set; }
+        public IRtmsAppInterface App
+        {
+            get
+            {
+                if (_app != null && ((ICommunicationObject)_app).State == CommunicationState.Faulted)
+                    _app = _appFactory.CreateChannel();
+                return _app;
+            }
+        }
 
         private static void Log(string text)
         {
@@ -94,7 +106,8 @@ namespace RtmsDriver
         {
             Log("CreateCallbackInterface " + pipeUri);
             var binding = new NetNamedPipeBinding() { ReceiveTimeout = TimeSpan.FromMinutes(10), SendTimeout = TimeSpan.FromMinutes(10) };
-            App = new ChannelFactory<IRtmsAppInterface>(binding, new EndpointAddress(pipeUri)).CreateChannel();
+            _appFactory = new ChannelFactory<IRtmsAppInterface>(binding, new EndpointAddress(pipeUri));
+            _app = _appFactory.CreateChannel();
         }
 
         public bool IsAlive() => true;

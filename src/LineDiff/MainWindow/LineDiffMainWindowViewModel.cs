@@ -149,7 +149,7 @@ namespace RtmsApp.LineDiff.MainWindow
 
             if (View == Views.Previous)
             {
-                View = IsEnabledTestView(_viewBeforeSettings) ? _viewBeforeSettings : GetFirstEnabledTestViewOrSettings();
+                View = IsEnabledTestView(_viewBeforeSettings) ? _viewBeforeSettings : LineDiffController.NPData.LineDiffSettings.EnabledViews.GetFirstEnabledOrDefault(Views.Settings);
             }
             else if (View == Views.Settings && CurrentView != Views.Settings)
             {
@@ -169,17 +169,12 @@ namespace RtmsApp.LineDiff.MainWindow
         {
             if (CurrentView == Views.Settings || IsEnabledTestView(CurrentView))
                 return;
-            SetView(GetFirstEnabledTestViewOrSettings());
+            SetView(LineDiffController.NPData.LineDiffSettings.EnabledViews.GetFirstEnabledOrDefault(Views.Settings));
         }
 
         private bool IsEnabledTestView(Views View)
         {
             return _testViews.ContainsKey(View) && LineDiffController.NPData.LineDiffSettings.EnabledViews.IsViewEnabled(View);
-        }
-
-        private Views GetFirstEnabledTestViewOrSettings()
-        {
-            return _testViews.Keys.Where(IsEnabledTestView).DefaultIfEmpty(Views.Settings).First();
         }
 
         private static Page CreatePage(Views View, IDiffTestView TestView)

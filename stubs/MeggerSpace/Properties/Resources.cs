@@ -10,13 +10,14 @@ namespace MeggerSpace.Properties
     public static class Resources
     {
         /// <summary>
-        /// Culture the library's dialogs format numbers with; null means the thread's UI culture.
+        /// Culture the library's dialogs format numbers with; null means the thread's culture.
         /// </summary>
         public static CultureInfo Culture { get; set; }
 
         /// <summary>
-        /// The culture in effect: Culture when set, else the thread's UI culture.
+        /// The culture in effect: Culture when set, else the thread's culture, which the callers
+        /// format and parse the keypad's value with.
         /// </summary>
-        internal static CultureInfo EffectiveCulture => Culture ?? CultureInfo.CurrentUICulture;
+        internal static CultureInfo EffectiveCulture => Culture ?? CultureInfo.CurrentCulture;
     }
 }

@@ -46,20 +46,15 @@ namespace RtmsApp.Tests.Core
             Assert.Equal("Timing test", settings.TestName);
         }
 
-        [Theory]
-        [InlineData(TripStatusTypes.Trip, TripStatusTypes.NotDefinedOrTested, 0.03, PassFailTypes.Empty)]
-        [InlineData(TripStatusTypes.Trip, TripStatusTypes.Trip, 0.03, PassFailTypes.Pass)]
-        [InlineData(TripStatusTypes.Trip, TripStatusTypes.Trip, 0.05, PassFailTypes.Fail)]
-        [InlineData(TripStatusTypes.Trip, TripStatusTypes.TestInProgress, 0.03, PassFailTypes.Pass)]
-        [InlineData(TripStatusTypes.Trip, TripStatusTypes.NoTrip, 0, PassFailTypes.Fail)]
-        [InlineData(TripStatusTypes.NoTrip, TripStatusTypes.NoTrip, 0, PassFailTypes.Pass)]
-        public void ShotPoint_PassFailFromExpectedActualAndTimeWindow(TripStatusTypes expected, TripStatusTypes actual, double actualSeconds, PassFailTypes verdict)
+        [Fact]
+        public void ShotPoint_TestInProgressIsJudgedAsTheExpectedResult()
         {
-            var shot = new ShotPointModel { ExpectedResult = expected, MinSeconds = 0.02, MaxSeconds = 0.04, ExpectedSeconds = 0.03 };
-            shot.ActualSeconds = actualSeconds;
-            shot.ActualResult = actual;
+            // The finished verdicts are covered by the ALLERIA timing row tests.
+            var shot = new ShotPointModel { ExpectedResult = TripStatusTypes.Trip, MinSeconds = 0.02, MaxSeconds = 0.04, ExpectedSeconds = 0.03 };
+            shot.ActualSeconds = 0.03;
+            shot.ActualResult = TripStatusTypes.TestInProgress;
 
-            Assert.Equal(verdict, shot.PassFail);
+            Assert.Equal(PassFailTypes.Pass, shot.PassFail);
         }
     }
 }

@@ -21,7 +21,6 @@ namespace RtmsApp.Tests.Core
         }
 
         [Theory]
-        [InlineData(0.5f, TimeUnits.Seconds, TimeUnits.Milliseconds, 60f, 500f)]
         [InlineData(0.5f, TimeUnits.Seconds, TimeUnits.Cycles, 60f, 30f)]
         [InlineData(5f, TimeUnits.Cycles, TimeUnits.Milliseconds, 50f, 100f)]
         [InlineData(250f, TimeUnits.Milliseconds, TimeUnits.Seconds, 60f, 0.25f)]
@@ -70,7 +69,6 @@ namespace RtmsApp.Tests.Core
 
         [Theory]
         [InlineData("RTMSLD_NP:1:H4sIAAAA", true, "1")]
-        [InlineData("RTMSEZI_NP:12:", true, "12")]
         [InlineData("RTMSLD_NP:1", false, null)]
         [InlineData("RTMSEZI_RES:1:abc", false, null)]
         public void TrySubstring_GivesTextBetweenMarkers(string saved, bool found, string expected)

@@ -90,6 +90,14 @@ namespace RtmsApp.Tests.Driver
         }
 
         [Fact]
+        public void RTMSDriver_NotAliveWhenNoDriverAnswers()
+        {
+            // The app's watcher shuts the app down on this answer. (Under Mono no named-pipe
+            // channel can be made at all; that failure, too, must read as "not alive".)
+            Assert.False(new RTMSDriver("RtmsAppTests_NoSuchDriver").IsAlive);
+        }
+
+        [Fact]
         public void NoRTMSDriver_StartTestClearsAbortAndEndTestStopsRunning()
         {
             var driver = new NoRTMSDriver();
