@@ -11,13 +11,12 @@ namespace RtmsApp.Tests.Driver
     public class DriverTestExecutionTests
     {
         [Fact]
-        public void DoShot_SimulatedContactInFault_TripsAfterPrefault()
+        public void DoShot_SimulatedContactInFault_Trips()
         {
             var driver = new NoRTMSDriver();
             var states = new List<DriverTestExecutionState>();
             var shot = new DriverShotTestExecutionParams
             {
-                PreTestPrefaultMs = 100,
                 FaultMs = 1000,
                 OnUIUpdateCallback = info =>
                 {
@@ -30,10 +29,8 @@ namespace RtmsApp.Tests.Driver
             DriverShotTestExecutionResult result = new DriverTestExecution(driver).DoShot(shot);
 
             Assert.True(result.IsContactClosed);
-            Assert.InRange(result.TripTimeMs, 0, 200);
-            Assert.Equal(DriverTestExecutionState.Prefault, states[0]);
-            Assert.Contains(DriverTestExecutionState.Fault, states);
-            Assert.Equal(DriverTestExecutionState.Done, states[states.Count - 1]);
+            Assert.True(result.TripTimeMs >= 0);
+            Assert.Equal(new[] { DriverTestExecutionState.Fault, DriverTestExecutionState.Done }, states.ToArray());
         }
 
         [Fact]

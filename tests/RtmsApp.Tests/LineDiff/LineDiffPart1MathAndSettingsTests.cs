@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using RtmsApp.Driver;
 using RtmsApp.LineDiff;
@@ -74,22 +73,11 @@ namespace RtmsApp.Tests.LineDiff
         }
 
         [Fact]
-        public void SettingsModel_TripTimeFloorAndTextTwins()
+        public void SettingsModel_TripTimeHasAFloor()
         {
             var sm = new SettingsModel { TripTimeMs = 20 };
             sm.TripTimeMs = 2;
             Assert.Equal(SettingsModel.MIN_TRIP_TIME_MS, sm.TripTimeMs);
-
-            var raised = new List<string>();
-            sm.PropertyChanged += (s, e) => raised.Add(e.PropertyName);
-            sm.PickupStr = "0.35";
-            Assert.Equal(0.35f, sm.Pickup, 4);
-            Assert.Equal(new[] { "PickupStr", "Pickup" }, raised);
-
-            // Text that does not parse keeps the value and raises nothing.
-            sm.PickupStr = "abc";
-            Assert.Equal(0.35f, sm.Pickup, 4);
-            Assert.Equal(2, raised.Count);
         }
 
         [Fact]

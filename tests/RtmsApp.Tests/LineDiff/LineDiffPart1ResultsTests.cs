@@ -1,4 +1,5 @@
 using RtmsApp.LineDiff;
+using RtmsApp.LineDiff.Common;
 using RtmsApp.LineDiff.RTMSReport;
 using RtmsApp.LineDiff.Settings;
 using RtmsApp.LineDiff.Stabilization;
@@ -13,7 +14,6 @@ namespace RtmsApp.Tests.LineDiff
         [Theory]
         [InlineData(TripStatusTypes.NotDefinedOrTested, 0.0, PassFailTypes.Empty)]
         [InlineData(TripStatusTypes.TestInProgress, 0.020, PassFailTypes.Empty)]
-        [InlineData(TripStatusTypes.Trip, 0.033, PassFailTypes.Pass)]
         [InlineData(TripStatusTypes.Trip, 0.038, PassFailTypes.Pass)]
         [InlineData(TripStatusTypes.Trip, 0.039, PassFailTypes.Fail)]
         [InlineData(TripStatusTypes.NoTrip, 0.200, PassFailTypes.Fail)]
@@ -26,8 +26,8 @@ namespace RtmsApp.Tests.LineDiff
             row.TripStatus = status;
 
             Assert.Equal(expected, row.PassFail);
-            if (status == TripStatusTypes.Trip && measuredS == 0.033)
-                Assert.Equal(10.0, row.ErrorPct, 6);
+            if (status == TripStatusTypes.Trip && measuredS == 0.039)
+                Assert.Equal(30.0, row.ErrorPct, 6);
 
             row.Init();
             Assert.Equal(PassFailTypes.Empty, row.PassFail);
@@ -87,6 +87,19 @@ namespace RtmsApp.Tests.LineDiff
             var other = Make();
             other.Load(saved.Replace("RTMSLD_RES:1:", "RTMSLD_RES:2:"), null);
             Assert.Equal(TripStatusTypes.NotDefinedOrTested, other.TimResults_Remote.FaultTypeResults[1].TripStatus);
+        }
+
+        [Fact]
+        public void StatusText_DisplayTimeMarkerIsTakenOff()
+        {
+            var status = new StatusTextWithTimer();
+
+            status.StatusText = "DisplayTime=3.5:Saved";
+            Assert.Equal("Saved", status.StatusText);
+
+            // Without a colon after the duration the text stays as sent.
+            status.StatusText = "TESTING:DisplayTime=3";
+            Assert.Equal("DisplayTime=3", status.StatusText);
         }
 
         [Fact]

@@ -6,29 +6,26 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 
-namespace RtmsApp.LineDiff.Pickup
+namespace RtmsApp.LineDiff.Common
 {
     /// <summary>
-    /// Interaction logic for PickupOptionsWindow.xaml
+    /// Options of a test for one relay end (timing, pickup): a dialog that edits local copies of
+    /// its settings. They are written back only when the check button is pressed.
     /// </summary>
-    public partial class PickupOptionsWindow : Window, INotifyPropertyChanged
+    public partial class RelayEndTestOptionsWindow : Window, INotifyPropertyChanged
     {
-        /// <summary>
-        /// Dialog that edits local copies of the pickup settings. They are written back to the
-        /// PickupSettingsModel only when the check button is pressed.
-        /// </summary>
-        private PickupSettingsModel _pickupSettings;
+        private RelayEndTestSettingsModel _testSettings;
         private bool _isPhaseResetEnabled;
 
         public EnabledFaultTypes EnabledFTInfo { get; set; } = new EnabledFaultTypes();
 
-        public PickupOptionsWindow(PickupSettingsModel PickupSettings, LineDiff.Settings.SettingsModel LDSM)
+        public RelayEndTestOptionsWindow(RelayEndTestSettingsModel TestSettings, LineDiff.Settings.SettingsModel LDSM)
         {
             InitializeComponent();
-            _pickupSettings = PickupSettings;
+            _testSettings = TestSettings;
 
-            IsPhaseResetEnabled = _pickupSettings.IsPhaseResetEnabled;
-            EnabledFTInfo.Copy(_pickupSettings.EnabledFaultTypes);
+            IsPhaseResetEnabled = _testSettings.IsPhaseResetEnabled;
+            EnabledFTInfo.Copy(_testSettings.EnabledFaultTypes);
 
             // One check box per fault type the results hold, labelled in the configured phase
             // letters.
@@ -50,15 +47,15 @@ namespace RtmsApp.LineDiff.Pickup
 
             foreach (CheckBox cb in FaultTypesPanel.Children)
                 EnabledFTInfo.SetFaultTypeEnabled((FaultTypes)cb.Tag, cb.IsChecked == true);
-            _pickupSettings.IsPhaseResetEnabled = IsPhaseResetEnabled;
-            _pickupSettings.EnabledFaultTypes.Copy(EnabledFTInfo);
+            _testSettings.IsPhaseResetEnabled = IsPhaseResetEnabled;
+            _testSettings.EnabledFaultTypes.Copy(EnabledFTInfo);
 
             Close();
         }
 
         private void Exit_Button_Click(object sender, RoutedEventArgs e)
         {
-            // Cancel discards all edits and leaves _pickupSettings untouched.
+            // Cancel discards all edits and leaves _testSettings untouched.
             DialogResult = false;
             Close();
         }
