@@ -10,7 +10,7 @@ namespace RtmsApp.LineDiff.Common
     /// Settings of a test run for one relay end (timing, pickup). The fault currents come from the
     /// global LineDiff settings; this model holds what differs per test.
     /// </summary>
-    public abstract class RelayEndTestSettingsModel : INotifyPropertyChanged
+    public abstract class RelayEndTestSettingsModel : INotifyPropertyChanged, IFaultTypeTestSettings
     {
         private readonly bool _isLocal;
         private string _testName;

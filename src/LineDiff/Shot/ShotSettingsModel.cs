@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
+using RtmsApp.LineDiff.Common;
 using RtmsApp.Properties;
 using RtmsApp.Settings;
 using RtmsApp.Tools;
@@ -12,10 +13,10 @@ namespace RtmsApp.LineDiff.Shot
     /// <summary>
     /// Settings of the shot test: the shot points of the bias/differential plane in Rows.
     /// </summary>
-    public class ShotSettingsModel : INotifyPropertyChanged
+    public class ShotSettingsModel : INotifyPropertyChanged, IFaultTypeTestSettings
     {
         private string _testName;
-        public EnabledFaultTypes EnabledFaultTypes = new EnabledFaultTypes();
+        public EnabledFaultTypes EnabledFaultTypes { get; } = new EnabledFaultTypes();
         public ObservableCollection<ShotRowSettingsModel> Rows { get; } = new ObservableCollection<ShotRowSettingsModel>();
         private bool _isPhaseResetEnabled;
         private BinaryInputSettingsModel _binaryInput = new BinaryInputSettingsModel();

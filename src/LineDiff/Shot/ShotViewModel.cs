@@ -120,7 +120,6 @@ namespace RtmsApp.LineDiff.Shot
 
         #region --- Interface IDiffTestView Implementation
 
-        public bool HasRows => TestResultsModel.Rows.Count > 0;
         public SettingsModel SettingsModel { get; protected set; }
         public ShotSettingsModel TestSettingsModel { get; }
         private ShotResultsModel TestResultsModel { get; }
@@ -166,7 +165,6 @@ namespace RtmsApp.LineDiff.Shot
             {
                 AddPagedRow(set);
             }
-            OnPropertyChanged(nameof(HasRows));
         }
 
         private void AddPagedRow(ShotRowSettingsModel Set)
@@ -211,7 +209,6 @@ namespace RtmsApp.LineDiff.Shot
             _ignoreAutoRowUpdates = false;
 
             AddPagedRow(newRow);
-            OnPropertyChanged(nameof(HasRows));
             UpdateSymbolsFromRows();
 
             var row = PagedRows.DataSet.Where(x => x.Guid == newRow.Guid).FirstOrDefault();
@@ -238,7 +235,7 @@ namespace RtmsApp.LineDiff.Shot
         public ICommand ShowOptionsCommand { get; }
         private void HandleShowOptions(string b)
         {
-            var win = new ShotOptionsWindow(TestSettingsModel);
+            var win = new FaultTypeOptionsWindow(TestSettingsModel, SettingsModel, FaultTypes.FT_A, FaultTypes.FT_B, FaultTypes.FT_C, FaultTypes.FT_AB, FaultTypes.FT_BC, FaultTypes.FT_CA, FaultTypes.FT_ABC);
             if (win.ShowDialog() == true)
             {
                 SetActiveFaultTypeToFirstEnabled();

@@ -156,7 +156,6 @@ namespace RtmsApp.LineDiff.Slope
 
         #region --- Interface IDiffTestView Implementation
 
-        public bool HasRows => TestResultsModel.Rows.Count > 0;
         public SettingsModel SettingsModel { get; protected set; }
         public SlopeSettingsModel TestSettingsModel { get; }
         private SlopeResultsModel TestResultsModel { get; }
@@ -202,7 +201,6 @@ namespace RtmsApp.LineDiff.Slope
             {
                 AddPagedRow(set);
             }
-            OnPropertyChanged(nameof(HasRows));
         }
 
         private void AddPagedRow(SlopeRowSettingsModel Set)
@@ -247,7 +245,6 @@ namespace RtmsApp.LineDiff.Slope
             _ignoreAutoRowUpdates = false;
 
             AddPagedRow(newRow);
-            OnPropertyChanged(nameof(HasRows));
             UpdateSymbolsFromRows();
 
             var row = PagedRows.DataSet.Where(x => x.Guid == newRow.Guid).FirstOrDefault();

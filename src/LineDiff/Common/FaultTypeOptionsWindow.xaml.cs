@@ -4,27 +4,33 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows;
+using System.Windows.Controls;
 
-namespace RtmsApp.LineDiff.Shot
+namespace RtmsApp.LineDiff.Common
 {
     /// <summary>
-    /// Dialog that edits local copies of the shot settings. They are written back to the
-    /// ShotSettingsModel only when the check button is pressed.
+    /// Options of a test that runs per fault type (timing, pickup, shot): a dialog that edits local
+    /// copies of the enabled fault types and the phase reset. They are written back only when the
+    /// check button is pressed.
     /// </summary>
-    public partial class ShotOptionsWindow : Window, INotifyPropertyChanged
+    public partial class FaultTypeOptionsWindow : Window, INotifyPropertyChanged
     {
-        private ShotSettingsModel _testSettings;
+        private IFaultTypeTestSettings _testSettings;
         private bool _isPhaseResetEnabled;
 
         public EnabledFaultTypes EnabledFTInfo { get; set; } = new EnabledFaultTypes();
 
-        public ShotOptionsWindow(ShotSettingsModel TestSettings)
+        public FaultTypeOptionsWindow(IFaultTypeTestSettings TestSettings, LineDiff.Settings.SettingsModel LDSM, params FaultTypes[] ShownFaultTypes)
         {
             InitializeComponent();
             _testSettings = TestSettings;
 
             IsPhaseResetEnabled = _testSettings.IsPhaseResetEnabled;
             EnabledFTInfo.Copy(_testSettings.EnabledFaultTypes);
+
+            // One check box per fault type shown, labelled in the configured phase letters.
+            foreach (var ft in ShownFaultTypes)
+                FaultTypesPanel.Children.Add(new CheckBox() { Margin = new Thickness(2), Tag = ft, IsChecked = EnabledFTInfo.IsFaultTypeEnabled(ft), Content = FaultTypeStrings.GetFaultTypesLabel(ft, LDSM.FaultLabelType) });
 
             this.DataContext = this;
         }
@@ -39,6 +45,8 @@ namespace RtmsApp.LineDiff.Shot
         {
             DialogResult = true;
 
+            foreach (CheckBox cb in FaultTypesPanel.Children)
+                EnabledFTInfo.SetFaultTypeEnabled((FaultTypes)cb.Tag, cb.IsChecked == true);
             _testSettings.IsPhaseResetEnabled = IsPhaseResetEnabled;
             _testSettings.EnabledFaultTypes.Copy(EnabledFTInfo);
 
@@ -47,6 +55,7 @@ namespace RtmsApp.LineDiff.Shot
 
         private void Exit_Button_Click(object sender, RoutedEventArgs e)
         {
+            // Cancel discards all edits and leaves _testSettings untouched.
             DialogResult = false;
             Close();
         }
