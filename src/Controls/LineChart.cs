@@ -1,3 +1,4 @@
+using RtmsApp.Driver;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;

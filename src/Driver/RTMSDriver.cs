@@ -23,12 +23,12 @@ namespace RtmsApp.Driver
         /// <summary>
         /// Driver variable holding the user's default frequency in Hz.
         /// </summary>
-        public const string DefaultFreqTag = "DefaultFreqHz";
+        private const string DefaultFreqTag = "DefaultFreqHz";
 
         /// <summary>
         /// Prefix of the report tags sent with saved data.
         /// </summary>
-        public const string ReportPrefix = "Prefix__";
+        private const string ReportPrefix = "Prefix__";
 
         private readonly DriverClient _client;
 
@@ -59,15 +59,7 @@ namespace RtmsApp.Driver
         {
             // Timeouts as the app's own service host uses them.
             var binding = new NetNamedPipeBinding() { ReceiveTimeout = TimeSpan.FromMinutes(10), SendTimeout = TimeSpan.FromMinutes(10) };
-            _client = new DriverClient(binding, new EndpointAddress(GetDriverUri(driverName)));
-        }
-
-        /// <summary>
-        /// The pipe address the driver of the given name listens on.
-        /// </summary>
-        public static string GetDriverUri(string driverName)
-        {
-            return $"net.pipe://localhost/{driverName}";
+            _client = new DriverClient(binding, new EndpointAddress($"net.pipe://localhost/{driverName}"));
         }
 
         private IRtmsDriverInterface Ch => _client.Ch;

@@ -30,7 +30,6 @@ namespace RtmsApp.RelaySettings
         public SettingsViewWindow(string CsvFileName)
         {
             InitializeComponent();
-            m_FileName = CsvFileName;
             EditCheckBox.IsChecked = m_bEdit;
             SettingsTree.m_ParentWindow = this;
             SettingsTree.treeView.ItemsSource = SettingsData;

@@ -40,7 +40,7 @@ namespace RtmsApp.TemplateLibrary
         /// </summary>
         public void ClearLists()
         {
-            _templateLibraryMainWnd?.Dispatcher.Invoke(() => _templateLibraryMainWnd.SetTemplates(null));
+            _templateLibraryMainWnd?.SetTemplates(null);
         }
 
         private void _templateLibraryMainWnd_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)

@@ -69,6 +69,9 @@ namespace RtmsApp.Tools
         #endregion
 
         #region Polar coordinates
+        /// <summary>
+        /// The point at radius and angle in degrees from origin.
+        /// </summary>
         public static Point FromPolarDegrees(this Point origin, double radius, double angleDeg)
         {
             double rad = angleDeg * Math.PI / 180.0;

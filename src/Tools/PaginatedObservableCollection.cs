@@ -12,7 +12,7 @@ namespace RtmsApp.Tools
     public class PaginatedObservableCollection<T> : ObservableCollection<T>
     {
         private ObservableCollection<T> _dataSet;
-        private int _pageSize = 10;
+        private const int PageSize = 10;
         private int _currentPage = 1;
 
         /// <summary>
@@ -34,17 +34,6 @@ namespace RtmsApp.Tools
             }
         }
 
-        public int PageSize
-        {
-            get => _pageSize;
-            set
-            {
-                _pageSize = Math.Max(1, value);
-                OnPropertyChanged(new PropertyChangedEventArgs(nameof(PageSize)));
-                RefreshPage();
-            }
-        }
-
         /// <summary>
         /// One-based page number, kept within 1 … PageCount.
         /// </summary>
@@ -61,7 +50,7 @@ namespace RtmsApp.Tools
         /// <summary>
         /// At least 1, so an empty list still shows page 1 of 1.
         /// </summary>
-        public int PageCount => Math.Max(1, ((_dataSet?.Count ?? 0) + _pageSize - 1) / _pageSize);
+        public int PageCount => Math.Max(1, ((_dataSet?.Count ?? 0) + PageSize - 1) / PageSize);
 
         /// <summary>
         /// Switches to the page that holds the item; an item not in DataSet leaves the page as it
@@ -71,7 +60,7 @@ namespace RtmsApp.Tools
         {
             int index = _dataSet?.IndexOf(item) ?? -1;
             if (index >= 0)
-                CurrentPage = index / _pageSize + 1;
+                CurrentPage = index / PageSize + 1;
         }
 
         private void DataSet_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
@@ -86,7 +75,7 @@ namespace RtmsApp.Tools
             Items.Clear();
             if (_dataSet != null)
             {
-                for (int i = (_currentPage - 1) * _pageSize; i < _dataSet.Count && i < _currentPage * _pageSize; i++)
+                for (int i = (_currentPage - 1) * PageSize; i < _dataSet.Count && i < _currentPage * PageSize; i++)
                     Items.Add(_dataSet[i]);
             }
 

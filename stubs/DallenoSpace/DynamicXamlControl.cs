@@ -12,13 +12,11 @@ namespace DallenoSpace
     public class DynamicXamlControl : UserControl
     {
         /// <summary>
-        /// The tag map handed over before the control is created.
+        /// The tag map handed over before the control is created. This plain stand-in shows the layout's
+        /// labels only, so it reads no tag values.
         /// </summary>
-        public static TagMapCollection TagMap { get; private set; }
-
         public static void SetTagMap(TagMapCollection tagMap)
         {
-            TagMap = tagMap;
         }
 
         /// <summary>

@@ -8,8 +8,7 @@ namespace MeggerSpace
     public static class mg
     {
         /// <summary>
-        /// True when the screen is used by touch. The app keeps it in step with App.TouchMode;
-        /// a KeypadTextBox then leaves opening the keypad to the app.
+        /// True when the screen is used by touch. The app keeps it in step with App.TouchMode.
         /// </summary>
         public static bool m_bTouchMode = false;
     }

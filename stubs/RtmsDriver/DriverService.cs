@@ -13,7 +13,7 @@ namespace RtmsDriver
     using RtmsApp;
 
     /// <summary>
-    /// What one window last sent with its Save call.
+    /// What one window last sent with its Save call: its data, for ld-load/ez-load, and its report scripts.
     /// </summary>
     public class SavedWindowData
     {
@@ -22,10 +22,6 @@ namespace RtmsDriver
         public string ResultsData = "";
         public string NPScript = "";
         public string ResScript = "";
-        public string TestType = "";
-        public int TestPassFail;
-        public string TestName = "";
-        public string TestSubformList = "";
     }
 
     /// <summary>
@@ -319,10 +315,6 @@ namespace RtmsDriver
             data.ResultsData = ResultsData;
             data.NPScript = NPScript;
             data.ResScript = ResScript;
-            data.TestType = TestType;
-            data.TestPassFail = TestPassFail;
-            data.TestName = TestName;
-            data.TestSubformList = TestSubformList;
             Log($"{window}_Save id {InstanceID}, type '{TestType}', pass/fail {TestPassFail}, name '{TestName}', subforms '{TestSubformList}', {NPData.Length}+{ResultsData.Length} chars of data, {NPScript.Length}+{ResScript.Length} chars of script");
         }
 

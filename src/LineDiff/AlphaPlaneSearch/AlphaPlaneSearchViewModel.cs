@@ -594,10 +594,10 @@ namespace RtmsApp.LineDiff.AlphaPlaneSearch
                 {
                     if (PagedRows.DataSet != null)
                     {
-                        tableRow = PagedRows.DataSet.Where(x => x.Guid == row.SettingsGuid).FirstOrDefault();
+                        tableRow = PagedRows.DataSet.Where(x => x.Guid == row.SettingsGuid).First();
                     }
-                    // Fallback table row used when no paged set is loaded or it lacks the row, so
-                    // the run can still update the result.
+                    // Fallback table row used when no paged set is loaded, so the run can still
+                    // update the result.
                     if (tableRow == null)
                     {
                         tableRow = new AlphaPlaneSearchSettingsResultsRow(SettingsModel, TestSettingsModel, setMatch, row);

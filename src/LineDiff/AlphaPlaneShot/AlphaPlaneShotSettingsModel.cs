@@ -1,3 +1,4 @@
+using RtmsApp.LineDiff.Common;
 using RtmsApp.Properties;
 using RtmsApp.Settings;
 using RtmsApp.Tools;
@@ -12,7 +13,7 @@ namespace RtmsApp.LineDiff.AlphaPlaneShot {
     /// <summary>
     /// Settings of the alpha plane shot test: the shot points in Rows.
     /// </summary>
-    public class AlphaPlaneShotSettingsModel : INotifyPropertyChanged {
+    public class AlphaPlaneShotSettingsModel : INotifyPropertyChanged, IFaultTypeTestSettings {
         private string? _testName;
         private bool _isPhaseResetEnabled;
         private BinaryInputSettingsModel _binaryInput = new BinaryInputSettingsModel();

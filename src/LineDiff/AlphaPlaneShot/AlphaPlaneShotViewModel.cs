@@ -493,7 +493,7 @@ namespace RtmsApp.LineDiff.AlphaPlaneShot {
                     // Prefault is always balanced three-phase (FT_ABC) at PrefaultLevelPct,
                     // whatever fault type the row has.
                     LineDiffController.DiffMath.CalcStabCurrents(FaultTypes.FT_ABC, SettingsModel.PrefaultLevelPct, preFaultCurrents, preFaultVoltages);
-                    var preFaults = new Driver.VectorArray(0);
+                    var preFaults = new Driver.VectorArray();
                     preFaults.Append(preFaultCurrents, 0, 3, true);
                     preFaults.Append(preFaultVoltages, 0, 3, true);
 
@@ -596,7 +596,7 @@ namespace RtmsApp.LineDiff.AlphaPlaneShot {
             var currents = new Driver.VectorArray(3);
             var voltages = new Driver.VectorArray(3);
             LineDiffController.DiffMath.CalcAlphaPlaneCurrents(FaultType, (float)Ratio, (float)Angle, currents, voltages);
-            var faultVectors = new Driver.VectorArray(0);
+            var faultVectors = new Driver.VectorArray();
             faultVectors.Append(currents, 0, 3, true);
             faultVectors.Append(voltages, 0, 3, true);
             return faultVectors;

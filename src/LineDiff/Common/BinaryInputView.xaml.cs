@@ -4,14 +4,11 @@ using System.Windows;
 namespace RtmsApp.LineDiff.Common
 {
     /// <summary>
-    /// Interaction logic for BinaryInputView.xaml
+    /// Dialog that edits a copy of a test's binary input settings. The copy is written back to
+    /// the given settings only when the check button is pressed.
     /// </summary>
     public partial class BinaryInputView : Window
     {
-        /// <summary>
-        /// Dialog that edits a copy of a test's binary input settings. The copy is written back to
-        /// the given settings only when the check button is pressed.
-        /// </summary>
         private readonly BinaryInputSettingsModel _binaryInput;
 
         public BinaryInputSettingsModel Input { get; }

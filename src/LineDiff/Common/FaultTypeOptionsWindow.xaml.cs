@@ -9,16 +9,14 @@ using System.Windows.Controls;
 namespace RtmsApp.LineDiff.Common
 {
     /// <summary>
-    /// Options of a test that runs per fault type (timing, pickup, shot): a dialog that edits local
-    /// copies of the enabled fault types and the phase reset. They are written back only when the
-    /// check button is pressed.
+    /// Options of a test that runs per fault type (timing, pickup, shot, alpha plane shot): a
+    /// dialog whose check boxes edit the enabled fault types and the phase reset. They are written
+    /// back only when the check button is pressed.
     /// </summary>
     public partial class FaultTypeOptionsWindow : Window, INotifyPropertyChanged
     {
         private IFaultTypeTestSettings _testSettings;
         private bool _isPhaseResetEnabled;
-
-        public EnabledFaultTypes EnabledFTInfo { get; set; } = new EnabledFaultTypes();
 
         public FaultTypeOptionsWindow(IFaultTypeTestSettings TestSettings, LineDiff.Settings.SettingsModel LDSM, params FaultTypes[] ShownFaultTypes)
         {
@@ -26,11 +24,10 @@ namespace RtmsApp.LineDiff.Common
             _testSettings = TestSettings;
 
             IsPhaseResetEnabled = _testSettings.IsPhaseResetEnabled;
-            EnabledFTInfo.Copy(_testSettings.EnabledFaultTypes);
 
             // One check box per fault type shown, labelled in the configured phase letters.
             foreach (var ft in ShownFaultTypes)
-                FaultTypesPanel.Children.Add(new CheckBox() { Margin = new Thickness(2), Tag = ft, IsChecked = EnabledFTInfo.IsFaultTypeEnabled(ft), Content = FaultTypeStrings.GetFaultTypesLabel(ft, LDSM.FaultLabelType) });
+                FaultTypesPanel.Children.Add(new CheckBox() { Margin = new Thickness(2), Tag = ft, IsChecked = _testSettings.EnabledFaultTypes.IsFaultTypeEnabled(ft), Content = FaultTypeStrings.GetFaultTypesLabel(ft, LDSM.FaultLabelType) });
 
             this.DataContext = this;
         }
@@ -46,9 +43,8 @@ namespace RtmsApp.LineDiff.Common
             DialogResult = true;
 
             foreach (CheckBox cb in FaultTypesPanel.Children)
-                EnabledFTInfo.SetFaultTypeEnabled((FaultTypes)cb.Tag, cb.IsChecked == true);
+                _testSettings.EnabledFaultTypes.SetFaultTypeEnabled((FaultTypes)cb.Tag, cb.IsChecked == true);
             _testSettings.IsPhaseResetEnabled = IsPhaseResetEnabled;
-            _testSettings.EnabledFaultTypes.Copy(EnabledFTInfo);
 
             Close();
         }

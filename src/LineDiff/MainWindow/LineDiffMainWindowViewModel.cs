@@ -30,7 +30,7 @@ namespace RtmsApp.LineDiff.MainWindow
         /// <summary>
         /// Built once from the controller data, like the test view models.
         /// </summary>
-        public static LineDiffRTMSTestScriptHandler ScriptHandler { get; protected set; } = new LineDiffRTMSTestScriptHandler(LineDiffController.NPData, LineDiffController.ResultData);
+        private static readonly LineDiffRTMSTestScriptHandler _scriptHandler = new LineDiffRTMSTestScriptHandler(LineDiffController.NPData, LineDiffController.ResultData);
 
         /// <summary>
         /// One view model per test view, built once: they subscribe to the shared settings, so a
@@ -89,8 +89,6 @@ namespace RtmsApp.LineDiff.MainWindow
         public Dictionary<Views, IDiffTestView> EnabledTestViews
             => _testViews.Where(x => LineDiffController.NPData.LineDiffSettings.EnabledViews.IsViewEnabled(x.Key)).ToDictionary(x => x.Key, x => x.Value);
 
-        public Views CurrentView { get => _currentView; protected set => SetProperty(ref _currentView, value); }
-
         /// <summary>
         /// Shown by the window's frame; every view gets a new page with its view model as
         /// DataContext. Connections has no page, and the frame keeps what it shows.
@@ -144,19 +142,19 @@ namespace RtmsApp.LineDiff.MainWindow
         public void SetView(Views View)
         {
             // The page shown stays; a new one would load before the old one unloads.
-            if (View == CurrentView && CurrentPage != null)
+            if (View == _currentView && CurrentPage != null)
                 return;
 
             if (View == Views.Previous)
             {
                 View = IsEnabledTestView(_viewBeforeSettings) ? _viewBeforeSettings : LineDiffController.NPData.LineDiffSettings.EnabledViews.GetFirstEnabledOrDefault(Views.Settings);
             }
-            else if (View == Views.Settings && CurrentView != Views.Settings)
+            else if (View == Views.Settings && _currentView != Views.Settings)
             {
-                _viewBeforeSettings = CurrentView;
+                _viewBeforeSettings = _currentView;
             }
 
-            CurrentView = View;
+            _currentView = View;
             ActiveTestView = _testViews.TryGetValue(View, out IDiffTestView testView) ? testView : null;
             CurrentPage = CreatePage(View, testView);
         }
@@ -167,7 +165,7 @@ namespace RtmsApp.LineDiff.MainWindow
         /// </summary>
         public void EnsureEnabledView()
         {
-            if (CurrentView == Views.Settings || IsEnabledTestView(CurrentView))
+            if (_currentView == Views.Settings || IsEnabledTestView(_currentView))
                 return;
             SetView(LineDiffController.NPData.LineDiffSettings.EnabledViews.GetFirstEnabledOrDefault(Views.Settings));
         }
@@ -197,7 +195,7 @@ namespace RtmsApp.LineDiff.MainWindow
 
         public bool SetSetting(string Cmd, string Arg1, string Arg2, string Arg3, string Arg4, string Arg5)
         {
-            return ScriptHandler.SetSetting(Cmd, Arg1, Arg2, Arg3, Arg4, Arg5);
+            return _scriptHandler.SetSetting(Cmd, Arg1, Arg2, Arg3, Arg4, Arg5);
         }
 
         public void SetStatusText(string Text)
@@ -207,11 +205,11 @@ namespace RtmsApp.LineDiff.MainWindow
 
         public void AddToScript(string AddToScriptCmdKey)
         {
-            string script = ScriptHandler.GetAddToScript(AddToScriptCmdKey);
+            string script = _scriptHandler.GetAddToScript(AddToScriptCmdKey);
             if (string.IsNullOrEmpty(script))
                 return;
 
-            if (App.Driver.LineDiff_AddToScript(CurrentView.ToString(), script))
+            if (App.Driver.LineDiff_AddToScript(_currentView.ToString(), script))
             {
                 SetStatusText(script);
             }

@@ -21,20 +21,17 @@ namespace RtmsApp.LineDiff.Stabilization
         private bool _isPhaseResetEnabled;
         private float _stabIPct;
 
-        public EnabledFaultTypes EnabledFTInfo { get; set; } = new EnabledFaultTypes();
-
         public StabilizationOptionsWindow(StabilizationSettingsModel StabSettings, LineDiff.Settings.SettingsModel LDSM)
         {
             InitializeComponent();
             _stabSettings = StabSettings;
 
             IsPhaseResetEnabled = _stabSettings.IsPhaseResetEnabled;
-            EnabledFTInfo.Copy(_stabSettings.EnabledFaultTypes);
             StabIPct = _stabSettings.StabIPct;
 
             // One check box per fault type, labelled in the configured phase letters.
             for (var ft = FaultTypes.FT_A; ft <= FaultTypes.FT_ABC; ft++)
-                FaultTypesPanel.Children.Add(new CheckBox() { Margin = new Thickness(2), Tag = ft, IsChecked = EnabledFTInfo.IsFaultTypeEnabled(ft), Content = FaultTypeStrings.GetFaultTypesLabel(ft, LDSM.FaultLabelType) });
+                FaultTypesPanel.Children.Add(new CheckBox() { Margin = new Thickness(2), Tag = ft, IsChecked = _stabSettings.EnabledFaultTypes.IsFaultTypeEnabled(ft), Content = FaultTypeStrings.GetFaultTypesLabel(ft, LDSM.FaultLabelType) });
 
             this.DataContext = this;
         }
@@ -55,9 +52,8 @@ namespace RtmsApp.LineDiff.Stabilization
             DialogResult = true;
 
             foreach (CheckBox cb in FaultTypesPanel.Children)
-                EnabledFTInfo.SetFaultTypeEnabled((FaultTypes)cb.Tag, cb.IsChecked == true);
+                _stabSettings.EnabledFaultTypes.SetFaultTypeEnabled((FaultTypes)cb.Tag, cb.IsChecked == true);
             _stabSettings.IsPhaseResetEnabled = IsPhaseResetEnabled;
-            _stabSettings.EnabledFaultTypes.Copy(EnabledFTInfo);
             _stabSettings.StabIPct = StabIPct;
 
             Close();

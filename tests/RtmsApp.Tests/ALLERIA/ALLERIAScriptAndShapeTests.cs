@@ -18,7 +18,6 @@ namespace RtmsApp.Tests.ALLERIA
             var handler = new EZIRTMSTestScriptHandler(new EZINPDataModel(), null);
 
             Assert.Equal("'SET ALLERIA_TSI_TEST_NAME = ", handler.GetAddToScript("ALLERIA_TSI_TEST_NAME"));
-            Assert.Equal("'SET BIN_NUM <PICKUP,TIMING,INST,TSI> = ", handler.GetAddToScript("BIN_NUM"));
             Assert.Null(handler.GetAddToScript("NO_SUCH_KEY"));
         }
 

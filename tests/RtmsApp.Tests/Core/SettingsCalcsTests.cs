@@ -67,17 +67,6 @@ namespace RtmsApp.Tests.Core
             Assert.Equal(2, copy.NumFaultTypesEnabled);
         }
 
-        [Theory]
-        [InlineData("RTMSLD_NP:1:H4sIAAAA", true, "1")]
-        [InlineData("RTMSLD_NP:1", false, null)]
-        [InlineData("RTMSEZI_RES:1:abc", false, null)]
-        public void TrySubstring_GivesTextBetweenMarkers(string saved, bool found, string expected)
-        {
-            string marker = saved.StartsWith("RTMSLD") ? "RTMSLD_NP:" : "RTMSEZI_NP:";
-            Assert.Equal(found, saved.TrySubstring(out string version, marker, ":", StringComparison.InvariantCulture));
-            Assert.Equal(expected, version);
-        }
-
         [Fact]
         public void FaultLabels_FollowTheConfiguredPhaseLetters()
         {

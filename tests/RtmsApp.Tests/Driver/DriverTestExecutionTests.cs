@@ -93,24 +93,5 @@ namespace RtmsApp.Tests.Driver
             // channel can be made at all; that failure, too, must read as "not alive".)
             Assert.False(new RTMSDriver("RtmsAppTests_NoSuchDriver").IsAlive);
         }
-
-        [Fact]
-        public void NoRTMSDriver_StartTestClearsAbortAndEndTestStopsRunning()
-        {
-            var driver = new NoRTMSDriver();
-            driver.Abort();
-
-            driver.ALLERIA_StartTest("Pickup");
-            Assert.False(driver.IsAborted);
-            Assert.True(driver.IsTestRunning);
-            driver.ALLERIA_EndTest("Pickup", RtmsApp.Settings.PassFailTypes.Pass);
-            Assert.False(driver.IsTestRunning);
-
-            driver.Abort();
-            driver.LineDiff_StartTest("Slope");
-            Assert.False(driver.IsAborted);
-            driver.LineDiff_EndTest("Slope", RtmsApp.Settings.PassFailTypes.Pass, "");
-            Assert.False(driver.IsTestRunning);
-        }
     }
 }

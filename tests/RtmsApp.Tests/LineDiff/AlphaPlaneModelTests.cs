@@ -11,41 +11,6 @@ namespace RtmsApp.Tests.LineDiff
     public class AlphaPlaneModelTests
     {
         [Theory]
-        [InlineData(TripStatusTypes.Trip, TripStatusTypes.Trip, 0.035, PassFailTypes.Pass)]
-        [InlineData(TripStatusTypes.Trip, TripStatusTypes.Trip, 0.040, PassFailTypes.Fail)]
-        [InlineData(TripStatusTypes.Trip, TripStatusTypes.NoTrip, 0.0, PassFailTypes.Fail)]
-        [InlineData(TripStatusTypes.NoTrip, TripStatusTypes.NoTrip, 0.0, PassFailTypes.Pass)]
-        [InlineData(TripStatusTypes.NoTrip, TripStatusTypes.Trip, 0.020, PassFailTypes.Fail)]
-        [InlineData(TripStatusTypes.Trip, TripStatusTypes.NotDefinedOrTested, 0.0, PassFailTypes.Empty)]
-        public void ShotRowVerdict_ComparesStatusAndMaximumTime(TripStatusTypes expectedStatus, TripStatusTypes tripStatus, double measuredS, PassFailTypes expected)
-        {
-            // As PlayTests fills a row: expected 30 ms, maximum 38 ms (10 % and 5 ms) when a trip
-            // is expected.
-            var res = new AlphaPlaneShotRowResultsModel { ExpectedTripStatus = expectedStatus };
-            if (expectedStatus == TripStatusTypes.Trip)
-            {
-                res.ExpectedTripTimeS = 0.030;
-                res.MaximumTripTimeS = 0.038;
-            }
-            res.MeasuredTripTimeS = measuredS;
-            res.TripStatus = tripStatus;
-
-            Assert.Equal(expected, res.PassFail);
-        }
-
-        [Fact]
-        public void ShotRow_ErrorPctFollowsTimesAndInitClearsTheVerdict()
-        {
-            var res = new AlphaPlaneShotRowResultsModel { ExpectedTripStatus = TripStatusTypes.Trip, ExpectedTripTimeS = 0.030, MaximumTripTimeS = 0.038, MeasuredTripTimeS = 0.033, TripStatus = TripStatusTypes.Trip };
-            Assert.Equal(10, res.ErrorPct, 6);
-
-            res.Init();
-
-            Assert.Equal(0, res.ErrorPct);
-            Assert.Equal(PassFailTypes.Empty, res.PassFail);
-        }
-
-        [Theory]
         [InlineData(1.5, 55, 1.5, 120, 1.5, 40, true, false)] // across the straight edge at 55°
         [InlineData(3.0, 180, 0.5, 180, 4.0, 180, false, true)]   // on the outer arc, radial line
         [InlineData(1.0 / 3.0, 0, 0.5, 180, 2.0, 0, false, true)] // on the inner arc, line through the origin

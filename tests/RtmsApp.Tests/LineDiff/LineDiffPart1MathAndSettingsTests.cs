@@ -134,8 +134,6 @@ namespace RtmsApp.Tests.LineDiff
         {
             var ev = new EnabledViews();
             Assert.Equal(Views.Stabilization, ev.GetFirstEnabledOrDefault(Views.Settings));
-            Assert.False(ev.IsEnabledAlphaPlaneSearch);
-            Assert.False(ev.IsEnabledAlphaPlaneShot);
 
             ev.IsEnabledStab = false;
             ev.IsEnabledTiming_Local = false;

@@ -10,7 +10,7 @@ namespace RtmsApp.Tests.LineDiff
         [Fact]
         public void ChangePageToShowItem_ShowsThePageHoldingIt()
         {
-            var paged = new PaginatedObservableCollection<int> { PageSize = 10 };
+            var paged = new PaginatedObservableCollection<int>();
             paged.DataSet = new ObservableCollection<int>(Enumerable.Range(0, 23));
 
             paged.ChangePageToShowItem(21);
@@ -24,7 +24,7 @@ namespace RtmsApp.Tests.LineDiff
         public void Page_FollowsTheDataSetAndStaysInRange()
         {
             var data = new ObservableCollection<int>(Enumerable.Range(0, 12));
-            var paged = new PaginatedObservableCollection<int> { PageSize = 10, DataSet = data };
+            var paged = new PaginatedObservableCollection<int> { DataSet = data };
 
             paged.CurrentPage = 5;
             Assert.Equal(2, paged.CurrentPage);

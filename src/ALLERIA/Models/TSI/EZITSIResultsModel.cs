@@ -1,8 +1,5 @@
 using System;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.ComponentModel;
-using System.Runtime.CompilerServices;
 
 using RtmsApp.Settings;
 
@@ -12,7 +9,7 @@ namespace RtmsApp.ALLERIA.Models.TSI
   /// Target/seal-in test results as a list of per-fault-type entries, built the same way as the
   /// instantaneous results.
   /// </summary>
-  public class EZITSIResultsModel : INotifyPropertyChanged
+  public class EZITSIResultsModel
   {
     public ObservableCollection<EZITSIResultsPerFaultTypeModel> FaultTypeResults { get; } = new ObservableCollection<EZITSIResultsPerFaultTypeModel>();
 
@@ -63,27 +60,6 @@ namespace RtmsApp.ALLERIA.Models.TSI
     public void UpdateFromSettings(EZITSISettingsModel set)
     {
       // The eight fault-type entries do not depend on the TSI settings.
-    }
-
-    public event PropertyChangedEventHandler PropertyChanged;
-    protected bool SetProperty<T>(
-      ref T backingStore,
-      T value,
-      [CallerMemberName] string propertyName = "",
-      Action onChanged = null)
-    {
-      if (EqualityComparer<T>.Default.Equals(backingStore, value))
-        return false;
-
-      backingStore = value;
-      onChanged?.Invoke();
-      OnPropertyChanged(propertyName);
-      return true;
-    }
-
-    protected void OnPropertyChanged([CallerMemberName] string propertyName = "")
-    {
-      PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
     }
   }
 }

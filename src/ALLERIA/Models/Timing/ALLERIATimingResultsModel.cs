@@ -296,7 +296,7 @@ namespace RtmsApp.ALLERIA.Models.Timing
   /// <summary>
   /// Timing results: one row per timing setting row, paired with it by SettingGuid.
   /// </summary>
-  public class ALLERIATimingResultsModel : INotifyPropertyChanged
+  public class ALLERIATimingResultsModel
   {
     public ObservableCollection<ALLERIATimingResultsRowModel> Rows { get; } = new ObservableCollection<ALLERIATimingResultsRowModel>();
 
@@ -332,27 +332,6 @@ namespace RtmsApp.ALLERIA.Models.Timing
       {
         Rows.Add(new ALLERIATimingResultsRowModel() { SettingGuid = setRow.Guid });
       }
-    }
-
-    public event PropertyChangedEventHandler PropertyChanged;
-    protected bool SetProperty<T>(
-      ref T backingStore,
-      T value,
-      [CallerMemberName] string propertyName = "",
-      Action onChanged = null)
-    {
-      if (EqualityComparer<T>.Default.Equals(backingStore, value))
-        return false;
-
-      backingStore = value;
-      onChanged?.Invoke();
-      OnPropertyChanged(propertyName);
-      return true;
-    }
-
-    protected void OnPropertyChanged([CallerMemberName] string propertyName = "")
-    {
-      PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
     }
   }
 }
