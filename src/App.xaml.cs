@@ -199,8 +199,9 @@ namespace RtmsApp
             // Hosting this existing object requires InstanceContextMode.Single on the class.
             // ConcurrencyMode.Single lets only one driver call run at a time.
             _serviceHost = new ServiceHost(this);
-            // A call or idle session longer than 10 minutes times out on either side.
-            _serviceHost.AddServiceEndpoint(typeof(IRtmsAppInterface), new NetNamedPipeBinding() { ReceiveTimeout = TimeSpan.FromMinutes(10), SendTimeout = TimeSpan.FromMinutes(10) }, uri);
+            // A call or idle session longer than 10 minutes times out on either side; messages and
+            // strings of any size pass (saved data and report scripts run far past the defaults).
+            _serviceHost.AddServiceEndpoint(typeof(IRtmsAppInterface), new NetNamedPipeBinding() { ReceiveTimeout = TimeSpan.FromMinutes(10), SendTimeout = TimeSpan.FromMinutes(10), MaxReceivedMessageSize = int.MaxValue, MaxBufferSize = int.MaxValue, ReaderQuotas = System.Xml.XmlDictionaryReaderQuotas.Max }, uri);
             _serviceHost.Open();
             // The driver must use this exact string to connect.
             return uri.ToString();

@@ -9,8 +9,9 @@ namespace RtmsApp.Driver
 
     /// <summary>
     /// Driver used when the app is started without a driver name: there is no test set behind it.
-    /// Outputs do nothing, flags keep what they are set to, the vector queue is always empty, the
-    /// monitor never closes and messages go to the console. Curves, load and save come only from a
+    /// Outputs do nothing, flags keep what they are set to, the vector queue holds the queued waits
+    /// until their time has passed or a simulated contact ends them, the monitor never closes and
+    /// messages go to the console. Curves, load and save come only from a
     /// driver, so they give nothing here.
     /// </summary>
     public class NoRTMSDriver : IDriver
@@ -22,6 +23,8 @@ namespace RtmsApp.Driver
         private int _numCurrents;
         private int _batteryVoltage = 48;
         private bool _batteryOn;
+        private int _queuedWaitMs;
+        private DateTime _queueEmptyAt;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -69,14 +72,24 @@ namespace RtmsApp.Driver
 
         #region <<---  Test Sending Interface  --->>
 
+        /// <summary>
+        /// Nothing is output; on execute the waits queued so far start to run.
+        /// </summary>
         public void ApplyVectorsEx(bool bExecute)
         {
-            // No test set: nothing is output.
+            if (!bExecute)
+                return;
+            _queueEmptyAt = DateTime.Now.AddMilliseconds(_queuedWaitMs);
+            _queuedWaitMs = 0;
         }
 
+        /// <summary>
+        /// Nothing is output; the prefault time is queued as a wait, as the driver does.
+        /// </summary>
         public void ApplyVectors(VectorArray CurrentVectors, VectorArray VoltageVectors, bool bPhaseReset = false, int PrefaultMs = 0, float fPrefaultCurrent = 0f, float fPrefaultVoltage = 0f)
         {
-            // No test set: nothing is output.
+            PushWaitMs(PrefaultMs);
+            ApplyVectorsEx(true);
         }
 
         /// <summary>
@@ -187,11 +200,11 @@ namespace RtmsApp.Driver
         }
 
         /// <summary>
-        /// Nothing is ever queued.
+        /// Empty once the applied waits' time has passed, or once a simulated contact ends them.
         /// </summary>
         public bool IsVectorQueueEmpty()
         {
-            return true;
+            return IsSimulateContact || DateTime.Now >= _queueEmptyAt;
         }
 
         /// <summary>
@@ -214,12 +227,15 @@ namespace RtmsApp.Driver
 
         public void PushWaitMs(int WaitMs)
         {
-            // No test set: nothing is queued.
+            _queuedWaitMs += WaitMs;
         }
 
+        /// <summary>
+        /// No contact but a simulated one can end the wait, so it is queued for its whole time.
+        /// </summary>
         public void PushWaitContact(int WaitMs)
         {
-            // No test set: nothing is queued.
+            _queuedWaitMs += WaitMs;
         }
 
         public void InitCurrentVectors(VectorArray CurrentVectors)

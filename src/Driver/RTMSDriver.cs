@@ -57,20 +57,22 @@ namespace RtmsApp.Driver
         /// <param name="driverName">The driver's name, as given on the command line.</param>
         public RTMSDriver(string driverName)
         {
-            // Timeouts as the app's own service host uses them.
-            var binding = new NetNamedPipeBinding() { ReceiveTimeout = TimeSpan.FromMinutes(10), SendTimeout = TimeSpan.FromMinutes(10) };
+            // Timeouts and size limits as the app's own service host uses them.
+            var binding = new NetNamedPipeBinding() { ReceiveTimeout = TimeSpan.FromMinutes(10), SendTimeout = TimeSpan.FromMinutes(10), MaxReceivedMessageSize = int.MaxValue, MaxBufferSize = int.MaxValue, ReaderQuotas = System.Xml.XmlDictionaryReaderQuotas.Max };
             _client = new DriverClient(binding, new EndpointAddress($"net.pipe://localhost/{driverName}"));
         }
 
         private IRtmsDriverInterface Ch => _client.Ch;
 
         /// <summary>
-        /// Gives the driver the address of the app's service, for its calls into the app.
+        /// Gives the driver the address of the app's service, for its calls into the app, then
+        /// reads the driver's CT settings and frequency, so a window shown before any load uses them.
         /// </summary>
         /// <param name="pipeUri">Address returned by App.CreateServiceHost.</param>
         public void CreateCallbackInterface(string pipeUri)
         {
             Ch.CreateCallbackInterface(pipeUri);
+            UpdateGlobalsFromRTMS();
         }
 
         #region <<---  Miscellaneous  --->>

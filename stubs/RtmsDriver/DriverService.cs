@@ -1,7 +1,8 @@
 // Stand-in for the test-set driver program that starts and drives RtmsApp (not available here).
 // This is the driver's side of the pipe: it answers the app's IRtmsDriverInterface calls, logs
 // each one and keeps the values it is given. There is no test set: nothing is output, the event
-// queue is always empty, and the monitor closes only when told at the prompt. Windows only.
+// queue holds the queued waits until their time has passed or a contact ends them, and the monitor
+// closes only when told at the prompt. Windows only.
 namespace RtmsDriver
 {
     using System;
@@ -33,14 +34,15 @@ namespace RtmsDriver
     {
         /// <summary>
         /// Curves offered to the ALLERIA window, "type|manufacturer|model|curve", with their
-        /// time formula t(multiple of pickup, time dial) in seconds (IEC 60255 and IEEE C37.112).
+        /// time formula t(multiple of pickup, time dial) in seconds (IEC 60255, IEEE C37.112 and the
+        /// U.S. U2 inverse curve).
         /// </summary>
         private static readonly Dictionary<string, Func<double, double, double>> Curves = new Dictionary<string, Func<double, double, double>>
         {
-            { "Overcurrent|IEC|All|Standard Inverse", (m, td) => td * 0.14 / (Math.Pow(m, 0.02) - 1) },
+            { "Overcurrent|IEC|All|IEC Curve A Standard Inverse", (m, td) => td * 0.14 / (Math.Pow(m, 0.02) - 1) },
             { "Overcurrent|IEC|All|Very Inverse", (m, td) => td * 13.5 / (m - 1) },
             { "Overcurrent|IEC|All|Extremely Inverse", (m, td) => td * 80.0 / (m * m - 1) },
-            { "Overcurrent|ANSI|All|Moderately Inverse", (m, td) => td * (0.0515 / (Math.Pow(m, 0.02) - 1) + 0.114) },
+            { "Overcurrent|ANSI|All|Inverse", (m, td) => td * (5.95 / (m * m - 1) + 0.18) },
             { "Overcurrent|ANSI|All|Very Inverse", (m, td) => td * (19.61 / (m * m - 1) + 0.491) },
             { "Overcurrent|ANSI|All|Extremely Inverse", (m, td) => td * (28.2 / (m * m - 1) + 0.1217) },
         };
@@ -68,6 +70,14 @@ namespace RtmsDriver
         private int _numCurrents;
         private bool _batteryOn;
         private int _batteryVoltage = 48;
+
+        /// <summary>
+        /// Waits pushed since the last apply, and those applied, which run one after another from
+        /// _appliedAt.
+        /// </summary>
+        private List<int> _pushedWaitsMs = new List<int>();
+        private List<int> _appliedWaitsMs = new List<int>();
+        private DateTime _appliedAt;
 
         public readonly SavedWindowData LineDiff = new SavedWindowData();
         public readonly SavedWindowData ALLERIA = new SavedWindowData();
@@ -101,7 +111,7 @@ namespace RtmsDriver
         public void CreateCallbackInterface(string pipeUri)
         {
             Log("CreateCallbackInterface " + pipeUri);
-            var binding = new NetNamedPipeBinding() { ReceiveTimeout = TimeSpan.FromMinutes(10), SendTimeout = TimeSpan.FromMinutes(10) };
+            var binding = new NetNamedPipeBinding() { ReceiveTimeout = TimeSpan.FromMinutes(10), SendTimeout = TimeSpan.FromMinutes(10), MaxReceivedMessageSize = int.MaxValue, MaxBufferSize = int.MaxValue, ReaderQuotas = System.Xml.XmlDictionaryReaderQuotas.Max };
             _appFactory = new ChannelFactory<IRtmsAppInterface>(binding, new EndpointAddress(pipeUri));
             _app = _appFactory.CreateChannel();
         }
@@ -165,10 +175,26 @@ namespace RtmsDriver
         public bool ApplyVectors()
         {
             Log("ApplyVectors");
+            RunPushedWaits();
             return true;
         }
 
-        public void ApplyVectorsEx(bool bExecute) => Log("ApplyVectorsEx execute " + bExecute);
+        public void ApplyVectorsEx(bool bExecute)
+        {
+            Log("ApplyVectorsEx execute " + bExecute);
+            if (bExecute)
+                RunPushedWaits();
+        }
+
+        private void RunPushedWaits()
+        {
+            lock (_pushedWaitsMs)
+            {
+                _appliedWaitsMs = new List<int>(_pushedWaitsMs);
+                _appliedAt = DateTime.Now;
+                _pushedWaitsMs.Clear();
+            }
+        }
 
         /// <summary>
         /// Closed when the prompt has closed the monitor or simulated a contact.
@@ -250,14 +276,35 @@ namespace RtmsDriver
 
         public void ConcatWriteData(bool bFlag) => Log("ConcatWriteData " + bFlag);
 
-        public void PushWaitMsState(int WaitMs) => Log($"PushWaitMsState {WaitMs} ms");
+        public void PushWaitMsState(int WaitMs)
+        {
+            Log($"PushWaitMsState {WaitMs} ms");
+            lock (_pushedWaitsMs)
+                _pushedWaitsMs.Add(WaitMs);
+        }
 
-        public void PushWaitContactState(int WaitMs) => Log($"PushWaitContactState {WaitMs} ms");
+        public void PushWaitContactState(int WaitMs)
+        {
+            Log($"PushWaitContactState {WaitMs} ms");
+            lock (_pushedWaitsMs)
+                _pushedWaitsMs.Add(WaitMs);
+        }
 
         /// <summary>
-        /// Nothing is output, so no event is ever left in the queue.
+        /// The applied waits whose time has not yet passed; a closed monitor or a simulated
+        /// contact ends them.
         /// </summary>
-        public int QueryEventCount() => 0;
+        public int QueryEventCount()
+        {
+            if (MonitorClosed || SimulatedContact)
+                return 0;
+            lock (_pushedWaitsMs)
+            {
+                double elapsedMs = (DateTime.Now - _appliedAt).TotalMilliseconds;
+                int endMs = 0;
+                return _appliedWaitsMs.Count(w => (endMs += w) > elapsedMs);
+            }
+        }
 
         public void DoGetPresentValues() => Log("DoGetPresentValues");
 

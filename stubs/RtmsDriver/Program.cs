@@ -27,12 +27,12 @@ namespace RtmsDriver
         /// </summary>
         private static readonly Dictionary<string, Command> Commands = new Dictionary<string, Command>
         {
-            ["ld-show"] = new Command { Usage = "ld-show [RetestMode] [TestType]   LineDiff window (RetestMode One/All, TestType e.g. Slope)", Run = (d, a) => d.App.LineDiff_ShowWindow(a[0], a[1]) },
+            ["ld-show"] = new Command { Usage = "ld-show [RetestMode] [TestType]   LineDiff window (RetestMode All/FailedOrEmpty, TestType e.g. Slope)", Run = (d, a) => d.App.LineDiff_ShowWindow(a[0], a[1]) },
             ["ld-load"] = new Command { Usage = "ld-load                           LineDiff: load the data it last saved", Run = (d, a) => d.App.LineDiff_LoadData(d.LineDiff.InstanceID, d.LineDiff.NPData, d.LineDiff.ResultsData) },
             ["ld-set"] = new Command { Usage = "ld-set Cmd [Arg1..Arg5]           LineDiff: set a setting", Run = (d, a) => Console.WriteLine("handled: " + d.App.LineDiff_SetSetting(a[0], a[1], a[2], a[3], a[4], a[5])) },
             ["ld-save"] = new Command { Usage = "ld-save TestType                  LineDiff: post-script save", Run = (d, a) => d.App.LineDiff_PostScriptSaveForRTMS(a[0]) },
             ["ld-status"] = new Command { Usage = "ld-status \"text\"                  LineDiff: status text", Run = (d, a) => d.App.LineDiff_SetStatusText(a[0]) },
-            ["ez-show"] = new Command { Usage = "ez-show [RetestMode] [TestType]   ALLERIA window (TestType Settings/Pickup/Timing/Inst/TSI)", Run = (d, a) => d.App.ALLERIA_ShowWindow(a[0], a[1]) },
+            ["ez-show"] = new Command { Usage = "ez-show [RetestMode] [TestType]   ALLERIA window (RetestMode All/FailedOrEmpty, TestType Settings/Pickup/Timing/Inst/TSI)", Run = (d, a) => d.App.ALLERIA_ShowWindow(a[0], a[1]) },
             ["ez-load"] = new Command { Usage = "ez-load                           ALLERIA: load the data it last saved", Run = (d, a) => d.App.ALLERIA_LoadData(d.ALLERIA.InstanceID, d.ALLERIA.NPData, d.ALLERIA.ResultsData) },
             ["ez-set"] = new Command { Usage = "ez-set Cmd [Arg1..Arg5]           ALLERIA: set a setting", Run = (d, a) => Console.WriteLine("handled: " + d.App.ALLERIA_SetSetting(a[0], a[1], a[2], a[3], a[4], a[5])) },
             ["ez-save"] = new Command { Usage = "ez-save TestType                  ALLERIA: post-script save", Run = (d, a) => d.App.ALLERIA_PostScriptSaveForRTMS(a[0]) },
@@ -60,7 +60,7 @@ namespace RtmsDriver
 
             var service = new DriverService();
             var host = new ServiceHost(service);
-            host.AddServiceEndpoint(typeof(IRtmsDriverInterface), new NetNamedPipeBinding() { ReceiveTimeout = TimeSpan.FromMinutes(10), SendTimeout = TimeSpan.FromMinutes(10) }, "net.pipe://localhost/" + name);
+            host.AddServiceEndpoint(typeof(IRtmsDriverInterface), new NetNamedPipeBinding() { ReceiveTimeout = TimeSpan.FromMinutes(10), SendTimeout = TimeSpan.FromMinutes(10), MaxReceivedMessageSize = int.MaxValue, MaxBufferSize = int.MaxValue, ReaderQuotas = System.Xml.XmlDictionaryReaderQuotas.Max }, "net.pipe://localhost/" + name);
             host.Open();
             Console.WriteLine($"Driver '{name}' listening on net.pipe://localhost/{name}; starting {appExe}");
 

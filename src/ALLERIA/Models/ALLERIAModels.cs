@@ -127,9 +127,6 @@ namespace RtmsApp.ALLERIA.Models
             }
         }
 
-        /// <summary>
-        /// UsePhaseComp is not part of the copy, so Load keeps the current value.
-        /// </summary>
         public void Copy(ALLERIASettingsModel src)
         {
             this.Pickup = src.Pickup;
@@ -147,6 +144,7 @@ namespace RtmsApp.ALLERIA.Models
             // EnabledFaultTypes stay attached.
             this.EnabledFaultTypes.Copy(src.EnabledFaultTypes);
             this.IsPlotVsMultiple = src.IsPlotVsMultiple;
+            this.UsePhaseComp = src.UsePhaseComp;
         }
     }
 

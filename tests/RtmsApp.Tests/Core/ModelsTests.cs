@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using RtmsApp.ALLERIA.Models;
 using RtmsApp.ALLERIA.Models.Timing;
 using RtmsApp.LineDiff.Common;
 using RtmsApp.Settings;
@@ -9,7 +10,7 @@ namespace RtmsApp.Tests.Core
     public class ModelsTests
     {
         [Fact]
-        public void TimingSettings_LoadFromJsonCopiesIntoExistingObjects()
+        public void Settings_LoadFromJsonCopiesIntoExistingObjects()
         {
             var saved = new ALLERIATimingSettingsModel { TolerancePct = 7, ResultTimeUnits = TimeUnits.Cycles };
             saved.BinaryInput.DebounceMs = 20;
@@ -36,6 +37,11 @@ namespace RtmsApp.Tests.Core
             Assert.Equal(20, target.BinaryInput.DebounceMs);
             Assert.True(target.BinaryInput.IsNormallyClosed);
             Assert.Equal(1, target.BinaryInput.InputNum);
+
+            var relay = new ALLERIASettingsModel();
+            relay.Copy(JsonConvert.DeserializeObject<ALLERIASettingsModel>(JsonConvert.SerializeObject(new ALLERIASettingsModel { UsePhaseComp = true, TimeDial = 3 })));
+            Assert.True(relay.UsePhaseComp);
+            Assert.Equal(3, relay.TimeDial);
         }
 
         [Fact]

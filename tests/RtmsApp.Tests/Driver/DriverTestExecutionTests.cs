@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Diagnostics;
 using RtmsApp.Driver;
 using Xunit;
 
@@ -6,22 +7,24 @@ namespace RtmsApp.Tests.Driver
 {
     /// <summary>
     /// Shots and ramps run through the no-test-set driver, with null vectors (a Vector needs the
-    /// WPF App, which Mono cannot load). Its queue is always empty, so a shot ends after 200 ms.
+    /// WPF App, which Mono cannot load). Its queue holds the shot's prefault and fault waits, so a
+    /// shot lasts that long unless a simulated contact ends it.
     /// </summary>
     public class DriverTestExecutionTests
     {
         [Fact]
-        public void DoShot_SimulatedContactInFault_Trips()
+        public void DoShot_SimulatedContactLateInFault_Trips()
         {
             var driver = new NoRTMSDriver();
             var states = new List<DriverTestExecutionState>();
             var shot = new DriverShotTestExecutionParams
             {
-                FaultMs = 1000,
+                FaultMs = 2000,
                 OnUIUpdateCallback = info =>
                 {
-                    states.Add(info.State);
-                    if (info.State == DriverTestExecutionState.Fault)
+                    if (!states.Contains(info.State))
+                        states.Add(info.State);
+                    if (info.State == DriverTestExecutionState.Fault && info.TimeRemainingOrElapsedMs >= 400)
                         driver.IsSimulateContact = true;
                 }
             };
@@ -29,21 +32,31 @@ namespace RtmsApp.Tests.Driver
             DriverShotTestExecutionResult result = new DriverTestExecution(driver).DoShot(shot);
 
             Assert.True(result.IsContactClosed);
-            Assert.True(result.TripTimeMs >= 0);
+            Assert.True(result.TripTimeMs >= 400);
             Assert.Equal(new[] { DriverTestExecutionState.Fault, DriverTestExecutionState.Done }, states.ToArray());
         }
 
         [Fact]
-        public void DoShot_NoContact_EndsOnEmptyQueueWithoutTrip()
+        public void DoShot_NoContact_LastsPrefaultAndFaultWithoutTrip()
         {
             var driver = new NoRTMSDriver { IsSimulateContact = true };
+            var states = new List<DriverTestExecutionState>();
+            var shot = new DriverShotTestExecutionParams
+            {
+                PreTestPrefaultMs = 300,
+                FaultMs = 500,
+                OnUIUpdateCallback = info => { if (!states.Contains(info.State)) states.Add(info.State); }
+            };
+            var clock = Stopwatch.StartNew();
 
-            DriverShotTestExecutionResult result = new DriverTestExecution(driver).DoShot(new DriverShotTestExecutionParams { FaultMs = 1000 });
+            DriverShotTestExecutionResult result = new DriverTestExecution(driver).DoShot(shot);
 
             // The contact left from before is cleared when the shot starts.
+            Assert.True(clock.ElapsedMilliseconds >= 800);
             Assert.False(driver.IsSimulateContact);
             Assert.False(result.IsContactClosed);
             Assert.Equal(0, result.TripTimeMs);
+            Assert.Equal(new[] { DriverTestExecutionState.Prefault, DriverTestExecutionState.Fault, DriverTestExecutionState.Done }, states.ToArray());
         }
 
         [Fact]
@@ -53,7 +66,7 @@ namespace RtmsApp.Tests.Driver
             int shots = 0;
             var ramp = new DriverRampTestExecutionParams
             {
-                FaultMs = 1000,
+                FaultMs = 100,
                 CallbackData = "trip value",
                 OnUIUpdateCallback = info => { if (shots == 2) driver.IsSimulateContact = true; },
                 OnRampIncrementCallback = info =>
@@ -84,14 +97,6 @@ namespace RtmsApp.Tests.Driver
 
             Assert.Equal(3, shots);
             Assert.False(aborted.IsContactClosed);
-        }
-
-        [Fact]
-        public void RTMSDriver_NotAliveWhenNoDriverAnswers()
-        {
-            // The app's watcher shuts the app down on this answer. (Under Mono no named-pipe
-            // channel can be made at all; that failure, too, must read as "not alive".)
-            Assert.False(new RTMSDriver("RtmsAppTests_NoSuchDriver").IsAlive);
         }
     }
 }

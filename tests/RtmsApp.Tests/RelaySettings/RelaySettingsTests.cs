@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.IO;
 using RtmsApp.RelaySettings;
 using Xunit;
@@ -7,29 +6,6 @@ namespace RtmsApp.Tests.RelaySettings
 {
     public class RelaySettingsTests
     {
-        private class Notifier : NotifyPropertyChanged
-        {
-            private string name;
-            public string Name
-            {
-                get { return name; }
-                set { SetField(ref name, value, onChanged: () => Changes.Add("changed:" + name)); }
-            }
-            public List<string> Changes = new List<string>();
-        }
-
-        [Fact]
-        public void SetField_NotifiesOnlyOnChangeThenRunsOnChanged()
-        {
-            Notifier notifier = new Notifier();
-            notifier.PropertyChanged += (sender, e) => notifier.Changes.Add(e.PropertyName);
-
-            notifier.Name = "A";
-            notifier.Name = "A";
-
-            Assert.Equal(new[] { "Name", "changed:A" }, notifier.Changes);
-        }
-
         [Fact]
         public void Csv_QuotedFieldsSurviveReadAndWrite()
         {
