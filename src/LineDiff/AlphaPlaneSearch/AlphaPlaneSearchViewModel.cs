@@ -86,6 +86,8 @@ namespace RtmsApp.LineDiff.AlphaPlaneSearch
             this.Driver = Driver;
 
             SettingsModel.PropertyChanged += SettingsModel_PropertyChanged;
+            // The name box and the toolbar show the test name as loaded or set by a script.
+            TestSettingsModel.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(TestName)) OnPropertyChanged(nameof(TestName)); };
 
             ShowOptionsCommand = new RelayCommand<string>(HandleShowOptions);
             RowOptionsCommand = new RelayCommand<AlphaPlaneSearchSettingsResultsRow>(HandleRowOptions);
@@ -568,7 +570,10 @@ namespace RtmsApp.LineDiff.AlphaPlaneSearch
         // This is the main method that executes Alpha Plane Search tests.
         private void PlayTests(List<AlphaPlaneSearchRowResultsModel> FTRowsToRun)
         {
-            if (SlopeChartPoints.Geometry == null)
+            // The characteristic is read afresh, so a run started before the page has loaded (a
+            // retest) or after a script changed it tests against the current settings.
+            App.DispatchInvoke(() => UpdateSlopeChartPoints());
+            if (SlopeChartPoints.Geometry == null || SlopeChartPoints.Geometry.IsEmpty())
             {
                 MessageBox.Show(Resources.NothingToTest);
                 return;

@@ -34,6 +34,8 @@ namespace RtmsApp.LineDiff.AlphaPlaneShot {
             this.Driver = Driver;
 
             this.SettingsModel.PropertyChanged += SettingsModel_PropertyChanged;
+            // The name box and the toolbar show the test name as loaded or set by a script.
+            TestSettingsModel.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(TestName)) OnPropertyChanged(nameof(TestName)); };
             ShowOptionsCommand = new RelayCommand<string>(HandleShowOptions);
             RowOptionsCommand = new RelayCommand<AlphaPlaneShotSettingsResultsRow>(HandleRowOptions);
 
@@ -449,6 +451,9 @@ namespace RtmsApp.LineDiff.AlphaPlaneShot {
         }
 
         private void PlayTests(List<AlphaPlaneShotRowResultsModel> FTRowsToRun) {
+            // The characteristic is read afresh, so a run started before the page has loaded (a
+            // retest) or after a script changed it judges the points against the current settings.
+            App.DispatchInvoke(() => UpdateShotChartPoints());
 
             Driver.LineDiff_StartTest(nameof(Views.AlphaPlaneShot));
             Driver.Configure(BinaryInput, 6);

@@ -38,6 +38,12 @@ namespace RtmsApp.LineDiff.MainWindow
         /// </summary>
         private static Dictionary<Views, IDiffTestView> _testViews;
 
+        /// <summary>
+        /// Built with the test view models: it fills the slope table for the loaded slope type
+        /// before any page shows, and serves every Settings page.
+        /// </summary>
+        private static SettingsViewModel _settingsViewModel;
+
         private Views _currentView = Views.Previous;
         private Views _viewBeforeSettings = Views.Previous;
         private Page _currentPage;
@@ -62,6 +68,7 @@ namespace RtmsApp.LineDiff.MainWindow
                     { Views.AlphaPlaneSearch, new AlphaPlaneSearchViewModel(sm, np.AlphaPlaneSearchSettings, res.AlphaPlaneSearchResults, App.Driver) },
                     { Views.AlphaPlaneShot, new AlphaPlaneShotViewModel(sm, np.AlphaPlaneShotSettings, res.AlphaPlaneShotResults, App.Driver) },
                 };
+                _settingsViewModel = new SettingsViewModel(sm);
             }
 
             SetViewCommand = new RelayCommand<Views>(SetView);
@@ -74,6 +81,7 @@ namespace RtmsApp.LineDiff.MainWindow
             DeleteActiveResultsCommand = new RelayCommand<string>((string b) => ActiveTestView.DeleteActiveResults());
             DeleteAllResultsCommand = new RelayCommand<string>((string b) => ActiveTestView.DeleteAllResults());
             FaultTypeCommand = new RelayCommand<string>(HandleFaultType);
+            BinButtonCommand = new RelayCommand<string>((string b) => new BinaryInputView(ActiveTestView.BinaryInput).ShowDialog());
 
             // The toolbar lists the enabled test views, so it follows the test enable flags.
             LineDiffController.NPData.LineDiffSettings.EnabledViews.PropertyChanged += (s, e) => OnPropertyChanged(nameof(EnabledTestViews));
@@ -91,7 +99,7 @@ namespace RtmsApp.LineDiff.MainWindow
 
         /// <summary>
         /// Shown by the window's frame; every view gets a new page with its view model as
-        /// DataContext. Connections has no page, and the frame keeps what it shows.
+        /// DataContext (the Settings page the one SettingsViewModel). Connections has no page, and the frame keeps what it shows.
         /// </summary>
         public Page CurrentPage { get => _currentPage; protected set => SetProperty(ref _currentPage, value); }
 
@@ -113,6 +121,7 @@ namespace RtmsApp.LineDiff.MainWindow
         public ICommand DeleteActiveResultsCommand { get; }
         public ICommand DeleteAllResultsCommand { get; }
         public ICommand FaultTypeCommand { get; }
+        public ICommand BinButtonCommand { get; }
 
         /// <summary>
         /// Picks the active fault type among those the active test view has enabled, each in the
@@ -179,7 +188,7 @@ namespace RtmsApp.LineDiff.MainWindow
         {
             switch (View)
             {
-                case Views.Settings: return new SettingsView() { DataContext = new SettingsViewModel(LineDiffController.NPData.LineDiffSettings) };
+                case Views.Settings: return new SettingsView() { DataContext = _settingsViewModel };
                 case Views.Stabilization: return new StabilizationView() { DataContext = TestView };
                 case Views.Timing_Local:
                 case Views.Timing_Remote: return new TimingView() { DataContext = TestView };

@@ -33,6 +33,8 @@ namespace RtmsApp.LineDiff.Pickup
             this.TestResultsModel = PkpResultsModel;
             this.Driver = Driver;
             this.ShowOptionsCommand = new RelayCommand<string>(HandleShowOptions);
+            // The name box and the toolbar show the test name as loaded or set by a script.
+            TestSettingsModel.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(TestName)) OnPropertyChanged(nameof(TestName)); };
             UpdateVisibleFaultTypeResults();
         }
 

@@ -47,6 +47,8 @@ namespace RtmsApp.LineDiff.Shot
             this.Driver = Driver;
 
             SettingsModel.PropertyChanged += SettingsModel_PropertyChanged;
+            // The name box and the toolbar show the test name as loaded or set by a script.
+            TestSettingsModel.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(TestName)) OnPropertyChanged(nameof(TestName)); };
 
             ShowOptionsCommand = new RelayCommand<string>(HandleShowOptions);
             RowOptionsCommand = new RelayCommand<ShotSettingsResultsRow>(HandleRowOptions);
@@ -440,6 +442,12 @@ namespace RtmsApp.LineDiff.Shot
                 row.W1Amps = localAmps;
                 row.W2Amps = remoteAmps;
                 row.TripStatus = TripStatusTypes.TestInProgress;
+                // The in-progress marker is drawn before the expected status is set, since a shot
+                // in progress counts as a match and would show the row as passed.
+                tableRow.UpdateSymbol();
+                OnPropertyChanged(nameof(ShotChartData));
+                tableRow.IsSelected = true;
+                App.DispatchInvoke(() => { PagedRows.ChangePageToShowItem(tableRow); });
                 row.ExpectedTripStatus = setMatch.ExpectedResult;
                 if (row.ExpectedTripStatus == TripStatusTypes.Trip)
                 {
@@ -450,10 +458,6 @@ namespace RtmsApp.LineDiff.Shot
                     row.MaximumTripTimeS = row.ExpectedTripTimeS + (row.ExpectedTripTimeS * (SettingsModel.TripTimeTolerancePct / 100.0)) + (SettingsModel.TripTimeToleranceAbs / 1000.0);
                 }
                 row.MeasuredTripTimeS = 0;
-                tableRow.UpdateSymbol();
-                OnPropertyChanged(nameof(ShotChartData));
-                tableRow.IsSelected = true;
-                App.DispatchInvoke(() => { PagedRows.ChangePageToShowItem(tableRow); });
 
                 var afterFaultCurrents = new VectorArray(6);
                 afterFaultCurrents.AllOnOff(false);

@@ -68,6 +68,8 @@ namespace RtmsApp.LineDiff.Slope
             this.Driver = Driver;
 
             SettingsModel.PropertyChanged += SettingsModel_PropertyChanged;
+            // The name box and the toolbar show the test name as loaded or set by a script.
+            TestSettingsModel.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(TestName)) OnPropertyChanged(nameof(TestName)); };
 
             ShowOptionsCommand = new RelayCommand<string>(HandleShowOptions);
             RowOptionsCommand = new RelayCommand<SlopeSettingsResultsRow>(HandleRowOptions);
@@ -426,7 +428,7 @@ namespace RtmsApp.LineDiff.Slope
             // The characteristic is read afresh, so a run started before the page has loaded (a
             // retest) tests against the current settings.
             App.DispatchInvoke(() => UpdateSlopeChartPoints());
-            if (SlopeChartPoints.Geometry == null)
+            if (SlopeChartPoints.Geometry == null || SlopeChartPoints.Geometry.IsEmpty())
             {
                 App.DispatchInvoke(() => MessageBox.Show(Resources.NothingToTest));
                 return;

@@ -31,6 +31,9 @@ namespace RtmsApp.LineDiff.Stabilization
 
             SettingsModel.PropertyChanged += SettingsModel_PropertyChanged;
             TestSettingsModel.PropertyChanged += TestSettingsModel_PropertyChanged;
+            // The pass/fail shown follows the active result, also when loaded data replaces it.
+            foreach (var result in TestResultsModel.FaultTypeResults)
+                result.PropertyChanged += (s, e) => { if (s == ActiveResult && e.PropertyName == nameof(PassFail)) OnPropertyChanged(nameof(PassFail)); };
             ToggleShowPrimaryCommand = new RelayCommand<string>(HandleToggleShowPrimary);
             ShowOptionsCommand = new RelayCommand<string>(HandleShowOptions);
         }
@@ -151,6 +154,10 @@ namespace RtmsApp.LineDiff.Stabilization
                     OnPropertyChanged(nameof(LocalRelayCurrents));
                     OnPropertyChanged(nameof(RemoteInjectedCurrents));
                     OnPropertyChanged(nameof(RemoteRelayCurrents));
+                    break;
+                // The name box and the toolbar show the test name as loaded or set by a script.
+                case nameof(StabilizationSettingsModel.TestName):
+                    OnPropertyChanged(nameof(TestName));
                     break;
             }
         }

@@ -30,6 +30,8 @@ namespace RtmsApp.LineDiff.Timing
 
             
             ShowOptionsCommand = new RelayCommand<String>(HandleShowOptions);
+            // The name box and the toolbar show the test name as loaded or set by a script.
+            TestSettingsModel.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(TestName)) OnPropertyChanged(nameof(TestName)); };
 
             UpdateVisibleFaultTypeResults();
 
