@@ -50,6 +50,20 @@ namespace RtmsApp.Tests.LineDiff
         }
 
         [Fact]
+        public void TimingViewModel_ShowsATestNameLoadedIntoItsSettings()
+        {
+            var settings = new TimingSettingsModel(true);
+            var vm = new TimingViewModel(new SettingsModel(), settings, new TimingResultsModel(true, true), null);
+            var changed = new System.Collections.Generic.List<string>();
+            vm.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+
+            settings.Copy(new TimingSettingsModel(true) { TestName = "Loaded" });
+
+            Assert.Contains(nameof(vm.TestName), changed);
+            Assert.Equal("Loaded", vm.TestName);
+        }
+
+        [Fact]
         public void ResultData_SaveAndLoadRoundTrip()
         {
             LineDiffResultData Make()
