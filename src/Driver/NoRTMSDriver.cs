@@ -11,8 +11,8 @@ namespace RtmsApp.Driver
     /// Driver used when the app is started without a driver name: there is no test set behind it.
     /// Outputs do nothing, flags keep what they are set to, the vector queue holds the queued waits
     /// until their time has passed or a simulated contact ends them, the monitor never closes and
-    /// messages go to the console. Curves, load and save come only from a
-    /// driver, so they give nothing here.
+    /// messages go to the console. Curves, load and save come only from a driver, so they give
+    /// nothing here.
     /// </summary>
     public class NoRTMSDriver : IDriver
     {
