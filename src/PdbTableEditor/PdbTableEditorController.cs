@@ -66,6 +66,10 @@ namespace RtmsApp.PdbTableEditor
         }
         public static void HideWindow() 
         {
+            // Hiding a visible window calls back here through IsVisibleChanged, which tells the
+            // driver once.
+            if (_pdbTableEditorMainWnd != null && _pdbTableEditorMainWnd.IsVisible) { _pdbTableEditorMainWnd.Hide(); return; }
+
             _pdbTableEditorMainWnd?.Hide();
             string newText = BuildScript();
             App.Driver.PdbTableEditor_OnHideWindow(newText);

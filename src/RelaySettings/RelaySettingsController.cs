@@ -219,8 +219,9 @@ namespace RtmsApp.RelaySettings
 		{
 			m_SettingsView.Clear();
 
-			// Each call makes a new window and overwrites the static reference without unhooking
-			// the previous window's handler.
+			// Each call makes a new window; the previous window's handler is unhooked first, so
+			// hiding it no longer hides the new one or tells the driver.
+			DeleteMainWindow();
 			_relaySettingsMainWnd = new SettingsViewWindow(CsvFileName);
 			_relaySettingsMainWnd.m_FileName = CsvFileName;
 
@@ -234,14 +235,17 @@ namespace RtmsApp.RelaySettings
 		}
 		private void _relaySettingsMainWnd_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
 		{
-			// Runs for every hide, including one from Hide inside HideWindow, so the driver
-			// callback fires on each hide.
+			// Runs for every hide, so the driver callback fires on each hide.
 			if (!Convert.ToBoolean(e.NewValue))
 				HideWindow();
 		}
 
 		public static void HideWindow()
 		{
+			// Hiding a visible window calls back here through IsVisibleChanged, which tells the
+			// driver once.
+			if (_relaySettingsMainWnd != null && _relaySettingsMainWnd.IsVisible) { _relaySettingsMainWnd.Hide(); return; }
+
 			_relaySettingsMainWnd?.Hide();
 			App.Driver.RelaySettings_OnHideWindow();
 		}

@@ -386,6 +386,7 @@ namespace RtmsApp.ALLERIA.Models
                                 // part. ReturnMax picks the larger X when the segment is vertical.
                                 double XAtInst_Sec = MathExtensions.InterpolateXFromLine(p_m1, p, instTime_Sec, MathExtensions.InterpolateKnownEqualMode.ReturnMax);
                                 CurvePoints.Add(new System.Windows.Point(XAtInst_Sec, instTime_Sec));
+                                CurvePoints.Add(new System.Windows.Point(p.X, p.Y));
                                 tccDone = true;
                             }
                         }

@@ -237,7 +237,10 @@ namespace RtmsApp.ALLERIA.Views
                 owner.TimingFtResults.Clear();
                 owner.ResultSeries.Values = owner.TimingFtResults;
 
-                owner.AddRemoveTimingFTRows(owner.TimingRows, true);
+                if (owner.TimingRows != null)
+                {
+                    owner.AddRemoveTimingFTRows(owner.TimingRows, true);
+                }
 
                 owner.UpdateAxesAndSeries();
             }
@@ -414,9 +417,17 @@ namespace RtmsApp.ALLERIA.Views
         {
             if (d is ALLERIAChartView owner)
             {
+                if (e.OldValue is ALLERIAArrow oldArrow)
+                {
+                    oldArrow.PropertyChanged -= owner.Arrow_PropertyChanged;
+                }
                 // Attaches to the new ALLERIAArrow so that its coordinate and test point changes reach
-                // Arrow_PropertyChanged.
-                owner.Arrow.PropertyChanged += owner.Arrow_PropertyChanged;
+                // Arrow_PropertyChanged, then rebuilds the shaft, head and colors from it.
+                if (e.NewValue is ALLERIAArrow newArrow)
+                {
+                    newArrow.PropertyChanged += owner.Arrow_PropertyChanged;
+                    owner.Arrow_PropertyChanged(newArrow, new PropertyChangedEventArgs(nameof(ALLERIAArrow.TestPoint)));
+                }
 
                 owner.UpdateAxesAndSeries();
             }
@@ -865,7 +876,8 @@ namespace RtmsApp.ALLERIA.Views
 
             PointerDownCommand = new RelayCommand<PointerCommandArgs>(HandlePointerDown);
 
-            App.RTMSCfg.PropertyChanged += RTMSCfg_PropertyChanged;
+            // A weak handler, so the global configuration does not keep every view ever made alive.
+            PropertyChangedEventManager.AddHandler(App.RTMSCfg, RTMSCfg_PropertyChanged, string.Empty);
         }
         /// <summary>
         /// Each color change assigns a new paint built from the current configuration. The moving

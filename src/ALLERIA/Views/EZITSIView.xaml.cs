@@ -99,6 +99,9 @@ namespace RtmsApp.ALLERIA.Views
             else
             {
                 EnabledRows = null;
+                OnPropertyChanged("EnabledRows");
+                OnPropertyChanged("TSIPickupACOutputHeader");
+                OnPropertyChanged("TSIDropoutACOutputHeader");
             }
         }
 
