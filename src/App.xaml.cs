@@ -164,8 +164,9 @@ namespace RtmsApp
         }
 
         /// <summary>
-        /// Close fails with CommunicationException when the host is faulted. Abort then tears it
-        /// down without the graceful handshake.
+        /// Close fails with CommunicationException when the host is faulted, and with
+        /// TimeoutException when a driver call is still running. Abort then tears it down without
+        /// the graceful handshake.
         /// </summary>
         private void CloseServiceHost()
         {
@@ -173,7 +174,7 @@ namespace RtmsApp
             {
                 _serviceHost?.Close();
             }
-            catch (CommunicationException)
+            catch (Exception ex) when (ex is CommunicationException || ex is TimeoutException)
             {
                 try
                 {
@@ -311,8 +312,9 @@ namespace RtmsApp
             try
             {
                 // OverrideMetadata for a type can be applied only once per process. The empty
-                // catch absorbs the exception from any later call.
-                FrameworkElement.LanguageProperty.OverrideMetadata(typeof(FrameworkElement), new FrameworkPropertyMetadata(xmlLang));
+                // catch absorbs the exception from any later call; later cultures are then given
+                // by _CoerceCurrentXmlLang, which follows the current UI culture.
+                FrameworkElement.LanguageProperty.OverrideMetadata(typeof(FrameworkElement), new FrameworkPropertyMetadata(xmlLang, null, _CoerceCurrentXmlLang));
             }
             catch { }
         }

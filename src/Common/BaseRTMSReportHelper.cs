@@ -26,9 +26,8 @@ namespace RtmsApp.Common
       {
          StringBuilder sb = new StringBuilder();
 
-         // String is not primitive, so a string passed directly falls to the property loop below
-         // and never reaches the string case inside this block.
-         if (typeof(T).IsPrimitive)
+         // String is not primitive, so it is let in by name to reach the string case below.
+         if (typeof(T).IsPrimitive || typeof(T) == typeof(string))
          {
             //Primitive doesn't get full treatment
             Type t = typeof(T);
@@ -47,9 +46,7 @@ namespace RtmsApp.Common
             }
             else if (t == typeof(bool))
             {
-               // The inner Format already puts 0 in the value slot, so the outer Format has no
-               // placeholder to fill. The line always writes 0, whatever the flag is.
-               sb.AppendLine(String.Format(String.Format(".{0}{1} = {2}", Prefix, Suffix, 0), Convert.ToBoolean(Data) ? "1" : "0"));
+               sb.AppendLine(String.Format(".{0}{1} = {2}", Prefix, Suffix, Convert.ToBoolean(Data) ? "1" : "0"));
             }
             else if (t == typeof(string))
             {
@@ -87,13 +84,14 @@ namespace RtmsApp.Common
                {
                   //Skip guid properties
                }
-               else if (x.PropertyType.IsGenericType) //This has to come before IsClass
+               else if (x.PropertyType.IsGenericType && typeof(IEnumerable).IsAssignableFrom(x.PropertyType)) //This has to come before IsClass
                {
-                  IEnumerable list = x.GetValue(Data) as IEnumerable;
+                  // A null list is written as an empty one.
+                  IEnumerable list = x.GetValue(Data) as IEnumerable ?? new object[0];
                   int iRow = 0;
                   // Each element is passed as dynamic, so the recursive call binds T to its
                   // runtime type instead of object. This lets a list of ints or strings take the
-                  // primitive branch. A null list property throws here.
+                  // primitive branch.
                   foreach (dynamic item in list)
                   {
                      iRow = iRow + 1;

@@ -148,9 +148,9 @@ namespace RtmsApp.Settings
             }
             if (ShowPrimary)
             {
-                // Inverse ratio Nominal/Primary, guarded on a zero primary instead of a zero
-                // nominal.
-                float ratio = PrimaryValue != 0 ? NominalValue / PrimaryValue : 1f;
+                // Inverse ratio Nominal/Primary. A zero nominal leaves it at 1 as in
+                // ConvertFromBase, and so does a zero primary.
+                float ratio = (NominalValue != 0 && PrimaryValue != 0) ? NominalValue / PrimaryValue : 1f;
                 baseValue *= ratio;
             }
             return baseValue;

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Data;
 using System.Windows.Media;
@@ -60,9 +61,8 @@ namespace RtmsApp.Settings
             bool bEmpty = false;
             bool bIncomplete = false;
 
-            // Each value is cast with no check; a non-PassFailTypes item, such as an unset binding
-            // value, throws.
-            foreach (PassFailTypes value in values)
+            // Items that are no PassFailTypes, such as an unset binding value, are skipped.
+            foreach (PassFailTypes value in values.OfType<PassFailTypes>())
             {
                 switch (value)
                 {

@@ -38,6 +38,8 @@ namespace RtmsApp.Tests.Core
             Assert.Equal(0.4f, ElectricalConverterCalcs.ConvertFromBase(2f, ElectricalUnits.xNom, false, false, 5f, 1000f, 1f), 4);
             Assert.Equal(17.32f, ElectricalConverterCalcs.ConvertFromBase(10f, ElectricalUnits.VA, true, false, 5f, 1000f, 1f), 2);
             Assert.Equal(6f, ElectricalConverterCalcs.ConvertFromBase(10f, ElectricalUnits.VAR, false, false, 5f, 1000f, 0.8f), 3);
+            // A zero nominal leaves the primary ratio at 1 both ways.
+            Assert.Equal(2f, ElectricalConverterCalcs.ConvertToBase(2f, ElectricalUnits.Base, false, true, 0f, 1000f, 1f), 3);
 
             foreach (ElectricalUnits unit in Enum.GetValues(typeof(ElectricalUnits)))
             {
