@@ -36,7 +36,7 @@ namespace RtmsApp.RelaySettings
                 if (onChanged != null) onChanged();
             }
         }
-        protected void SetRefField<T>(T field, T value, [CallerMemberName] string propertyName = null)
+        protected void SetRefField<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
         {
             if (!EqualityComparer<T>.Default.Equals(field, value))
             {

@@ -57,7 +57,7 @@ namespace RtmsApp.RelaySettings
         public void OnTreeDelete(object sender, RoutedEventArgs e)
         {
             SettingTreeItem sti = AtTree();
-            if (!EditCheck())
+            if (sti == null || !EditCheck())
             {
                 return;
             }
@@ -150,6 +150,12 @@ namespace RtmsApp.RelaySettings
 
             SettingTreeItem AtItem = AtTree();
             SettingTreeItem newItem = null;
+            // Nothing is pasted without a target, or onto the cut item itself; the cut item then
+            // stays where it is.
+            if (AtItem == null || AtItem == m_CutTreeItem)
+            {
+                return;
+            }
 
             // m_CutTreeItem is not cleared, so the same item can be pasted again and moves each
             // time. A copied item pastes once, because m_CopyTreeItem is cleared below.
