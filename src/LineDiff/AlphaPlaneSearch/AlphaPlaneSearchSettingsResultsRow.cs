@@ -43,8 +43,9 @@ namespace RtmsApp.LineDiff.AlphaPlaneSearch
 			_result = Result;
 
 			// The handlers below pass each model change on as a change of the same-named row
-			// property, so bindings on the row refresh.
-			_testSettings.PropertyChanged += _testSettings_PropertyChanged;
+			// property, so bindings on the row refresh. The shared test settings hold the row
+			// weakly, so a discarded row is not kept alive by them.
+			PropertyChangedEventManager.AddHandler(_testSettings, _testSettings_PropertyChanged, string.Empty);
 			_setting.PropertyChanged += _setting_PropertyChanged;
 			_result.PropertyChanged += _result_PropertyChanged;
 

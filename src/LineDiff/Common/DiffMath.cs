@@ -139,8 +139,9 @@ namespace RtmsApp.LineDiff.Common
         {
             CalcStabCurrents(FaultType, fIPct, TestSetAVectors, TestSetBVectors);
 
-            var LocalVecs = IsFaultLocal & m_Settings.LocalIsARemoteIsB ? TestSetAVectors : TestSetBVectors;
-            var RemoteVecs = IsFaultLocal & m_Settings.LocalIsARemoteIsB ? TestSetBVectors : TestSetAVectors;
+            // LocalVecs is the faulted end's set and RemoteVecs the other end's.
+            var LocalVecs = IsFaultLocal == m_Settings.LocalIsARemoteIsB ? TestSetAVectors : TestSetBVectors;
+            var RemoteVecs = IsFaultLocal == m_Settings.LocalIsARemoteIsB ? TestSetBVectors : TestSetAVectors;
 
             // Doubles the faulted phases on the chosen side. For single-phase faults the extra
             // pickup factor below is multiplied on top of this doubling.
@@ -181,9 +182,12 @@ namespace RtmsApp.LineDiff.Common
                     ? m_Settings.SinglePhasePickupFactorLocal
                     : m_Settings.SinglePhasePickupFactorRemote;
             }
-            fOperate *= IsFaultLocal ? CtMultLocal : CtMultRemote;
+            // A per-unit pickup was turned into amps on W1/W2, which already hold the multiplier.
+            if (m_Settings.PickupUnit == PickupUnitTypes.Amps)
+                fOperate *= IsFaultLocal ? CtMultLocal : CtMultRemote;
 
-            var LocalVecs = IsFaultLocal & m_Settings.LocalIsARemoteIsB ? TestSetAVectors : TestSetBVectors;
+            // LocalVecs is the faulted end's set.
+            var LocalVecs = IsFaultLocal == m_Settings.LocalIsARemoteIsB ? TestSetAVectors : TestSetBVectors;
             SetVectors(FaultType, true, LocalVecs, fOperate);
 
             if (FaultType == FaultTypes.FT_ABC)
@@ -193,8 +197,8 @@ namespace RtmsApp.LineDiff.Common
         }
 
         /// <summary>
-        /// Operate and restraint are in per unit. They are converted with the local base, then
-        /// split into the two end currents by the bias equation. The returned pair is (local amps,
+        /// Operate and restraint are in per unit. They are split into the two end currents by the
+        /// bias equation, each in amps on its own end base. The returned pair is (local amps,
         /// remote amps).
         /// </summary>
         public (float , float) CalcSlopeCurrents(FaultTypes FaultType, float Operate_IDiffPU, float Restraint_IBiasPU, 
@@ -203,10 +207,7 @@ namespace RtmsApp.LineDiff.Common
             SetVectors(FaultTypes.FT_ABC, false, TestSetAVectors, 0);
             SetVectors(FaultTypes.FT_ABC, false, TestSetBVectors, 0);
 
-            var OperateAmps = ToAmps(Operate_IDiffPU, m_Settings.LocalIsARemoteIsB);
-            var RestraintAmps = ToAmps(Restraint_IBiasPU, m_Settings.LocalIsARemoteIsB);
-
-            (var LocalAmps, var RemoteAmps) = GetW1W2Currents(OperateAmps, RestraintAmps);
+            (var LocalAmps, var RemoteAmps) = GetW1W2Currents(Operate_IDiffPU, Restraint_IBiasPU);
 
             // For three-phase faults the phases are set before the amplitudes. SetVectors with
             // FT_ABC then writes all three phases of each set.
@@ -258,7 +259,9 @@ namespace RtmsApp.LineDiff.Common
             // example, a pickup of 0.2 pu with W2 = 1 A gives Mag 0.2 A, and Ratio 2 then gives
             // Lead 0.4 A.
             var Mag = Convert.ToSingle(m_Settings.PickupUnit != PickupUnitTypes.Amps ? m_Settings.Pickup * m_Settings.W2Current : m_Settings.Pickup);
-            Mag *= CtMultRemote;
+            // W2 already holds the interposing CT multiplier, so only amps are scaled by it.
+            if (m_Settings.PickupUnit == PickupUnitTypes.Amps)
+                Mag *= CtMultRemote;
             var Lead = Ratio * Mag;
 
             SetPhases(TestSetAVectors, false, m_Settings.LocalIsARemoteIsB ? - Angle : 0);
@@ -603,7 +606,7 @@ namespace RtmsApp.LineDiff.Common
             if (m_Settings.SlopeType == SlopeTypes.ThroughOrigin)
             {
                 MathExtensions.CreateWithSlope(InitPkpGeom, new Point(0, d), 0);
-                MathExtensions.CreateWithSlope(InstGeom, new Point(0, 8), 0);
+                MathExtensions.CreateWithSlope(InstGeom, new Point(0, d2), 0);
             }
             else
             {

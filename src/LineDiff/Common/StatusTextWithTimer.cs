@@ -82,6 +82,9 @@ namespace RtmsApp.LineDiff.Common
                 }
                 if (_statusText != "")
                 {
+                    // Stopped first, since Start does not restart a running timer: each message
+                    // gets its full display time.
+                    _dispatchTimer.Stop();
                     _dispatchTimer.Start();
                 }
             }

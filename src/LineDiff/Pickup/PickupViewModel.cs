@@ -421,6 +421,9 @@ namespace RtmsApp.LineDiff.Pickup
                         else if (Math.Abs(cb.BSP1 - cb.BSP2) < cb.RampIncrement)
                         {
                             e.Continue = false;
+                            // The last midpoint shot counts too: a trip there is the lowest trip.
+                            if (e.IsContactClosed == true)
+                                cb.LastTrip = cb.Operate;
                             cb.Row.PickupA = cb.LastTrip;
                             cb.Row.TripStatus = TripStatusTypes.Trip;
                             Driver.LogMsg(string.Format("PickupBinarySearch - Finished - Difference between "

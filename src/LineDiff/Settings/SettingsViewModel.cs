@@ -321,7 +321,7 @@ namespace RtmsApp.LineDiff.Settings
 			set
 			{
 				if (float.TryParse(value, out var retVal))
-					SetProperty(ref m_IBiasPu, retVal);
+					SetProperty(ref m_IBiasPu, retVal, nameof(IBiasPu));
 			}
 		}
 		#endregion
@@ -339,7 +339,7 @@ namespace RtmsApp.LineDiff.Settings
 			set
 			{
 				if (float.TryParse(value, out var retVal))
-					SetProperty(ref m_GradientPct, retVal);
+					SetProperty(ref m_GradientPct, retVal, nameof(GradientPct));
 			}
 		}
 		#endregion

@@ -52,19 +52,21 @@ namespace RtmsApp.Tests.LineDiff
         }
 
         [Theory]
-        [InlineData(IBiasEquationTypes.Abs, 0.7f, 0.3f)]
-        [InlineData(IBiasEquationTypes.AbsDiv2, 1.2f, 0.8f)]
-        [InlineData(IBiasEquationTypes.AbsDiv3, 1.7f, 1.3f)]
-        [InlineData(IBiasEquationTypes.MaxIpIs, 0.6f, 1.0f)]
-        [InlineData(IBiasEquationTypes.MinIpIs, 0.6f, 1.0f)]
-        [InlineData(IBiasEquationTypes.IpMinusIsDiv2, 1.2f, 0.8f)]
-        [InlineData(IBiasEquationTypes.IpIsIdDiv2, 1.4f, 1.0f)]
-        public void CalcSlopeCurrents_SplitsDiffAndBiasByTheBiasEquation(IBiasEquationTypes equation, float expectedLocal, float expectedRemote)
+        [InlineData(IBiasEquationTypes.Abs, 1600f, 0.7f, 0.3f)]
+        [InlineData(IBiasEquationTypes.AbsDiv2, 1600f, 1.2f, 0.8f)]
+        [InlineData(IBiasEquationTypes.AbsDiv3, 1600f, 1.7f, 1.3f)]
+        [InlineData(IBiasEquationTypes.MaxIpIs, 1600f, 0.6f, 1.0f)]
+        [InlineData(IBiasEquationTypes.MinIpIs, 1600f, 0.6f, 1.0f)]
+        [InlineData(IBiasEquationTypes.IpMinusIsDiv2, 1600f, 1.2f, 0.8f)]
+        [InlineData(IBiasEquationTypes.IpIsIdDiv2, 1600f, 1.4f, 1.0f)]
+        [InlineData(IBiasEquationTypes.Abs, 800f, 0.35f, 0.15f)]
+        public void CalcSlopeCurrents_SplitsDiffAndBiasByTheBiasEquation(IBiasEquationTypes equation, float fullLoadA, float expectedLocal, float expectedRemote)
         {
-            // Unit bases (1600 A full load on 1600/1 CTs); operate 0.4 pu at a bias of 1 pu.
+            // 1600/1 CTs, so 1600 A full load gives unit bases and 800 A gives 0.5 A bases;
+            // operate 0.4 pu at a bias of 1 pu.
             var sm = new SettingsModel { IBiasEquationType = equation };
             var math = new DiffMath(sm);
-            sm.FullLoadCurrentA = 1600;
+            sm.FullLoadCurrentA = fullLoadA;
 
             (float local, float remote) = math.CalcSlopeCurrents(RtmsApp.Settings.FaultTypes.FT_ABC, 0.4f, 1.0f, new VectorArray(0), new VectorArray(0));
 
