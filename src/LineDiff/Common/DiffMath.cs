@@ -603,16 +603,8 @@ namespace RtmsApp.LineDiff.Common
             var InitPkpGeom = new LineGeometry();
             var InstGeom = new LineGeometry();
 
-            if (m_Settings.SlopeType == SlopeTypes.ThroughOrigin)
-            {
-                MathExtensions.CreateWithSlope(InitPkpGeom, new Point(0, d), 0);
-                MathExtensions.CreateWithSlope(InstGeom, new Point(0, d2), 0);
-            }
-            else
-            {
-                MathExtensions.CreateWithSlope(InitPkpGeom, new Point(0, d), 0);
-                MathExtensions.CreateWithSlope(InstGeom, new Point(0, d2), 0);
-            }
+            MathExtensions.CreateWithSlope(InitPkpGeom, new Point(0, d), 0);
+            MathExtensions.CreateWithSlope(InstGeom, new Point(0, d2), 0);
 
             Geometry geometry = null;
             switch (m_Settings.SlopeType)
