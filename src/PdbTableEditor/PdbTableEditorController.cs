@@ -116,8 +116,7 @@ namespace RtmsApp.PdbTableEditor
             rawData = rawData.Replace("\r\n", "\n").Replace('\r', '\n')
                          .Replace("\n", "\"" + _ScriptLineSuffix + "\r\n    \"");
             // Final: CRLF everywhere
-            string rVal = $"{_ScriptPreLayout}layout = _\r\n    \"{rawData}\"\r\n{_ScriptPostLayout}";
-            return rVal;
+            return $"{_ScriptPreLayout}layout = _\r\n    \"{rawData}\"\r\n{_ScriptPostLayout}";
         }
 
 

@@ -46,17 +46,17 @@ namespace RtmsApp.RelaySettings
         }
 
         /// <summary>
-        /// outExpr must be a property access such as x =&gt; x.Name, or the cast throws. T is both
+        /// propertyExpr must be a property access such as x =&gt; x.Name, or the cast throws. T is both
         /// the owner type and the property type, so only a property whose type equals its owner's
         /// fits.
         /// </summary>
-        protected void SetField<T>(Expression<Func<T, T>> outExpr, T field, T value, [CallerMemberName] string propertyName = null)
+        protected void SetField<T>(Expression<Func<T, T>> propertyExpr, T owner, T value, [CallerMemberName] string propertyName = null)
         {
-            PropertyInfo pInfo = (PropertyInfo)((MemberExpression)outExpr.Body).Member;
-            T parent_field = (T)pInfo.GetValue(field);
-            if (!EqualityComparer<T>.Default.Equals(parent_field, value))
+            PropertyInfo pInfo = (PropertyInfo)((MemberExpression)propertyExpr.Body).Member;
+            T currentValue = (T)pInfo.GetValue(owner);
+            if (!EqualityComparer<T>.Default.Equals(currentValue, value))
             {
-                pInfo.SetValue(field, value, null);
+                pInfo.SetValue(owner, value, null);
                 OnPropertyChanged(propertyName);
             }
         }

@@ -21,11 +21,9 @@ namespace RtmsApp.RelaySettings
 
 			RelaySetting Setting = (RelaySetting)item;
 
-			DataTemplate Tmp;
 			// The template never depends on the item or on edit mode, and it is looked up from the
 			// main window's resources, so the key must exist there.
-			Tmp = (DataTemplate)System.Windows.Application.Current.MainWindow.FindResource("ButtonUniqueScript");
-			return Tmp;
+			return (DataTemplate)System.Windows.Application.Current.MainWindow.FindResource("ButtonUniqueScript");
 		}
 
 	}
@@ -178,11 +176,11 @@ namespace RtmsApp.RelaySettings
 	/// </summary>
 	public class TreeItems : ObservableCollection<SettingTreeItem>
 	{
-		public void Add(SettingTreeItem T)
+		public void Add(SettingTreeItem Item)
 		{
 			throw new NotSupportedException();
 		}
-		public void Insert(int Ndx, SettingTreeItem T)
+		public void Insert(int Ndx, SettingTreeItem Item)
 		{
 			throw new NotSupportedException();
 		}
@@ -251,7 +249,7 @@ namespace RtmsApp.RelaySettings
 		}
 	}
 
-	public class TreeItemStyleSelector : DataTemplateSelector
+	public class TreeItemTemplateSelector : DataTemplateSelector
 	{
 		public override DataTemplate SelectTemplate(object item, DependencyObject container)
 		{

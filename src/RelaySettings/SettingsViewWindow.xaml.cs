@@ -94,7 +94,7 @@ namespace RtmsApp.RelaySettings
         /// </summary>
         public void Refresh()
         {
-            SettingTreeItem Folder = SettingsTree.AtTree();
+            SettingTreeItem Folder = SettingsTree.GetSelectedItem();
             m_bGroupEditAllowed = Folder != null && Folder.IsEditable();
             SettingsGrid.ItemsSource = Folder?.m_Settings;
         }

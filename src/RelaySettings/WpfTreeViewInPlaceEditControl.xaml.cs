@@ -45,18 +45,18 @@ namespace RtmsApp.RelaySettings
                 return;
             }
             m_CopyTreeItem = null;
-            m_CutTreeItem = AtTree();
+            m_CutTreeItem = GetSelectedItem();
         }
         /// <summary>
         /// Returns null when nothing is selected.
         /// </summary>
-        public SettingTreeItem AtTree()
+        public SettingTreeItem GetSelectedItem()
         {
             return (SettingTreeItem)treeView.SelectedItem;
         }
         public void OnTreeDelete(object sender, RoutedEventArgs e)
         {
-            SettingTreeItem sti = AtTree();
+            SettingTreeItem sti = GetSelectedItem();
             if (sti == null || !EditCheck())
             {
                 return;
@@ -91,7 +91,7 @@ namespace RtmsApp.RelaySettings
                 return;
             }
             m_CutTreeItem = null;
-            m_CopyTreeItem = AtTree();
+            m_CopyTreeItem = GetSelectedItem();
         }
 
         /// <summary>
@@ -126,8 +126,7 @@ namespace RtmsApp.RelaySettings
         /// </summary>
         public TreeViewItem GetTreeViewItem(SettingTreeItem AtItem)
         {
-            ItemContainerGenerator icg = (ItemContainerGenerator)treeView.ItemContainerGenerator;
-            return icg.ContainerFromItem(AtItem) as TreeViewItem;
+            return treeView.ItemContainerGenerator.ContainerFromItem(AtItem) as TreeViewItem;
         }
         public void Select(SettingTreeItem AtItem)
         {
@@ -148,7 +147,7 @@ namespace RtmsApp.RelaySettings
             }
             SettingTreeItem sti = m_CopyTreeItem != null ? m_CopyTreeItem : m_CutTreeItem;
 
-            SettingTreeItem AtItem = AtTree();
+            SettingTreeItem AtItem = GetSelectedItem();
             SettingTreeItem newItem = null;
             // Nothing is pasted without a target, or onto the cut item itself; the cut item then
             // stays where it is.
@@ -232,7 +231,7 @@ namespace RtmsApp.RelaySettings
         {
             if (MessageBox.Show(Properties.Resources.DeleteAllPrompt, "", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
             {
-                SettingTreeItem AtItem = AtTree();
+                SettingTreeItem AtItem = GetSelectedItem();
                 // Clears the whole list holding the selected item: itself, its siblings and all
                 // descendants.
                 TreeItems items = GetParentItems(AtItem);
@@ -251,7 +250,7 @@ namespace RtmsApp.RelaySettings
         }
         public void OnTreeNewFolderBase(object sender, RoutedEventArgs e, bool bAsChild)
         {
-            SettingTreeItem AtItem = AtTree();
+            SettingTreeItem AtItem = GetSelectedItem();
             // Without bAsChild the folder goes before the selected item in the same list. With
             // bAsChild it is added to that item's children.
             SettingTreeItem newItem = new SettingTreeItem("New Folder");
@@ -293,14 +292,13 @@ namespace RtmsApp.RelaySettings
 
             TreeView tv = GetTreeView();
 
-            ContextMenu cm = (ContextMenu)g.ContextMenu;
+            ContextMenu cm = g.ContextMenu;
             if (cm == null)
             {
                 return;
             }
-            object mi;
-            mi = treeView.SelectedItem;
-            SettingTreeItem AtItem = (SettingTreeItem)AtTree();
+            object selectedItem = treeView.SelectedItem;
+            SettingTreeItem AtItem = GetSelectedItem();
 
             bool bNone = false;
             int idx = -1;
@@ -319,7 +317,7 @@ namespace RtmsApp.RelaySettings
             }
             SettingTreeItem firstItem = m_ParentWindow.GetFirstItem();
             // Matched by reference against the window's first item. Delete All appears only there.
-            if ((mi == firstItem))
+            if ((selectedItem == firstItem))
             {
                 bIsRoot = true;
             }
