@@ -317,7 +317,7 @@ namespace RtmsApp.ALLERIA.ViewModels
 
         private void EnabledFaultTypes_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            UpdateAllTimOverPassFail();
+            UpdateAllTimOverallPassFail();
         }
 
         private void TimSettings_PropertyChanged (object sender, System.ComponentModel.PropertyChangedEventArgs e)
@@ -575,10 +575,10 @@ namespace RtmsApp.ALLERIA.ViewModels
                     await Pickup_RetestAllAsync();
                     break;
                 case ALLERIAViews.Timing:
-                    await Timing_RetestAllAwait();
+                    await Timing_RetestAllAsync();
                     break;
                 case ALLERIAViews.Inst:
-                    await Inst_RetestAllTask();
+                    await Inst_RetestAllAsync();
                     break;
                 case ALLERIAViews.TSI:
                     await TSI_RetestAllAsync();
@@ -598,7 +598,7 @@ namespace RtmsApp.ALLERIA.ViewModels
                     await Timing_RetestRemainingAsync();
                     break;
                 case ALLERIAViews.Inst:
-                    await Inst_RetestRemainingTask();
+                    await Inst_RetestRemainingAsync();
                     break;
                 case ALLERIAViews.TSI:
                     await TSI_RetestRemainingAsync();
@@ -652,7 +652,7 @@ namespace RtmsApp.ALLERIA.ViewModels
             public float RampIncrement;
             public float RampStop;
         }
-        private async Task Inst_RetestAllTask()
+        private async Task Inst_RetestAllAsync()
         {
             List<ALLERIAInstResultsPerFaultTypeModel> FTRowsToRun = new List<ALLERIAInstResultsPerFaultTypeModel>();
             foreach (var ftRow in InstResults.FaultTypeResults)
@@ -664,7 +664,7 @@ namespace RtmsApp.ALLERIA.ViewModels
             }
             await Inst_PlayRowsAsync(FTRowsToRun);
         }
-        private async Task Inst_RetestRemainingTask()
+        private async Task Inst_RetestRemainingAsync()
         {
             List<ALLERIAInstResultsPerFaultTypeModel> FTRowsToRun = new List<ALLERIAInstResultsPerFaultTypeModel>();
             foreach (var ftRow in InstResults.FaultTypeResults)
@@ -715,7 +715,7 @@ namespace RtmsApp.ALLERIA.ViewModels
                             if( resetDtSeconds <= 0) { break; }
 
                             String timeRemainingStr
-                                = String.Format($"{ resetDtSeconds:F0}",Array.Empty<object>());
+                                = $"{ resetDtSeconds:F0}";
                             App.DispatchInvoke(() => { 
                                 return AbortButtonText = string.Format(Properties.Resources.Abort_ResetCountdown_SecondsRemaining, timeRemainingStr); 
                             });
@@ -760,17 +760,16 @@ namespace RtmsApp.ALLERIA.ViewModels
                             seconds = ALLERIASettings.InstDelaySeconds;
                         }
                     }
-                    // Despite the name, this holds milliseconds: the curve time just below the
-                    // instantaneous setting, times 1000.
-                    float prefaultSeconds = seconds * 1000;
-                    float faultSeconds = ALLERIASettings.InstDelaySeconds * 1000;
+                    // The curve time just below the instantaneous setting.
+                    float curveTimeMs = seconds * 1000;
+                    float instDelayMs = ALLERIASettings.InstDelaySeconds * 1000;
 
-                    float postfaultSeconds = 000;
-                    float faultMs_Inst = faultSeconds + Math.Max(100F, postfaultSeconds);
+                    float postfaultMs = 000;
+                    float maxFaultMs = instDelayMs + Math.Max(100F, postfaultMs);
                     // Fault duration in ms: the instantaneous delay plus 70% of the gap to the
                     // curve time, capped at the delay plus 100 ms. Example: delay 0.05 s and curve
                     // 1.0 s give min(50 + 0.7*950, 150), which is 150 ms.
-                    int faultMs = (int)Math.Min(faultSeconds + 0.70F * (prefaultSeconds - faultSeconds) + postfaultSeconds, faultMs_Inst);
+                    int faultMs = (int)Math.Min(instDelayMs + 0.70F * (curveTimeMs - instDelayMs) + postfaultMs, maxFaultMs);
 
                     var op = testPt.InstExpectedA;
                     // The tolerance is passed in plus one, so the ramp runs a little past the pass
@@ -788,7 +787,7 @@ namespace RtmsApp.ALLERIA.ViewModels
                     };
 
                     VectorArray faultCurrents;
-                    if (!Timing_CalcFaultVectors(ftRow.FaultType, op, out faultCurrents))
+                    if (!CalcFaultVectors(ftRow.FaultType, op, out faultCurrents))
                     {
                         App.DispatchInvoke(() =>
                         {
@@ -895,26 +894,26 @@ namespace RtmsApp.ALLERIA.ViewModels
         }
         private void Inst_RampCalcCallback(DriverRampTestIncrementCallbackInfo e)
         {
-            var TXA = e.CallbackData as EZIVM.ALLERIAInstCallbackInfo;
-            if (TXA != null)
+            var rampInfo = e.CallbackData as EZIVM.ALLERIAInstCallbackInfo;
+            if (rampInfo != null)
             {
                 switch (e.State)
                 {
                     case DriverRampTestExecutionState.Start:
-                        TXA.Operate = TXA.RampStart;
+                        rampInfo.Operate = rampInfo.RampStart;
                         App.DispatchInvoke(() =>
                         {
-                            TXA.Res.InstResultA = TXA.Operate;
-                            TXA.Res.UpdatePassFail();
+                            rampInfo.Res.InstResultA = rampInfo.Operate;
+                            rampInfo.Res.UpdatePassFail();
                         });
                         VectorArray newFaultVectors1;
-                        Timing_CalcFaultVectors(TXA.Res.FaultType, TXA.Operate, out newFaultVectors1);
+                        CalcFaultVectors(rampInfo.Res.FaultType, rampInfo.Operate, out newFaultVectors1);
                         e.FaultCurrents = newFaultVectors1;
                         break;
                     case DriverRampTestExecutionState.Increment:
                         // The ramp ends on the step after Operate reaches RampStop, or as soon as
                         // the contact closes. The result stays at the last applied value.
-                        if (TXA.Operate == TXA.RampStop)
+                        if (rampInfo.Operate == rampInfo.RampStop)
                         {
                             e.Continue = false;
                             return;
@@ -927,22 +926,22 @@ namespace RtmsApp.ALLERIA.ViewModels
                         // The direction comes from the sign of Stop minus Start, not from the sign
                         // of RampIncrement. Each step is clamped so Operate lands exactly on
                         // RampStop.
-                        if (TXA.RampStop > TXA.RampStart)
+                        if (rampInfo.RampStop > rampInfo.RampStart)
                         {
-                            TXA.Operate = Math.Min(TXA.Operate + Math.Abs(TXA.RampIncrement), TXA.RampStop);
+                            rampInfo.Operate = Math.Min(rampInfo.Operate + Math.Abs(rampInfo.RampIncrement), rampInfo.RampStop);
                         }
                         else
                         {
-                            TXA.Operate = Math.Max(TXA.Operate - Math.Abs(TXA.RampIncrement), TXA.RampStop);
+                            rampInfo.Operate = Math.Max(rampInfo.Operate - Math.Abs(rampInfo.RampIncrement), rampInfo.RampStop);
                         }
 
                         App.DispatchInvoke(() =>
                         {
-                            TXA.Res.InstResultA = TXA.Operate;
-                            TXA.Res.UpdatePassFail();
+                            rampInfo.Res.InstResultA = rampInfo.Operate;
+                            rampInfo.Res.UpdatePassFail();
                         });
                         VectorArray newFaultVectors2;
-                        Timing_CalcFaultVectors(TXA.Res.FaultType, TXA.Operate, out newFaultVectors2);
+                        CalcFaultVectors(rampInfo.Res.FaultType, rampInfo.Operate, out newFaultVectors2);
                         e.FaultCurrents = newFaultVectors2;
                         break;
                 }
@@ -1086,7 +1085,7 @@ namespace RtmsApp.ALLERIA.ViewModels
                             if( resetDtSeconds <= 0) { break; }
 
                             String timeRemainingStr
-                                = String.Format($"{ resetDtSeconds:F0}",Array.Empty<object>());
+                                = $"{ resetDtSeconds:F0}";
                             App.DispatchInvoke(() => 
                             { 
                                 return AbortButtonText = string.Format(Properties.Resources.Abort_ResetCountdown_SecondsRemaining, timeRemainingStr); 
@@ -1124,7 +1123,7 @@ namespace RtmsApp.ALLERIA.ViewModels
                     VectorArray faultCurrents;
                     // Each ramp step is held for 250 ms.
                     int faultMs = 250;
-                    if (Timing_CalcAndValidateFaultVectors(ftRow.FaultType, testPt.PickupExpectedA, faultMs, ftStr, out faultCurrents) != true)
+                    if (CalcAndValidateFaultVectors(ftRow.FaultType, testPt.PickupExpectedA, faultMs, ftStr, out faultCurrents) != true)
                     {
                         App.DispatchInvoke(() =>
                         {
@@ -1232,7 +1231,7 @@ namespace RtmsApp.ALLERIA.ViewModels
                             if (resetDtSeconds <= 0) { break; }
 
                             String timeRemainingStr
-                                = String.Format($"{ resetDtSeconds:F0}",Array.Empty<object>());
+                                = $"{ resetDtSeconds:F0}";
                             App.DispatchInvoke(() =>
                             {
                                 return AbortButtonText = string.Format(Properties.Resources.Abort_ResetCountdown_SecondsRemaining, timeRemainingStr);
@@ -1258,14 +1257,13 @@ namespace RtmsApp.ALLERIA.ViewModels
                     // 120% of the curve time at a multiple of 2. Example: 12 s on the curve gives
                     // 14 400 ms.
                     int faultMs = 10000;
-                    var fMsForX2 = MathExtensions.InterpolateYFromCurve(2.0D, CurvePoints, MathExtensions.InterpolateKnownEqualMode.ReturnMin);
-                    if(!Double.IsNaN(fMsForX2))
+                    var curveSecondsAtX2 = MathExtensions.InterpolateYFromCurve(2.0D, CurvePoints, MathExtensions.InterpolateKnownEqualMode.ReturnMin);
+                    if(!Double.IsNaN(curveSecondsAtX2))
                     {
-                        faultMs = Math.Max(faultMs, (int)(fMsForX2 * 1000.0 * 1.2));
+                        faultMs = Math.Max(faultMs, (int)(curveSecondsAtX2 * 1000.0 * 1.2));
                     }
                     VectorArray faultCurrents;
-                    int faultMs_ProvideA        = faultMs;
-                    if (Timing_CalcAndValidateFaultVectors(ftRow.FaultType, testPt.PickupExpectedA * 2.0F, faultMs_ProvideA, ftStr, out faultCurrents) != true)
+                    if (CalcAndValidateFaultVectors(ftRow.FaultType, testPt.PickupExpectedA * 2.0F, faultMs, ftStr, out faultCurrents) != true)
                     {
                         App.DispatchInvoke(() =>
                         {
@@ -1297,12 +1295,12 @@ namespace RtmsApp.ALLERIA.ViewModels
                         });
                        
 
-                        var doShort = new DriverTestExecution(Driver);
+                        var doShot = new DriverTestExecution(Driver);
 
-                        var provideRes
-                            = doShort.DoShot(new DriverShotTestExecutionParams()
+                        var discCloseRes
+                            = doShot.DoShot(new DriverShotTestExecutionParams()
                             {
-                                FaultMs = faultMs_ProvideA,
+                                FaultMs = faultMs,
                                 FaultCurrents = faultCurrents,
                                 OnUIUpdateCallback = Pickup_EMDiscCloseTestExecUIUpdateCallback,
                                 CallbackData = ftRow
@@ -1319,7 +1317,7 @@ namespace RtmsApp.ALLERIA.ViewModels
 
                         // If the disc never closes, the row is cleared and the next fault type
                         // runs.
-                        if(!provideRes.IsContactClosed && !Driver.IsSimulateContact)
+                        if(!discCloseRes.IsContactClosed && !Driver.IsSimulateContact)
                         {
                             App.DispatchInvoke(() =>
                             {
@@ -1347,9 +1345,9 @@ namespace RtmsApp.ALLERIA.ViewModels
                             // tolerance limit from the converter if that is higher. It runs down
                             // to half the start value.
                             var rampStart = pickupExpectedA * 1.1F;
-                            var provideS = expectedMin * 1.03F;
+                            var minRampStartA = expectedMin * 1.03F;
 
-                            rampStart = Math.Max(rampStart, provideS);
+                            rampStart = Math.Max(rampStart, minRampStartA);
 
                             var cbInfo = new ALLERIAPickupCallbackInfo()
                             {
@@ -1394,7 +1392,7 @@ namespace RtmsApp.ALLERIA.ViewModels
                                 // the pickup.
                                 Driver.ConfigureMonitor(PkpSettings.BinaryInput);
                                 var PickupExp = testPt.PickupExpectedA;
-                                var maxOpv2 = (float)PickupExp * 2.0F;
+                                var maxOpv2 = PickupExp * 2.0F;
 
                                 var cbInfo2 = new ALLERIAPickupCallbackInfo()
                                 {
@@ -1478,24 +1476,24 @@ namespace RtmsApp.ALLERIA.ViewModels
         }
         private void Pickup_RampCalcCallback(DriverRampTestIncrementCallbackInfo e)
         {
-            var TXA = e.CallbackData as ALLERIAPickupCallbackInfo;
-            if (TXA != null)
+            var rampInfo = e.CallbackData as ALLERIAPickupCallbackInfo;
+            if (rampInfo != null)
             {
                 switch (e.State)
                 {
                     case DriverRampTestExecutionState.Start:
-                        TXA.Operate = TXA.RampStart;
+                        rampInfo.Operate = rampInfo.RampStart;
                         App.DispatchInvoke(() =>
                         {
-                            TXA.Res.PickupResultA = TXA.Operate;
-                            TXA.Res.UpdatePassFail();
+                            rampInfo.Res.PickupResultA = rampInfo.Operate;
+                            rampInfo.Res.UpdatePassFail();
                         });
                         VectorArray newFaultVectors1;
-                        Timing_CalcFaultVectors(TXA.Res.FaultType, TXA.Operate, out newFaultVectors1);
+                        CalcFaultVectors(rampInfo.Res.FaultType, rampInfo.Operate, out newFaultVectors1);
                         e.FaultCurrents = newFaultVectors1;
                         break;
                     case DriverRampTestExecutionState.Increment:
-                        if (TXA.Operate == TXA.RampStop)
+                        if (rampInfo.Operate == rampInfo.RampStop)
                         {
                             e.Continue = false;
                             return;
@@ -1505,22 +1503,22 @@ namespace RtmsApp.ALLERIA.ViewModels
                             e.Continue = false;
                             return;
                         }
-                        if (TXA.RampStop > TXA.RampStart)
+                        if (rampInfo.RampStop > rampInfo.RampStart)
                         {
-                            TXA.Operate = Math.Min(TXA.Operate + Math.Abs(TXA.RampIncrement), TXA.RampStop);
+                            rampInfo.Operate = Math.Min(rampInfo.Operate + Math.Abs(rampInfo.RampIncrement), rampInfo.RampStop);
                         }
                         else
                         {
-                            TXA.Operate = Math.Max(TXA.Operate - Math.Abs(TXA.RampIncrement), TXA.RampStop);
+                            rampInfo.Operate = Math.Max(rampInfo.Operate - Math.Abs(rampInfo.RampIncrement), rampInfo.RampStop);
                         }
 
                         App.DispatchInvoke(() =>
                         {
-                            TXA.Res.PickupResultA = TXA.Operate;
-                            TXA.Res.UpdatePassFail();
+                            rampInfo.Res.PickupResultA = rampInfo.Operate;
+                            rampInfo.Res.UpdatePassFail();
                         });
                         VectorArray newFaultVectors2;
-                        Timing_CalcFaultVectors(TXA.Res.FaultType, TXA.Operate, out newFaultVectors2);
+                        CalcFaultVectors(rampInfo.Res.FaultType, rampInfo.Operate, out newFaultVectors2);
                         e.FaultCurrents = newFaultVectors2;
                         break;
                 }
@@ -1689,7 +1687,7 @@ namespace RtmsApp.ALLERIA.ViewModels
             }
         }
 
-        private async Task Timing_RetestAllAwait()
+        private async Task Timing_RetestAllAsync()
         {
             List<ALLERIATimingFTRowData> rowsToTest = new List<ALLERIATimingFTRowData>();
             ALLERIASettings.EnabledFaultTypes.ForeachEnabledFt((ft) =>
@@ -1757,7 +1755,7 @@ namespace RtmsApp.ALLERIA.ViewModels
                             if( resetDtSeconds <= 0) { break; }
 
                             String timeRemainingStr
-                                = String.Format($"{ resetDtSeconds:F0}",Array.Empty<object>());
+                                = $"{ resetDtSeconds:F0}";
                             App.DispatchInvoke(() =>
                             {
                                 return AbortButtonText = string.Format(Properties.Resources.Abort_ResetCountdown_SecondsRemaining, timeRemainingStr);
@@ -1784,7 +1782,7 @@ namespace RtmsApp.ALLERIA.ViewModels
                     });
 
                     VectorArray faultCurrents;
-                    if (Timing_CalcFaultVectors(ftRow.FaultType, ftRow.Setting.TestCurrentA, out faultCurrents) != true)
+                    if (CalcFaultVectors(ftRow.FaultType, ftRow.Setting.TestCurrentA, out faultCurrents) != true)
                     {
                         App.DispatchInvoke(() =>
                         {
@@ -1796,8 +1794,8 @@ namespace RtmsApp.ALLERIA.ViewModels
                     {
                         // The shot may last up to the row's maximum time plus 5 s. The driver can
                         // cut this short to stay within what the channels can deliver.
-                        var fMaxTimeFromCurveS = (int)((ftRow.Setting.MaxTimeS + 5) * 1000);
-                        int maxApplyMs = Driver.GetMaxApplyTimeForCurrents(faultCurrents, fMaxTimeFromCurveS);
+                        var requestedApplyMs = (int)((ftRow.Setting.MaxTimeS + 5) * 1000);
+                        int maxApplyMs = Driver.GetMaxApplyTimeForCurrents(faultCurrents, requestedApplyMs);
                         // The row is skipped if the driver cannot hold the current for the
                         // expected trip time.
                         if (maxApplyMs < (int)(ftRow.Setting.ExpectedTimeS * 1000))
@@ -1891,12 +1889,12 @@ namespace RtmsApp.ALLERIA.ViewModels
             });
         }
 
-        private bool Timing_CalcFaultVectors (FaultTypes Ft, float fAmp, out VectorArray faultCurrents)
+        private bool CalcFaultVectors (FaultTypes Ft, float fAmp, out VectorArray faultCurrents)
         {
-            bool bSucces = true;
+            bool bSuccess = true;
             // Electromechanical relays get a current only on the faulted phase. Numerical relays
             // get return currents on the other phases.
-            bool EM_Set2Secs = IsEMRelay;
+            bool isEMRelay = IsEMRelay;
             float[] alphas = new float[]
             {
                 0,0,0,0
@@ -1916,7 +1914,7 @@ namespace RtmsApp.ALLERIA.ViewModels
                 switch (Ft)
                 {
                     case FaultTypes.FT_A:
-                        if (EM_Set2Secs)
+                        if (isEMRelay)
                         {
                             faultedPhases[(int)FaultTypes.FT_A] = true;
                         }
@@ -1933,7 +1931,7 @@ namespace RtmsApp.ALLERIA.ViewModels
                         }
                         break;
                     case FaultTypes.FT_B:
-                        if (EM_Set2Secs)
+                        if (isEMRelay)
                         {
                             faultedPhases[(int)FaultTypes.FT_B] = true;
                         }
@@ -1947,7 +1945,7 @@ namespace RtmsApp.ALLERIA.ViewModels
                         }
                         break;
                     case FaultTypes.FT_C:
-                        if (EM_Set2Secs)
+                        if (isEMRelay)
                         {
                             faultedPhases[(int)FaultTypes.FT_C] = true;
                         }
@@ -2003,13 +2001,12 @@ namespace RtmsApp.ALLERIA.ViewModels
                     fc.IsOn = true;
                     fc.Phase = fcPhase;
 
-                    var isPhaseAngleCompChecked = UsePhaseComp;
                     var BothAorCNull = false;
 
                     // With phase compensation on a numerical relay, each return phase of a
                     // single-phase fault carries half the current. Example: 4 A on A gives 2 A on
                     // B and 2 A on C.
-                    if (!EM_Set2Secs && isPhaseAngleCompChecked && NumRelayCurrents >= 3 && !BothAorCNull &&
+                    if (!isEMRelay && UsePhaseComp && NumRelayCurrents >= 3 && !BothAorCNull &&
                         ( 
                           (Ft == FaultTypes.FT_A && i != (int)FaultTypes.FT_A) 
                          || (Ft == FaultTypes.FT_B && i != (int)FaultTypes.FT_B) 
@@ -2032,13 +2029,13 @@ namespace RtmsApp.ALLERIA.ViewModels
             }
             // This always returns true, so the callers' "too few channels" branches are never
             // reached.
-            return bSucces;
+            return bSuccess;
         }
 
-        private bool Timing_CalcAndValidateFaultVectors(FaultTypes Ft, float fAmp,float faultMs,String ftStr, out VectorArray faultCurrents)
+        private bool CalcAndValidateFaultVectors(FaultTypes Ft, float fAmp,float faultMs,String ftStr, out VectorArray faultCurrents)
         {
             VectorArray newFaultVectors;
-            if (Timing_CalcFaultVectors(Ft, fAmp, out newFaultVectors) != true)
+            if (CalcFaultVectors(Ft, fAmp, out newFaultVectors) != true)
             {
                 App.DispatchInvoke(() =>
                 {
@@ -2253,9 +2250,9 @@ namespace RtmsApp.ALLERIA.ViewModels
 
             Driver.ALLERIA_StartTest(ALLERIAViews.TSI.ToString(),null,0 );
 
-            // Configures the driver with the tuple (2, 30); its meaning lies in the driver.
-            var ftValueTuples = new (int,float)[]{ (2, 30f) };
-            Driver.Configure(TSISettings.BinaryInput, 3, ftValueTuples);
+            // Sets the current range of channel 2 to 30 A.
+            var rangeCurrents = new (int,float)[]{ (2, 30f) };
+            Driver.Configure(TSISettings.BinaryInput, 3, rangeCurrents);
 
             await Task.Run(() =>
             {
@@ -2624,13 +2621,13 @@ namespace RtmsApp.ALLERIA.ViewModels
                 {
                     Owner = Application.Current.MainWindow
                 };
-                var eu2s = new TimeUnitsToStringConverter();
-                foreach (var eu in availUnits)
+                var tu2s = new TimeUnitsToStringConverter();
+                foreach (var tu in availUnits)
                 {
                     Picker.Items.Add(new PickerItem()
                     {
-                        Text = eu2s.Convert(eu, typeof(TimeUnits), null, System.Globalization.CultureInfo.CurrentCulture).ToString(),
-                        RetVal = eu
+                        Text = tu2s.Convert(tu, typeof(TimeUnits), null, System.Globalization.CultureInfo.CurrentCulture).ToString(),
+                        RetVal = tu
                     });
                 }
                 if (Picker.ShowDialog() == true)
@@ -2827,14 +2824,14 @@ namespace RtmsApp.ALLERIA.ViewModels
                 NPData.PickupSettings.PctTolerance = newPctTolerance;
 
                 // Stored results are rescaled to the new tolerance only if the technician agrees.
-                var testedCount = from resRow in PkpResults.FaultTypeResults
+                var testedRows = from resRow in PkpResults.FaultTypeResults
                                   where resRow.PassFail != PassFailTypes.Empty
                                   select resRow;
-                if (testedCount != null && testedCount.Count() > 0)
+                if (testedRows != null && testedRows.Count() > 0)
                 {
                     if (new MessageWindow(Properties.Resources.UpdateResultsFromTolerancesPrompt, true, true).DialogResult == true)
                     {
-                        foreach (var res in testedCount)
+                        foreach (var res in testedRows)
                         {
                             res.UpdateMinMax(NPData.PickupSettings.PctTolerance);
                         }
@@ -2881,14 +2878,14 @@ namespace RtmsApp.ALLERIA.ViewModels
             {
                 NPData.InstSettings.PctTolerance = newPctTolerance;
 
-                var testedCount = from resRow in InstResults.FaultTypeResults
+                var testedRows = from resRow in InstResults.FaultTypeResults
                                   where resRow.PassFail != PassFailTypes.Empty
                                   select resRow;
-                if (testedCount != null && testedCount.Count() > 0)
+                if (testedRows != null && testedRows.Count() > 0)
                 {
                     if (new MessageWindow(Properties.Resources.UpdateResultsFromTolerancesPrompt, true, true).DialogResult == true)
                     {
-                        foreach (var res in testedCount)
+                        foreach (var res in testedRows)
                         {
                             res.UpdateMinMax(NPData.InstSettings.PctTolerance);
                         }
@@ -3070,13 +3067,13 @@ namespace RtmsApp.ALLERIA.ViewModels
                 {
                     // Both tolerances are applied. Example: 2 s at 5% and 20 ms gives 1.88 to 2.12
                     // s.
-                    set.MinTimeS = (float)(set.ExpectedTimeS * (1.0F - TimSettings.TolerancePct / 100.0F) - (TimSettings.ToleranceMs / 1000.0F));
-                    set.MaxTimeS = (float)(set.ExpectedTimeS * (1.0F + TimSettings.TolerancePct / 100.0F) + (TimSettings.ToleranceMs / 1000.0F));
+                    set.MinTimeS = set.ExpectedTimeS * (1.0F - TimSettings.TolerancePct / 100.0F) - (TimSettings.ToleranceMs / 1000.0F);
+                    set.MaxTimeS = set.ExpectedTimeS * (1.0F + TimSettings.TolerancePct / 100.0F) + (TimSettings.ToleranceMs / 1000.0F);
                 }
                 else
                 {
-                    set.MinTimeS = (float)(set.ExpectedTimeS);
-                    set.MaxTimeS = (float)(set.ExpectedTimeS);
+                    set.MinTimeS = set.ExpectedTimeS;
+                    set.MaxTimeS = set.ExpectedTimeS;
                 }
             }
         }
@@ -3171,7 +3168,7 @@ namespace RtmsApp.ALLERIA.ViewModels
             ftRes.ErrorPct = (float)ftResSpTemp.ErrorPct;
         }
 
-        private void UpdateAllTimOverPassFail()
+        private void UpdateAllTimOverallPassFail()
         {
             foreach (var res in TimResults.Rows)
             {
@@ -3238,8 +3235,8 @@ namespace RtmsApp.ALLERIA.ViewModels
             {
                 newTestPointSetRow.ExpectedTripStatus = TripStatusTypes.Trip;
                 newTestPointSetRow.ExpectedTimeS = (float)newPoint.Y;
-                newTestPointSetRow.MinTimeS = (float)(newTestPointSetRow.ExpectedTimeS * (1.0F - TimSettings.TolerancePct / 100.0F) - (TimSettings.ToleranceMs / 1000.0F));
-                newTestPointSetRow.MaxTimeS = (float)(newTestPointSetRow.ExpectedTimeS * (1.0F + TimSettings.TolerancePct / 100.0F) + (TimSettings.ToleranceMs / 1000.0F));
+                newTestPointSetRow.MinTimeS = newTestPointSetRow.ExpectedTimeS * (1.0F - TimSettings.TolerancePct / 100.0F) - (TimSettings.ToleranceMs / 1000.0F);
+                newTestPointSetRow.MaxTimeS = newTestPointSetRow.ExpectedTimeS * (1.0F + TimSettings.TolerancePct / 100.0F) + (TimSettings.ToleranceMs / 1000.0F);
             }
 
             // The setting row is added first so the result row's handler can find it by Guid.
