@@ -139,8 +139,7 @@ public partial class ALLERIAWindow : Window, INotifyPropertyChanged
 		if (double.IsNaN(value))
 			return (double)ScaleValueProperty.DefaultMetadata.DefaultValue;
 
-		value = Math.Max(0.1, value);
-		return value;
+		return Math.Max(0.1, value);
 	}
 	protected virtual void OnScaleValueChanged(double oldValue, double newValue)
 	{

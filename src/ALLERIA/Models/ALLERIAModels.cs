@@ -223,9 +223,9 @@ namespace RtmsApp.ALLERIA.Models
                 RawCurvePoints.Clear();
                 // Raw points are collected in the order the driver's callback returns them. The
                 // Inst logic treats the first and last points as the ends of the curve.
-                Driver.ALLERIA_LoadCurveData(names[0], names[1], names[2], names[3], (float)set.TimeDial, 1.0f, (double x, double y) =>
+                Driver.ALLERIA_LoadCurveData(names[0], names[1], names[2], names[3], set.TimeDial, 1.0f, (double x, double y) =>
                 {
-                    RawCurvePoints.Add(new System.Windows.Point() { X = (double)x, Y = (double)y });
+                    RawCurvePoints.Add(new System.Windows.Point() { X = x, Y = y });
                 });
                 UpdateCurvePointsWithInst(set, RawCurvePoints, CurvePoints);
             }
@@ -338,9 +338,9 @@ namespace RtmsApp.ALLERIA.Models
                                 // The time on the curve exactly at the Inst multiple gives the top
                                 // of the vertical drop. ReturnMin covers two neighbouring points
                                 // with equal X.
-                                double YAtIst_Mult = MathExtensions.InterpolateYFromLine(p_m1, p, instTime_Mult, MathExtensions.InterpolateKnownEqualMode.ReturnMin);
+                                double YAtInst_Mult = MathExtensions.InterpolateYFromLine(p_m1, p, instTime_Mult, MathExtensions.InterpolateKnownEqualMode.ReturnMin);
 
-                                CurvePoints.Add(new Point(instTime_Mult, YAtIst_Mult));
+                                CurvePoints.Add(new Point(instTime_Mult, YAtInst_Mult));
 
                                 // A zero or negative delay drops the plot straight to zero time at
                                 // the Inst multiple, and nothing after it is drawn.

@@ -950,10 +950,10 @@ namespace RtmsApp.ALLERIA.Views
         /// multiple of 2 with Pickup 5 gives 10, plotted at 1, and a time of 0.01 s shown in
         /// seconds is plotted at -2.
         /// </summary>
-        private Coordinate GetMappingLogXLogY(System.Windows.Point logPoint, int index)
+        private Coordinate GetMappingLogXLogY(System.Windows.Point point, int index)
         {
-            double x = logPoint.X;
-            double y = logPoint.Y;
+            double x = point.X;
+            double y = point.Y;
             if (!IsPlotVsMultiple)
             {
                 x = x * Pickup;

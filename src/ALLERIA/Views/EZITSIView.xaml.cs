@@ -32,8 +32,8 @@ namespace RtmsApp.ALLERIA.Views
                 {
                     // Two decimals, e.g. a pickup of 1.5 shows as 1.50 before insertion into the
                     // resource format.
-                    string _num = string.Format("{0:F2}", vm.TSIPickup);
-                    return string.Format(RtmsApp.Properties.Resources.Pickup_AC_output_Amps_Fmt, _num);
+                    string pickupAmps = string.Format("{0:F2}", vm.TSIPickup);
+                    return string.Format(RtmsApp.Properties.Resources.Pickup_AC_output_Amps_Fmt, pickupAmps);
                 }
                 return null;
             }
@@ -46,8 +46,8 @@ namespace RtmsApp.ALLERIA.Views
                 EZIVM vm = (DataContext as EZIVM);
                 if (vm != null)
                 {
-                    string _num = string.Format("{0:F2}", vm.TSIDropout);
-                    return string.Format(RtmsApp.Properties.Resources.DropOut_AC_output_Amps_Fmt, _num);
+                    string dropoutAmps = string.Format("{0:F2}", vm.TSIDropout);
+                    return string.Format(RtmsApp.Properties.Resources.DropOut_AC_output_Amps_Fmt, dropoutAmps);
                 }
                 return null;
             }
@@ -154,8 +154,7 @@ namespace RtmsApp.ALLERIA.Views
                 EZITSIResultsPerFaultTypeModel row = obj as EZITSIResultsPerFaultTypeModel;
                 if (row != null)
                 {
-                    bool enabled = vm.ALLERIASettings.EnabledFaultTypes.IsFaultTypeEnabled(row.FaultType);
-                    return enabled;
+                    return vm.ALLERIASettings.EnabledFaultTypes.IsFaultTypeEnabled(row.FaultType);
                 }
             }
             return false;

@@ -8,7 +8,7 @@ using System.Runtime.CompilerServices;
 namespace RtmsApp.ALLERIA.Models.Inst
 {
     /// <summary>
-    /// This object represents all the settings needed to define a pickup test, 
+    /// This object represents all the settings needed to define an instantaneous test, 
     /// but does not contain the results of tests
     /// </summary>
     public class ALLERIAInstSettingsModel : INotifyPropertyChanged
