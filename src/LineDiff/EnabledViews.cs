@@ -41,9 +41,9 @@ namespace RtmsApp.LineDiff
         /// Returns the lowest-index enabled test view and falls back to the default only when none
         /// is enabled. Previous, Settings and Connections are not test views and are skipped.
         /// </summary>
-        public Views GetFirstEnabledOrDefault(Views DefaultFaultType)
+        public Views GetFirstEnabledOrDefault(Views DefaultView)
         {
-            Views returnVal = DefaultFaultType;
+            Views returnVal = DefaultView;
             for (int i = (int)Views.Stabilization; i < _isViewEnabled.Length; i++)
             {
                 if (_isViewEnabled[i])

@@ -139,27 +139,26 @@ namespace RtmsApp.LineDiff.Common
         {
             CalcStabCurrents(FaultType, fIPct, TestSetAVectors, TestSetBVectors);
 
-            // LocalVecs is the faulted end's set and RemoteVecs the other end's.
-            var LocalVecs = IsFaultLocal == m_Settings.LocalIsARemoteIsB ? TestSetAVectors : TestSetBVectors;
-            var RemoteVecs = IsFaultLocal == m_Settings.LocalIsARemoteIsB ? TestSetBVectors : TestSetAVectors;
+            var FaultedEndVecs = IsFaultLocal == m_Settings.LocalIsARemoteIsB ? TestSetAVectors : TestSetBVectors;
+            var OtherEndVecs = IsFaultLocal == m_Settings.LocalIsARemoteIsB ? TestSetBVectors : TestSetAVectors;
 
             // Doubles the faulted phases on the chosen side. For single-phase faults the extra
             // pickup factor below is multiplied on top of this doubling.
-            DiffMath.MultiplyFaultedVectors(FaultType, LocalVecs, 2.0f);
+            DiffMath.MultiplyFaultedVectors(FaultType, FaultedEndVecs, 2.0f);
 
             if (FaultType == FaultTypes.FT_A || FaultType == FaultTypes.FT_B || FaultType == FaultTypes.FT_C)
             {
-                DiffMath.MultiplyFaultedVectors(FaultType, LocalVecs,
+                DiffMath.MultiplyFaultedVectors(FaultType, FaultedEndVecs,
                     IsFaultLocal ? m_Settings.SinglePhasePickupFactorLocal: m_Settings.SinglePhasePickupFactorRemote );
                 // The other side is re-phased with no extra offset. For other phase-to-phase
                 // faults, the phases set by DiffMatrixMath are kept.
-                SetPhases(RemoteVecs, IsFaultLocal, 0);
+                SetPhases(OtherEndVecs, IsFaultLocal, 0);
             }
             else
             {
                 if (FaultType == FaultTypes.FT_ABC)
                 {
-                    SetPhases(RemoteVecs, IsFaultLocal, 0);
+                    SetPhases(OtherEndVecs, IsFaultLocal, 0);
                 }
             }
         }
@@ -186,13 +185,12 @@ namespace RtmsApp.LineDiff.Common
             if (m_Settings.PickupUnit == PickupUnitTypes.Amps)
                 fOperate *= IsFaultLocal ? CtMultLocal : CtMultRemote;
 
-            // LocalVecs is the faulted end's set.
-            var LocalVecs = IsFaultLocal == m_Settings.LocalIsARemoteIsB ? TestSetAVectors : TestSetBVectors;
-            SetVectors(FaultType, true, LocalVecs, fOperate);
+            var FaultedEndVecs = IsFaultLocal == m_Settings.LocalIsARemoteIsB ? TestSetAVectors : TestSetBVectors;
+            SetVectors(FaultType, true, FaultedEndVecs, fOperate);
 
             if (FaultType == FaultTypes.FT_ABC)
             {
-                SetPhases(LocalVecs, IsFaultLocal, 0);
+                SetPhases(FaultedEndVecs, IsFaultLocal, 0);
             }
         }
 
@@ -258,7 +256,7 @@ namespace RtmsApp.LineDiff.Common
             // The pickup is converted to amps on the remote base when it is given in per unit. For
             // example, a pickup of 0.2 pu with W2 = 1 A gives Mag 0.2 A, and Ratio 2 then gives
             // Lead 0.4 A.
-            var Mag = Convert.ToSingle(m_Settings.PickupUnit != PickupUnitTypes.Amps ? m_Settings.Pickup * m_Settings.W2Current : m_Settings.Pickup);
+            var Mag = m_Settings.PickupUnit != PickupUnitTypes.Amps ? m_Settings.Pickup * m_Settings.W2Current : m_Settings.Pickup;
             // W2 already holds the interposing CT multiplier, so only amps are scaled by it.
             if (m_Settings.PickupUnit == PickupUnitTypes.Amps)
                 Mag *= CtMultRemote;
@@ -519,12 +517,12 @@ namespace RtmsApp.LineDiff.Common
 
             for (int iCnt = 0; iCnt < Vectors.Vectors.Count; ++iCnt)
             {
-                var pObj = Vectors.Vectors[iCnt];
+                var vector = Vectors.Vectors[iCnt];
 
                 var fPhase = fCTDirComp + (iCnt % 3) * fPhaseComp + AngleOffset;
                 if (!bLocal)
                     fPhase += GetPhaseAngleRefAngle();
-                pObj.Phase = fPhase;
+                vector.Phase = fPhase;
             }
         }
 
@@ -597,14 +595,14 @@ namespace RtmsApp.LineDiff.Common
         /// </summary>
         public Geometry CalcSlope()
         {
-            double d = m_Settings.PickupUnit == PickupUnitTypes.Amps ? ToPU(m_Settings.Pickup, true) : m_Settings.Pickup;
-            double d2 = m_Settings.UnrestrainedPickupUnit == PickupUnitTypes.Amps ? ToPU(m_Settings.UnrestrainedPickup, true) : m_Settings.UnrestrainedPickup;
+            double pickupPu = m_Settings.PickupUnit == PickupUnitTypes.Amps ? ToPU(m_Settings.Pickup, true) : m_Settings.Pickup;
+            double instPickupPu = m_Settings.UnrestrainedPickupUnit == PickupUnitTypes.Amps ? ToPU(m_Settings.UnrestrainedPickup, true) : m_Settings.UnrestrainedPickup;
 
             var InitPkpGeom = new LineGeometry();
             var InstGeom = new LineGeometry();
 
-            MathExtensions.CreateWithSlope(InitPkpGeom, new Point(0, d), 0);
-            MathExtensions.CreateWithSlope(InstGeom, new Point(0, d2), 0);
+            MathExtensions.CreateWithSlope(InitPkpGeom, new Point(0, pickupPu), 0);
+            MathExtensions.CreateWithSlope(InstGeom, new Point(0, instPickupPu), 0);
 
             Geometry geometry = null;
             switch (m_Settings.SlopeType)
@@ -679,7 +677,7 @@ namespace RtmsApp.LineDiff.Common
 
                             var geom = new PathGeometry();
                             var figure = new PathFigure();
-                            figure.StartPoint = new Point(0, d);
+                            figure.StartPoint = new Point(0, pickupPu);
 
                             var fGradient = m_Settings.SlopeTableItems[0].GradientPct / 100;
                             // The first slope passes through the origin. The curve starts where it
@@ -702,16 +700,16 @@ namespace RtmsApp.LineDiff.Common
                                 }
                             }
 
-                            // When there is no instantaneous pickup (d2 at or below zero), the
+                            // When there is no instantaneous pickup (instPickupPu at or below zero), the
                             // curve just extends 20% past its last point instead of rising to the
                             // instantaneous level.
-                            if (d2 > 0)
+                            if (instPickupPu > 0)
                             {
                                 plotPt = new Point();
                                 MathExtensions.FindIntersection(InstGeom, lineGeom, ref plotPt);
 
                                 figure.Segments.Add(new LineSegment(plotPt, true));
-                                plotPt = new Point(plotPt.X*1.2, d2);
+                                plotPt = new Point(plotPt.X*1.2, instPickupPu);
                                 figure.Segments.Add(new LineSegment(plotPt, true));
                             }
                             else
@@ -731,7 +729,7 @@ namespace RtmsApp.LineDiff.Common
                         {
                             var geom = new PathGeometry();
                             var figure = new PathFigure();
-                            figure.StartPoint = new Point(0, d);
+                            figure.StartPoint = new Point(0, pickupPu);
 
                             var fGradient = m_Settings.SlopeTableItems[0].GradientPct / 100;
                             // Each slope starts on the X axis at its own bias breakpoint. The
@@ -757,12 +755,12 @@ namespace RtmsApp.LineDiff.Common
                                 }
                             }
 
-                            if (d2 > 0)
+                            if (instPickupPu > 0)
                             {
                                 plotPt = new Point();
                                 MathExtensions.FindIntersection(InstGeom, lineGeom, ref plotPt);
                                 figure.Segments.Add(new LineSegment(plotPt, true));
-                                plotPt = new Point(plotPt.X*1.2, d2);
+                                plotPt = new Point(plotPt.X*1.2, instPickupPu);
                                 figure.Segments.Add(new LineSegment(plotPt, true));
                             }
                             else
@@ -782,11 +780,11 @@ namespace RtmsApp.LineDiff.Common
                         {
                             var geom = new PathGeometry();
                             var figure = new PathFigure();
-                            figure.StartPoint = new Point(0, d);
+                            figure.StartPoint = new Point(0, pickupPu);
 
                             // The first slope starts from the base point (breakpoint bias,
                             // pickup), after a flat run at the pickup level.
-                            var plotPt = new Point(m_Settings.SlopeTableItems[0].IBiasPu, d);
+                            var plotPt = new Point(m_Settings.SlopeTableItems[0].IBiasPu, pickupPu);
                             figure.Segments.Add(new LineSegment(plotPt, true));
 
                             var fGradient = m_Settings.SlopeTableItems[0].GradientPct / 100;
@@ -803,12 +801,12 @@ namespace RtmsApp.LineDiff.Common
                                 }
                             }
 
-                            if (d2 > 0)
+                            if (instPickupPu > 0)
                             {
                                 plotPt = new Point();
                                 MathExtensions.FindIntersection(InstGeom, lineGeom, ref plotPt);
                                 figure.Segments.Add(new LineSegment(plotPt, true));
-                                plotPt = new Point(plotPt.X*1.2, d2);
+                                plotPt = new Point(plotPt.X*1.2, instPickupPu);
                                 figure.Segments.Add(new LineSegment(plotPt, true));
                             }
                             else
@@ -827,9 +825,9 @@ namespace RtmsApp.LineDiff.Common
                     // breakpoints.
                     if (m_Settings.SlopeTableItems.Count > 1)
                     {
-                        geometry = CalculateCubicSplinePts(d, m_Settings.SlopeTableItems[0].GradientPct, m_Settings.SlopeTableItems[0].IBiasPu,
+                        geometry = CalculateCubicSplinePts(pickupPu, m_Settings.SlopeTableItems[0].GradientPct, m_Settings.SlopeTableItems[0].IBiasPu,
                                                             m_Settings.SlopeTableItems[1].GradientPct, m_Settings.SlopeTableItems[1].IBiasPu, 
-                                                            d2);
+                                                            instPickupPu);
                     }
                     break;
                 case SlopeTypes.AlphaPlane:

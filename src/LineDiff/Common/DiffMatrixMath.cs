@@ -274,7 +274,7 @@ namespace RtmsApp.LineDiff.Common
         {
             int iMatrix = (int)eMatrix;
 
-            if (iMatrix < 0 || iMatrix > 17)
+            if (iMatrix < 0 || iMatrix > (int)VECTOR_COMPENSATION_GROUP.VC_M17_YY10)
                 iMatrix = 0;
 
             // The YD matrices take differences of two phases, so each row sums to zero and has

@@ -108,11 +108,11 @@ namespace RtmsApp.LineDiff.RTMSReport
             // converter's text goes in as is.
             sb.AppendLine(string.Format(".{0}{1} = \"{2}\"", SubformPrefix, "UnrestrainedOrIdiffLabel", converter.Convert(SM.SlopeType, typeof(string), null, _ci)));
 
-            SlopeTypesToShowUnrestrainedPickupConverter converter2 = new();
+            SlopeTypesToShowUnrestrainedPickupConverter showUnrestrainedConverter = new();
             // Depending on the slope type, the report shows either the unrestrained pickup or the
             // starting differential current in one shared field; the label, value and unit must
             // use the same choice.
-            bool showUnrestrained = System.Convert.ToBoolean(converter2.Convert(SM.SlopeType, typeof(bool), null, _ci));
+            bool showUnrestrained = System.Convert.ToBoolean(showUnrestrainedConverter.Convert(SM.SlopeType, typeof(bool), null, _ci));
 
             sb.AppendLine("." + SubformPrefix + "UnrestrainedOrIdiffValue" + " = " + GetFormattedTagValue(showUnrestrained ? SM.UnrestrainedPickup : SM.StartingIdiff));
             sb.AppendLine("." + SubformPrefix + "UnrestrainedOrIdiffUnit" + " = " + GetFormattedTagValue(showUnrestrained ? SM.UnrestrainedPickupUnit : SM.StartingIdiffUnit));
@@ -256,22 +256,22 @@ namespace RtmsApp.LineDiff.RTMSReport
             {
                 // Row suffixes are 1-based and follow the order of RM.FaultTypeResults, so the
                 // third result is written as _3.
-                string x = string.Format("_{0}", ++resNum);
+                string rowSuffix = string.Format("_{0}", ++resNum);
 
-                NpSb.AppendLine("." + SubformPrefix + "" + nameof(Timing.TimingPerFaultTypeResultsModel.FaultType) + x + " = " + GetFormattedTagValue(rm.FaultType));
-                NpSb.AppendLine("." + SubformPrefix + "IsFaultTypeEnabled" + x + " = " + GetFormattedTagValue(SM.EnabledFaultTypes.IsFaultTypeEnabled(rm.FaultType)));
-                NpSb.AppendLine("." + SubformPrefix + "" + nameof(Timing.TimingPerFaultTypeResultsModel.FaultCurrentPctIb) + x + " = " + GetFormattedTagValue(rm.FaultCurrentPctIb));
+                NpSb.AppendLine("." + SubformPrefix + "" + nameof(Timing.TimingPerFaultTypeResultsModel.FaultType) + rowSuffix + " = " + GetFormattedTagValue(rm.FaultType));
+                NpSb.AppendLine("." + SubformPrefix + "IsFaultTypeEnabled" + rowSuffix + " = " + GetFormattedTagValue(SM.EnabledFaultTypes.IsFaultTypeEnabled(rm.FaultType)));
+                NpSb.AppendLine("." + SubformPrefix + "" + nameof(Timing.TimingPerFaultTypeResultsModel.FaultCurrentPctIb) + rowSuffix + " = " + GetFormattedTagValue(rm.FaultCurrentPctIb));
                 // Expected trip time is written to three decimal places, while the maximum trip
                 // time on the next line uses the default formatting of GetFormattedTagValue.
-                NpSb.AppendLine("." + SubformPrefix + "" + nameof(Timing.TimingPerFaultTypeResultsModel.ExpectedTripTimeS) + x + " = " + GetFormattedTagValue(rm.ExpectedTripTimeS, 3));
-                NpSb.AppendLine("." + SubformPrefix + "" + nameof(Timing.TimingPerFaultTypeResultsModel.MaximumTripTimeS) + x + " = " + GetFormattedTagValue(rm.MaximumTripTimeS));
+                NpSb.AppendLine("." + SubformPrefix + "" + nameof(Timing.TimingPerFaultTypeResultsModel.ExpectedTripTimeS) + rowSuffix + " = " + GetFormattedTagValue(rm.ExpectedTripTimeS, 3));
+                NpSb.AppendLine("." + SubformPrefix + "" + nameof(Timing.TimingPerFaultTypeResultsModel.MaximumTripTimeS) + rowSuffix + " = " + GetFormattedTagValue(rm.MaximumTripTimeS));
                 // A NoTrip result has no meaningful measured time, so the quoted text "NOP" is
                 // written in place of the number; the error percentage below follows the same
                 // rule.
-                ResSb.AppendLine("." + SubformPrefix + "" + nameof(Timing.TimingPerFaultTypeResultsModel.MeasuredTripTimeS) + x + " = " + (rm.TripStatus == TripStatusTypes.NoTrip ? "\"NOP\"" : GetFormattedTagValue(rm.MeasuredTripTimeS, 3)));
-                ResSb.AppendLine("." + SubformPrefix + "" + nameof(Timing.TimingPerFaultTypeResultsModel.TripStatus) + x + " = " + GetFormattedTagValue(rm.TripStatus));
-                ResSb.AppendLine("." + SubformPrefix + "" + nameof(Timing.TimingPerFaultTypeResultsModel.ErrorPct) + x + " = " + (rm.TripStatus == TripStatusTypes.NoTrip ? "\"NOP\"" : GetFormattedTagValue(rm.ErrorPct, 2)));
-                ResSb.AppendLine("." + SubformPrefix + "" + nameof(Timing.TimingPerFaultTypeResultsModel.PassFail) + x + " = " + GetFormattedTagValue(rm.PassFail));
+                ResSb.AppendLine("." + SubformPrefix + "" + nameof(Timing.TimingPerFaultTypeResultsModel.MeasuredTripTimeS) + rowSuffix + " = " + (rm.TripStatus == TripStatusTypes.NoTrip ? "\"NOP\"" : GetFormattedTagValue(rm.MeasuredTripTimeS, 3)));
+                ResSb.AppendLine("." + SubformPrefix + "" + nameof(Timing.TimingPerFaultTypeResultsModel.TripStatus) + rowSuffix + " = " + GetFormattedTagValue(rm.TripStatus));
+                ResSb.AppendLine("." + SubformPrefix + "" + nameof(Timing.TimingPerFaultTypeResultsModel.ErrorPct) + rowSuffix + " = " + (rm.TripStatus == TripStatusTypes.NoTrip ? "\"NOP\"" : GetFormattedTagValue(rm.ErrorPct, 2)));
+                ResSb.AppendLine("." + SubformPrefix + "" + nameof(Timing.TimingPerFaultTypeResultsModel.PassFail) + rowSuffix + " = " + GetFormattedTagValue(rm.PassFail));
             }
 
 
@@ -305,20 +305,20 @@ namespace RtmsApp.LineDiff.RTMSReport
             int resNum = 0;
             foreach (Pickup.PickupPerFaultTypeResultsModel rm in RM.FaultTypeResults)
             {
-                string x = string.Format("_{0}", ++resNum);
+                string rowSuffix = string.Format("_{0}", ++resNum);
 
-                NpSb.AppendLine("." + SubformPrefix + "" + nameof(Pickup.PickupPerFaultTypeResultsModel.FaultType) + x + " = " + GetFormattedTagValue(rm.FaultType));
-                NpSb.AppendLine("." + SubformPrefix + "IsFaultTypeEnabled" + x + " = " + GetFormattedTagValue(SM.EnabledFaultTypes.IsFaultTypeEnabled(rm.FaultType)));
+                NpSb.AppendLine("." + SubformPrefix + "" + nameof(Pickup.PickupPerFaultTypeResultsModel.FaultType) + rowSuffix + " = " + GetFormattedTagValue(rm.FaultType));
+                NpSb.AppendLine("." + SubformPrefix + "IsFaultTypeEnabled" + rowSuffix + " = " + GetFormattedTagValue(SM.EnabledFaultTypes.IsFaultTypeEnabled(rm.FaultType)));
                 // When a row's PassFail is Empty, the bare word empty is written unquoted in place
                 // of each value; PassFail itself is always written through GetFormattedTagValue.
-                NpSb.AppendLine("." + SubformPrefix + "" + nameof(Pickup.PickupPerFaultTypeResultsModel.PickupSetting) + x + " = " + (rm.PassFail == PassFailTypes.Empty ? "empty" : GetFormattedTagValue(rm.PickupSetting, 3)));
-                ResSb.AppendLine("." + SubformPrefix + "" + nameof(Pickup.PickupPerFaultTypeResultsModel.PickupA) + x + " = " + (rm.PassFail == PassFailTypes.Empty ? "empty" : GetFormattedTagValue(rm.PickupA, 3)));
-                ResSb.AppendLine("." + SubformPrefix + "" + nameof(Pickup.PickupPerFaultTypeResultsModel.PickupPU) + x + " = " + (rm.PassFail == PassFailTypes.Empty ? "empty" : GetFormattedTagValue(rm.PickupPU, 3)));
-                ResSb.AppendLine("." + SubformPrefix + "" + nameof(Pickup.PickupPerFaultTypeResultsModel.TripStatus) + x + " = " + (rm.PassFail == PassFailTypes.Empty ? "empty" : GetFormattedTagValue(rm.TripStatus)));
+                NpSb.AppendLine("." + SubformPrefix + "" + nameof(Pickup.PickupPerFaultTypeResultsModel.PickupSetting) + rowSuffix + " = " + (rm.PassFail == PassFailTypes.Empty ? "empty" : GetFormattedTagValue(rm.PickupSetting, 3)));
+                ResSb.AppendLine("." + SubformPrefix + "" + nameof(Pickup.PickupPerFaultTypeResultsModel.PickupA) + rowSuffix + " = " + (rm.PassFail == PassFailTypes.Empty ? "empty" : GetFormattedTagValue(rm.PickupA, 3)));
+                ResSb.AppendLine("." + SubformPrefix + "" + nameof(Pickup.PickupPerFaultTypeResultsModel.PickupPU) + rowSuffix + " = " + (rm.PassFail == PassFailTypes.Empty ? "empty" : GetFormattedTagValue(rm.PickupPU, 3)));
+                ResSb.AppendLine("." + SubformPrefix + "" + nameof(Pickup.PickupPerFaultTypeResultsModel.TripStatus) + rowSuffix + " = " + (rm.PassFail == PassFailTypes.Empty ? "empty" : GetFormattedTagValue(rm.TripStatus)));
                 // Error percentage is checked in two stages: an Empty row gives empty, and a
                 // NoTrip row gives "NOP"; only a row that tripped gets the number to two decimals.
-                ResSb.AppendLine("." + SubformPrefix + "" + nameof(Pickup.PickupPerFaultTypeResultsModel.ErrorPct) + x + " = " + (rm.PassFail == PassFailTypes.Empty ? "empty" : (rm.TripStatus == TripStatusTypes.NoTrip ? "\"NOP\"" : GetFormattedTagValue(rm.ErrorPct, 2))));
-                ResSb.AppendLine("." + SubformPrefix + "" + nameof(Pickup.PickupPerFaultTypeResultsModel.PassFail) + x + " = " + GetFormattedTagValue(rm.PassFail));
+                ResSb.AppendLine("." + SubformPrefix + "" + nameof(Pickup.PickupPerFaultTypeResultsModel.ErrorPct) + rowSuffix + " = " + (rm.PassFail == PassFailTypes.Empty ? "empty" : (rm.TripStatus == TripStatusTypes.NoTrip ? "\"NOP\"" : GetFormattedTagValue(rm.ErrorPct, 2))));
+                ResSb.AppendLine("." + SubformPrefix + "" + nameof(Pickup.PickupPerFaultTypeResultsModel.PassFail) + rowSuffix + " = " + GetFormattedTagValue(rm.PassFail));
             }
 
             SubformLookup[ViewType] = subformEnabledSb.ToString();
@@ -365,18 +365,18 @@ namespace RtmsApp.LineDiff.RTMSReport
                         SlopeRowSettingsModel sm = SM.Rows.Where(set => set.Guid == rm.SettingsGuid).FirstOrDefault();
                         if (sm is not null)
                         {
-                            string x = string.Format("_{0}", ++resNum);
+                            string rowSuffix = string.Format("_{0}", ++resNum);
 
-                            NpSb.AppendLine("." + faultSubformPrefix + "" + nameof(SlopeRowSettingsModel.IBiasPU) + x + " = " + GetFormattedTagValue(sm.IBiasPU));
-                            NpSb.AppendLine("." + faultSubformPrefix + "" + nameof(SlopeRowSettingsModel.IDiffPUExpected) + x + " = " + GetFormattedTagValue(sm.IDiffPUExpected));
-                            NpSb.AppendLine("." + faultSubformPrefix + "" + nameof(SlopeRowSettingsModel.IDiffPUMin) + x + " = " + GetFormattedTagValue(sm.IDiffPUMin));
-                            NpSb.AppendLine("." + faultSubformPrefix + "" + nameof(SlopeRowSettingsModel.IDiffPUMax) + x + " = " + GetFormattedTagValue(sm.IDiffPUMax));
+                            NpSb.AppendLine("." + faultSubformPrefix + "" + nameof(SlopeRowSettingsModel.IBiasPU) + rowSuffix + " = " + GetFormattedTagValue(sm.IBiasPU));
+                            NpSb.AppendLine("." + faultSubformPrefix + "" + nameof(SlopeRowSettingsModel.IDiffPUExpected) + rowSuffix + " = " + GetFormattedTagValue(sm.IDiffPUExpected));
+                            NpSb.AppendLine("." + faultSubformPrefix + "" + nameof(SlopeRowSettingsModel.IDiffPUMin) + rowSuffix + " = " + GetFormattedTagValue(sm.IDiffPUMin));
+                            NpSb.AppendLine("." + faultSubformPrefix + "" + nameof(SlopeRowSettingsModel.IDiffPUMax) + rowSuffix + " = " + GetFormattedTagValue(sm.IDiffPUMax));
 
-                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(SlopeRowResultsModel.IDiffPU) + x + " = " + GetFormattedTagValue(rm.IDiffPU));
-                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(SlopeRowResultsModel.W1Amps) + x + " = " + GetFormattedTagValue(rm.W1Amps));
-                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(SlopeRowResultsModel.W2Amps) + x + " = " + GetFormattedTagValue(rm.W2Amps));
-                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(SlopeRowResultsModel.ErrorPct) + x + " = " + GetFormattedTagValue(rm.ErrorPct));
-                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(SlopeRowResultsModel.PassFail) + x + " = " + GetFormattedTagValue(rm.PassFail));
+                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(SlopeRowResultsModel.IDiffPU) + rowSuffix + " = " + GetFormattedTagValue(rm.IDiffPU));
+                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(SlopeRowResultsModel.W1Amps) + rowSuffix + " = " + GetFormattedTagValue(rm.W1Amps));
+                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(SlopeRowResultsModel.W2Amps) + rowSuffix + " = " + GetFormattedTagValue(rm.W2Amps));
+                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(SlopeRowResultsModel.ErrorPct) + rowSuffix + " = " + GetFormattedTagValue(rm.ErrorPct));
+                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(SlopeRowResultsModel.PassFail) + rowSuffix + " = " + GetFormattedTagValue(rm.PassFail));
                         }
                     }
 
@@ -438,38 +438,38 @@ namespace RtmsApp.LineDiff.RTMSReport
                         ShotRowSettingsModel sm = SM.Rows.Where(set => set.Guid == rm.SettingsGuid).FirstOrDefault();
                         if (sm is not null)
                         {
-                            string x = string.Format("_{0}", ++resNum);
+                            string rowSuffix = string.Format("_{0}", ++resNum);
 
-                            NpSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowSettingsModel.IBiasPU) + x + " = " + GetFormattedTagValue(sm.IBiasPU));
-                            NpSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowSettingsModel.IDiffPU) + x + " = " + GetFormattedTagValue(sm.IDiffPU));
-                            NpSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowSettingsModel.ExpectedResult) + x + " = " + GetFormattedTagValue(sm.ExpectedResult));
+                            NpSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowSettingsModel.IBiasPU) + rowSuffix + " = " + GetFormattedTagValue(sm.IBiasPU));
+                            NpSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowSettingsModel.IDiffPU) + rowSuffix + " = " + GetFormattedTagValue(sm.IDiffPU));
+                            NpSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowSettingsModel.ExpectedResult) + rowSuffix + " = " + GetFormattedTagValue(sm.ExpectedResult));
 
-                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowResultsModel.W1Amps) + x + " = " + GetFormattedTagValue(rm.W1Amps));
-                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowResultsModel.W2Amps) + x + " = " + GetFormattedTagValue(rm.W2Amps));
-                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowResultsModel.ExpectedTripTimeS) + x + " = " + (rm.ExpectedTripStatus == TripStatusTypes.NoTrip ? "\"NOP\"" : GetFormattedTagValue(rm.ExpectedTripTimeS, 3)));
-                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowResultsModel.MaximumTripTimeS) + x + " = " + GetFormattedTagValue(rm.MaximumTripTimeS));
-                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowResultsModel.MeasuredTripTimeS) + x + " = " + (rm.TripStatus == TripStatusTypes.NoTrip ? "\"NOP\"" : GetFormattedTagValue(rm.MeasuredTripTimeS, 3)));
-                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowResultsModel.TripStatus) + x + " = " + GetFormattedTagValue(rm.TripStatus));
-                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowResultsModel.ExpectedTripStatus) + x + " = " + GetFormattedTagValue(rm.ExpectedTripStatus));
-                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowResultsModel.PassFail) + x + " = " + GetFormattedTagValue(rm.PassFail));
+                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowResultsModel.W1Amps) + rowSuffix + " = " + GetFormattedTagValue(rm.W1Amps));
+                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowResultsModel.W2Amps) + rowSuffix + " = " + GetFormattedTagValue(rm.W2Amps));
+                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowResultsModel.ExpectedTripTimeS) + rowSuffix + " = " + (rm.ExpectedTripStatus == TripStatusTypes.NoTrip ? "\"NOP\"" : GetFormattedTagValue(rm.ExpectedTripTimeS, 3)));
+                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowResultsModel.MaximumTripTimeS) + rowSuffix + " = " + GetFormattedTagValue(rm.MaximumTripTimeS));
+                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowResultsModel.MeasuredTripTimeS) + rowSuffix + " = " + (rm.TripStatus == TripStatusTypes.NoTrip ? "\"NOP\"" : GetFormattedTagValue(rm.MeasuredTripTimeS, 3)));
+                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowResultsModel.TripStatus) + rowSuffix + " = " + GetFormattedTagValue(rm.TripStatus));
+                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowResultsModel.ExpectedTripStatus) + rowSuffix + " = " + GetFormattedTagValue(rm.ExpectedTripStatus));
+                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowResultsModel.PassFail) + rowSuffix + " = " + GetFormattedTagValue(rm.PassFail));
 
                             // Error and deviation only make sense when a trip was both expected
                             // and measured; deviation is measured minus expected in seconds, e.g.
                             // 0.045 - 0.040 gives 0.005.
                             if (rm.ExpectedTripStatus == TripStatusTypes.Trip && rm.TripStatus == TripStatusTypes.Trip)
                             {
-                                ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowResultsModel.ErrorPct) + x + " = " + GetFormattedTagValue(rm.ErrorPct, 2));
-                                ResSb.AppendLine("." + faultSubformPrefix + "Deviation" + x + " = " + GetFormattedTagValue(rm.MeasuredTripTimeS - rm.ExpectedTripTimeS, 3));
+                                ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowResultsModel.ErrorPct) + rowSuffix + " = " + GetFormattedTagValue(rm.ErrorPct, 2));
+                                ResSb.AppendLine("." + faultSubformPrefix + "Deviation" + rowSuffix + " = " + GetFormattedTagValue(rm.MeasuredTripTimeS - rm.ExpectedTripTimeS, 3));
                             }
                             else if (rm.ExpectedTripStatus == TripStatusTypes.NoTrip && rm.TripStatus == TripStatusTypes.Trip)
                             {
-                                ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowResultsModel.ErrorPct) + x + " = \"-\"");
-                                ResSb.AppendLine("." + faultSubformPrefix + "Deviation" + x + " = \"-\"");
+                                ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowResultsModel.ErrorPct) + rowSuffix + " = \"-\"");
+                                ResSb.AppendLine("." + faultSubformPrefix + "Deviation" + rowSuffix + " = \"-\"");
                             }
                             else
                             {
-                                ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowResultsModel.ErrorPct) + x + " = \"NOP\"");
-                                ResSb.AppendLine("." + faultSubformPrefix + "Deviation" + x + " = \"NOP\"");
+                                ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowResultsModel.ErrorPct) + rowSuffix + " = \"NOP\"");
+                                ResSb.AppendLine("." + faultSubformPrefix + "Deviation" + rowSuffix + " = \"NOP\"");
                             }
                         }
                     }
@@ -527,26 +527,26 @@ namespace RtmsApp.LineDiff.RTMSReport
                         AlphaPlaneSearchRowSettingsModel sm = SM.Rows.Where(set => set.Guid == rm.SettingsGuid).FirstOrDefault();
                         if (sm is not null)
                         {
-                            string x = string.Format("_{0}", ++resNum);
+                            string rowSuffix = string.Format("_{0}", ++resNum);
 
-                            NpSb.AppendLine("." + faultSubformPrefix + "" + nameof(AlphaPlaneSearchRowSettingsModel.ExpectedRatio) + x + " = " + GetFormattedTagValue(sm.ExpectedRatio));
-                            NpSb.AppendLine("." + faultSubformPrefix + "" + nameof(AlphaPlaneSearchRowSettingsModel.ExpectedRatioAngle) + x + " = " + GetFormattedTagValue(sm.ExpectedRatioAngle));
-                            NpSb.AppendLine("." + faultSubformPrefix + "" + nameof(AlphaPlaneSearchRowSettingsModel.StartRatio) + x + " = " + GetFormattedTagValue(sm.StartRatio));
-                            NpSb.AppendLine("." + faultSubformPrefix + "" + nameof(AlphaPlaneSearchRowSettingsModel.StartRatioAngle) + x + " = " + GetFormattedTagValue(sm.StartRatioAngle));
-                            NpSb.AppendLine("." + faultSubformPrefix + "" + nameof(AlphaPlaneSearchRowSettingsModel.EndRatio) + x + " = " + GetFormattedTagValue(sm.EndRatio));
-                            NpSb.AppendLine("." + faultSubformPrefix + "" + nameof(AlphaPlaneSearchRowSettingsModel.EndRatioAngle) + x + " = " + GetFormattedTagValue(sm.EndRatioAngle));
+                            NpSb.AppendLine("." + faultSubformPrefix + "" + nameof(AlphaPlaneSearchRowSettingsModel.ExpectedRatio) + rowSuffix + " = " + GetFormattedTagValue(sm.ExpectedRatio));
+                            NpSb.AppendLine("." + faultSubformPrefix + "" + nameof(AlphaPlaneSearchRowSettingsModel.ExpectedRatioAngle) + rowSuffix + " = " + GetFormattedTagValue(sm.ExpectedRatioAngle));
+                            NpSb.AppendLine("." + faultSubformPrefix + "" + nameof(AlphaPlaneSearchRowSettingsModel.StartRatio) + rowSuffix + " = " + GetFormattedTagValue(sm.StartRatio));
+                            NpSb.AppendLine("." + faultSubformPrefix + "" + nameof(AlphaPlaneSearchRowSettingsModel.StartRatioAngle) + rowSuffix + " = " + GetFormattedTagValue(sm.StartRatioAngle));
+                            NpSb.AppendLine("." + faultSubformPrefix + "" + nameof(AlphaPlaneSearchRowSettingsModel.EndRatio) + rowSuffix + " = " + GetFormattedTagValue(sm.EndRatio));
+                            NpSb.AppendLine("." + faultSubformPrefix + "" + nameof(AlphaPlaneSearchRowSettingsModel.EndRatioAngle) + rowSuffix + " = " + GetFormattedTagValue(sm.EndRatioAngle));
 
-                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(AlphaPlaneSearchRowResultsModel.ActualRatio) + x + " = " + GetFormattedTagValue(rm.ActualRatio));
-                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(AlphaPlaneSearchRowResultsModel.ActualRatioAngle) + x + " = " + GetFormattedTagValue(rm.ActualRatioAngle));
-                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(AlphaPlaneSearchRowResultsModel.AngleError) + x + " = " + GetFormattedTagValue(rm.AngleError));
+                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(AlphaPlaneSearchRowResultsModel.ActualRatio) + rowSuffix + " = " + GetFormattedTagValue(rm.ActualRatio));
+                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(AlphaPlaneSearchRowResultsModel.ActualRatioAngle) + rowSuffix + " = " + GetFormattedTagValue(rm.ActualRatioAngle));
+                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(AlphaPlaneSearchRowResultsModel.AngleError) + rowSuffix + " = " + GetFormattedTagValue(rm.AngleError));
                             // The angle error is treated as not applicable when zero only for rows
                             // that are neither an angle test nor a line to the origin.
-                            ResSb.AppendLine("." + faultSubformPrefix + "AngleErrorZeroIsNA" + x + " = " + GetFormattedTagValue(!sm.IsAngleTest(_npData.LineDiffSettings) && !sm.IsLineToOrigin()));
-                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(AlphaPlaneSearchRowResultsModel.RatioErrorPct) + x + " = " + GetFormattedTagValue(rm.RatioErrorPct));
+                            ResSb.AppendLine("." + faultSubformPrefix + "AngleErrorZeroIsNA" + rowSuffix + " = " + GetFormattedTagValue(!sm.IsAngleTest(_npData.LineDiffSettings) && !sm.IsLineToOrigin()));
+                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(AlphaPlaneSearchRowResultsModel.RatioErrorPct) + rowSuffix + " = " + GetFormattedTagValue(rm.RatioErrorPct));
                             // For angle tests a zero ratio error means not applicable, as the
                             // search varies angle rather than ratio.
-                            ResSb.AppendLine("." + faultSubformPrefix + "RatioErrorPctZeroIsNA" + x + " = " + GetFormattedTagValue(sm.IsAngleTest(_npData.LineDiffSettings)));
-                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(AlphaPlaneSearchRowResultsModel.PassFail) + x + " = " + GetFormattedTagValue(rm.PassFail));
+                            ResSb.AppendLine("." + faultSubformPrefix + "RatioErrorPctZeroIsNA" + rowSuffix + " = " + GetFormattedTagValue(sm.IsAngleTest(_npData.LineDiffSettings)));
+                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(AlphaPlaneSearchRowResultsModel.PassFail) + rowSuffix + " = " + GetFormattedTagValue(rm.PassFail));
                         }
                     }
 
@@ -603,38 +603,38 @@ namespace RtmsApp.LineDiff.RTMSReport
                         AlphaPlaneShotRowSettingsModel sm = SM.Rows.Where(set => set.Guid == rm.SettingsGuid).FirstOrDefault();
                         if (sm is not null)
                         {
-                            string x = string.Format("_{0}", ++resNum);
+                            string rowSuffix = string.Format("_{0}", ++resNum);
 
-                            NpSb.AppendLine("." + faultSubformPrefix + "" + nameof(AlphaPlaneShotRowSettingsModel.Ratio) + x + " = " + GetFormattedTagValue(sm.Ratio));
-                            NpSb.AppendLine("." + faultSubformPrefix + "" + nameof(AlphaPlaneShotRowSettingsModel.Angle) + x + " = " + GetFormattedTagValue(sm.Angle));
-                            NpSb.AppendLine("." + faultSubformPrefix + "" + nameof(AlphaPlaneShotRowSettingsModel.ExpectedResult) + x + " = " + GetFormattedTagValue(sm.ExpectedResult));
+                            NpSb.AppendLine("." + faultSubformPrefix + "" + nameof(AlphaPlaneShotRowSettingsModel.Ratio) + rowSuffix + " = " + GetFormattedTagValue(sm.Ratio));
+                            NpSb.AppendLine("." + faultSubformPrefix + "" + nameof(AlphaPlaneShotRowSettingsModel.Angle) + rowSuffix + " = " + GetFormattedTagValue(sm.Angle));
+                            NpSb.AppendLine("." + faultSubformPrefix + "" + nameof(AlphaPlaneShotRowSettingsModel.ExpectedResult) + rowSuffix + " = " + GetFormattedTagValue(sm.ExpectedResult));
 
                             // Alpha plane shot rows reuse the Shot results tag names through
                             // nameof(ShotRowResultsModel...), so both tests share the same tag
                             // names; renaming a Shot property changes the tags here too.
-                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowResultsModel.ExpectedTripTimeS) + x + " = " + (rm.ExpectedTripStatus == TripStatusTypes.NoTrip ? "\"NOP\"" : GetFormattedTagValue(rm.ExpectedTripTimeS, 3)));
-                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowResultsModel.MaximumTripTimeS) + x + " = " + GetFormattedTagValue(rm.MaximumTripTimeS));
-                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowResultsModel.MeasuredTripTimeS) + x + " = " + (rm.TripStatus == TripStatusTypes.NoTrip ? "\"NOP\"" : GetFormattedTagValue(rm.MeasuredTripTimeS, 3)));
-                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowResultsModel.TripStatus) + x + " = " + GetFormattedTagValue(rm.TripStatus));
-                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowResultsModel.ExpectedTripStatus) + x + " = " + GetFormattedTagValue(rm.ExpectedTripStatus));
-                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowResultsModel.PassFail) + x + " = " + GetFormattedTagValue(rm.PassFail));
+                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowResultsModel.ExpectedTripTimeS) + rowSuffix + " = " + (rm.ExpectedTripStatus == TripStatusTypes.NoTrip ? "\"NOP\"" : GetFormattedTagValue(rm.ExpectedTripTimeS, 3)));
+                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowResultsModel.MaximumTripTimeS) + rowSuffix + " = " + GetFormattedTagValue(rm.MaximumTripTimeS));
+                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowResultsModel.MeasuredTripTimeS) + rowSuffix + " = " + (rm.TripStatus == TripStatusTypes.NoTrip ? "\"NOP\"" : GetFormattedTagValue(rm.MeasuredTripTimeS, 3)));
+                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowResultsModel.TripStatus) + rowSuffix + " = " + GetFormattedTagValue(rm.TripStatus));
+                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowResultsModel.ExpectedTripStatus) + rowSuffix + " = " + GetFormattedTagValue(rm.ExpectedTripStatus));
+                            ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowResultsModel.PassFail) + rowSuffix + " = " + GetFormattedTagValue(rm.PassFail));
 
                             // Same three-way rule as the Shot test: numbers when a trip was
                             // expected and happened, "-" for an unexpected trip, "NOP" otherwise.
                             if (rm.ExpectedTripStatus == TripStatusTypes.Trip && rm.TripStatus == TripStatusTypes.Trip)
                             {
-                                ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowResultsModel.ErrorPct) + x + " = " + GetFormattedTagValue(rm.ErrorPct, 2));
-                                ResSb.AppendLine("." + faultSubformPrefix + "Deviation" + x + " = " + GetFormattedTagValue(rm.MeasuredTripTimeS - rm.ExpectedTripTimeS, 3));
+                                ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowResultsModel.ErrorPct) + rowSuffix + " = " + GetFormattedTagValue(rm.ErrorPct, 2));
+                                ResSb.AppendLine("." + faultSubformPrefix + "Deviation" + rowSuffix + " = " + GetFormattedTagValue(rm.MeasuredTripTimeS - rm.ExpectedTripTimeS, 3));
                             }
                             else if (rm.ExpectedTripStatus == TripStatusTypes.NoTrip && rm.TripStatus == TripStatusTypes.Trip)
                             {
-                                ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowResultsModel.ErrorPct) + x + " = \"-\"");
-                                ResSb.AppendLine("." + faultSubformPrefix + "Deviation" + x + " = \"-\"");
+                                ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowResultsModel.ErrorPct) + rowSuffix + " = \"-\"");
+                                ResSb.AppendLine("." + faultSubformPrefix + "Deviation" + rowSuffix + " = \"-\"");
                             }
                             else
                             {
-                                ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowResultsModel.ErrorPct) + x + " = \"NOP\"");
-                                ResSb.AppendLine("." + faultSubformPrefix + "Deviation" + x + " = \"NOP\"");
+                                ResSb.AppendLine("." + faultSubformPrefix + "" + nameof(ShotRowResultsModel.ErrorPct) + rowSuffix + " = \"NOP\"");
+                                ResSb.AppendLine("." + faultSubformPrefix + "Deviation" + rowSuffix + " = \"NOP\"");
                             }
                         }
                     }

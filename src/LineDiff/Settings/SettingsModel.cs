@@ -573,8 +573,8 @@ namespace RtmsApp.LineDiff.Settings
 
             // Only rows present in both tables are copied. With 3 rows here and 5 in Src, rows 0–2
             // are copied. With 5 here and 3 in Src, rows 3–4 keep their own values.
-            int ctHelper = Math.Min(SlopeTableItems.Count, Src.SlopeTableItems.Count);
-            for (int i = 0; i < ctHelper; i++)
+            int sharedRowCount = Math.Min(SlopeTableItems.Count, Src.SlopeTableItems.Count);
+            for (int i = 0; i < sharedRowCount; i++)
             {
                 SlopeTableItems[i].CopyUserEditable(Src.SlopeTableItems[i]);
             }

@@ -73,8 +73,8 @@ namespace RtmsApp.LineDiff.Settings
 		private void HandleCTRatioSecondary(string RemoteStr)
 		{
 			// Any parameter other than "remote", including null, edits the local side.
-			var b = RemoteStr == "remote" ? true : false; 
-			var picker = new Picker() { Prompt = (b ? Properties.Resources.RemoteCTSecondary: Properties.Resources.LocalCTSecondary) };
+			var isRemote = RemoteStr == "remote";
+			var picker = new Picker() { Prompt = (isRemote ? Properties.Resources.RemoteCTSecondary: Properties.Resources.LocalCTSecondary) };
 			// RetVal must hold a boxed float, because the (float) cast below unboxes it. A double
 			// here would throw.
 			picker.Items.Add(new PickerItem() { Text = "1", RetVal = 1f });
@@ -85,7 +85,7 @@ namespace RtmsApp.LineDiff.Settings
 			// model unchanged.
 			if (retVal == true)
 			{
-				if (b)
+				if (isRemote)
 					SettingsModel.CTRatioRemoteSecondaryA = (float)picker.RetVal;
 				else
 					SettingsModel.CTRatioLocalSecondaryA = (float)picker.RetVal;
