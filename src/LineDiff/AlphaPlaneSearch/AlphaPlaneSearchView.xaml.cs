@@ -45,8 +45,8 @@ namespace RtmsApp.LineDiff.AlphaPlaneSearch
 					var mousePos = e.GetPosition(chart);
 					// The click is turned from pixels into chart data coordinates before a row is
 					// added.
-					var eqrPt = chart.ConvertActualToData(mousePos);
-					vm.AddRowFromClick(eqrPt);
+					var dataPoint = chart.ConvertActualToData(mousePos);
+					vm.AddRowFromClick(dataPoint);
 				}
 			}
 		}

@@ -78,11 +78,11 @@ namespace RtmsApp.LineDiff.AlphaPlaneSearch
 
         #region --- Constructors ---------------------------------------------------------------
 
-        public AlphaPlaneSearchViewModel(SettingsModel SettingsModel, AlphaPlaneSearchSettingsModel SlpSettingsModel, AlphaPlaneSearchResultsModel SlpResultsModel, IDriver Driver)
+        public AlphaPlaneSearchViewModel(SettingsModel SettingsModel, AlphaPlaneSearchSettingsModel TestSettings, AlphaPlaneSearchResultsModel TestResults, IDriver Driver)
         {
             this.SettingsModel = SettingsModel;
-            TestSettingsModel = SlpSettingsModel;
-            TestResultsModel = SlpResultsModel;
+            TestSettingsModel = TestSettings;
+            TestResultsModel = TestResults;
             this.Driver = Driver;
 
             SettingsModel.PropertyChanged += SettingsModel_PropertyChanged;
@@ -297,8 +297,8 @@ namespace RtmsApp.LineDiff.AlphaPlaneSearch
             var tolpct = SettingsModel.CurrentTolerancePct / 100.0;
             // Tolerance band width in ratio units. For example, a radius of 10 with a 5 %
             // tolerance gives 0.5 on each side of the characteristic.
-            var τ = SettingsModel.AlphaPlaneRadius * tolpct;
-            (SlopeMinChartPoints.Geometry, SlopeMaxChartPoints.Geometry) = MathExtensions.CreateMinMaxShapes(SlopeChartPoints.Geometry, τ);
+            var tolMag = SettingsModel.AlphaPlaneRadius * tolpct;
+            (SlopeMinChartPoints.Geometry, SlopeMaxChartPoints.Geometry) = MathExtensions.CreateMinMaxShapes(SlopeChartPoints.Geometry, tolMag);
             OnPropertyChanged(nameof(SlopeChartData));
         }
 
@@ -531,9 +531,8 @@ namespace RtmsApp.LineDiff.AlphaPlaneSearch
         {
             var converter = new OverallPassFailConverter(); // static converter 
             // Counts every row of this fault type, whether or not the type is enabled.
-            var enabledFT = TestResultsModel.Rows.Where(x => x.FaultType == FT).Select(ftr => (object)ftr.PassFail).ToArray();
-            var passFail = (PassFailTypes)converter.Convert(enabledFT, typeof(PassFailTypes), null, System.Globalization.CultureInfo.CurrentCulture);
-            return passFail;
+            var ftResults = TestResultsModel.Rows.Where(x => x.FaultType == FT).Select(ftr => (object)ftr.PassFail).ToArray();
+            return (PassFailTypes)converter.Convert(ftResults, typeof(PassFailTypes), null, System.Globalization.CultureInfo.CurrentCulture);
         }
 
         public static PassFailTypes GetOverallPassFailType(AlphaPlaneSearchSettingsModel Settings, AlphaPlaneSearchResultsModel Results)
@@ -541,8 +540,7 @@ namespace RtmsApp.LineDiff.AlphaPlaneSearch
             var converter = new OverallPassFailConverter(); // static converter 
             // Only enabled fault types count toward the overall result.
             var enabledFT = Results.Rows.Where(x => Settings.EnabledFaultTypes.IsFaultTypeEnabled(x.FaultType)).Select(ftr => (object)ftr.PassFail).ToArray(); // only those set to /TestResultsModel.Settings.EnabledFaultTypes/
-            var passFail = (PassFailTypes)converter.Convert(enabledFT, typeof(PassFailTypes), null, System.Globalization.CultureInfo.CurrentCulture);
-            return passFail;
+            return (PassFailTypes)converter.Convert(enabledFT, typeof(PassFailTypes), null, System.Globalization.CultureInfo.CurrentCulture);
         }
         public void DeleteActiveResults()
         {
@@ -620,14 +618,14 @@ namespace RtmsApp.LineDiff.AlphaPlaneSearch
                     // level, whatever the row's fault type.
                     FaultTypes ft = FaultTypes.FT_ABC;
 
-                    VectorArray prefaultMags = new VectorArray(3);
-                    VectorArray prefaultAngs = new VectorArray(3);
-                    LineDiffController.DiffMath.CalcStabCurrents(ft, SettingsModel.PrefaultLevelPct, prefaultMags, prefaultAngs);
-                    // Layout used for current vectors here: the three magnitudes first, then the
-                    // three angles.
+                    VectorArray prefaultSetA = new VectorArray(3);
+                    VectorArray prefaultSetB = new VectorArray(3);
+                    LineDiffController.DiffMath.CalcStabCurrents(ft, SettingsModel.PrefaultLevelPct, prefaultSetA, prefaultSetB);
+                    // Layout used for current vectors here: test set A's three vectors, then set
+                    // B's.
                     var prefaultCurrents = new VectorArray(0);
-                    prefaultCurrents.Append(prefaultMags, 0, 3);
-                    prefaultCurrents.Append(prefaultAngs, 0, 3);
+                    prefaultCurrents.Append(prefaultSetA, 0, 3);
+                    prefaultCurrents.Append(prefaultSetB, 0, 3);
 
                     // Both ends of the test line are checked against the fault duration, and the
                     // prefault set against the prefault time, before anything is output.
@@ -743,12 +741,12 @@ namespace RtmsApp.LineDiff.AlphaPlaneSearch
 
         private VectorArray CalcFaultVectors(FaultTypes FaultType, double Ratio, double Angle)
         {
-            VectorArray ftMag = new VectorArray(3);
-            VectorArray ftAng = new VectorArray(3);
-            LineDiffController.DiffMath.CalcAlphaPlaneCurrents(FaultType, (float)Ratio, (float)Angle, ftMag, ftAng);
+            VectorArray setA = new VectorArray(3);
+            VectorArray setB = new VectorArray(3);
+            LineDiffController.DiffMath.CalcAlphaPlaneCurrents(FaultType, (float)Ratio, (float)Angle, setA, setB);
             var ftCurrents = new VectorArray(0);
-            ftCurrents.Append(ftMag, 0, 3);
-            ftCurrents.Append(ftAng, 0, 3);
+            ftCurrents.Append(setA, 0, 3);
+            ftCurrents.Append(setB, 0, 3);
             return ftCurrents;
         }
 

@@ -27,10 +27,10 @@ namespace RtmsApp.LineDiff.AlphaPlaneShot {
         public Controls.ChartDataItem ShotMaxChartPoints { get; set; } = new Controls.ChartDataItem { StrokeColor = System.Windows.Media.Brushes.Red, StrokeThickness = 0.5 };
         public Controls.ChartDataSymbol MovingTestArrow { get; set; } = new Controls.ChartDataSymbol { SymbolType = Controls.ChartDataSymbolTypes.Arrow, Visibility = Visibility.Collapsed, RotationDeg = 180, LineStrokeThickness = 2.5, Size = 8, SymbolStrokeThickness = 2 };
 
-        public AlphaPlaneShotViewModel(Settings.SettingsModel SettingsModel, AlphaPlaneShotSettingsModel SlpSettingsModel, AlphaPlaneShotResultsModel SlpResultsModel, Driver.IDriver Driver) {
+        public AlphaPlaneShotViewModel(Settings.SettingsModel SettingsModel, AlphaPlaneShotSettingsModel TestSettings, AlphaPlaneShotResultsModel TestResults, Driver.IDriver Driver) {
             this.SettingsModel = SettingsModel;
-            TestSettingsModel = SlpSettingsModel;
-            TestResultsModel = SlpResultsModel;
+            TestSettingsModel = TestSettings;
+            TestResultsModel = TestResults;
             this.Driver = Driver;
 
             this.SettingsModel.PropertyChanged += SettingsModel_PropertyChanged;
@@ -493,14 +493,14 @@ namespace RtmsApp.LineDiff.AlphaPlaneShot {
                         continue;
                     }
 
-                    var preFaultCurrents = new Driver.VectorArray(3);
-                    var preFaultVoltages = new Driver.VectorArray(3);
+                    var prefaultSetA = new Driver.VectorArray(3);
+                    var prefaultSetB = new Driver.VectorArray(3);
                     // Prefault is always balanced three-phase (FT_ABC) at PrefaultLevelPct,
                     // whatever fault type the row has.
-                    LineDiffController.DiffMath.CalcStabCurrents(FaultTypes.FT_ABC, SettingsModel.PrefaultLevelPct, preFaultCurrents, preFaultVoltages);
+                    LineDiffController.DiffMath.CalcStabCurrents(FaultTypes.FT_ABC, SettingsModel.PrefaultLevelPct, prefaultSetA, prefaultSetB);
                     var preFaults = new Driver.VectorArray();
-                    preFaults.Append(preFaultCurrents, 0, 3, true);
-                    preFaults.Append(preFaultVoltages, 0, 3, true);
+                    preFaults.Append(prefaultSetA, 0, 3, true);
+                    preFaults.Append(prefaultSetB, 0, 3, true);
 
                     var faultVectors = CalcFaultVectors(tableRow.FaultType, tableRow.Ratio, tableRow.Angle);
                     // Both the fault and the prefault vectors must pass for their own durations,
@@ -541,7 +541,7 @@ namespace RtmsApp.LineDiff.AlphaPlaneShot {
                     afterFaultCurrents.AllOnOff(false);
 
                     var execTest = new Driver.DriverTestExecution(Driver);
-                    var ftri = execTest.DoShot(new() { PrefaultCurrents = preFaults, PreTestPrefaultMs = SettingsModel.PrefaultTimeMs, FaultMs = (int)faultDurationMs, FaultCurrents = faultVectors, PostFaultCurrents = afterFaultCurrents, OnUIUpdateCallback = TestExecUIUpdateCallback, CallbackData = tableRow, IsPhaseResetEnabled = TestSettingsModel.IsPhaseResetEnabled });
+                    var shotResult = execTest.DoShot(new() { PrefaultCurrents = preFaults, PreTestPrefaultMs = SettingsModel.PrefaultTimeMs, FaultMs = (int)faultDurationMs, FaultCurrents = faultVectors, PostFaultCurrents = afterFaultCurrents, OnUIUpdateCallback = TestExecUIUpdateCallback, CallbackData = tableRow, IsPhaseResetEnabled = TestSettingsModel.IsPhaseResetEnabled });
                     // Checks run in order: an abort discards the shot, a real contact closure
                     // records its time, and a simulated contact counts as a trip but keeps
                     // whatever time was shown during the fault. Anything else is a no-trip with
@@ -549,14 +549,14 @@ namespace RtmsApp.LineDiff.AlphaPlaneShot {
                     if (Driver.IsAborted) {
                         row.MeasuredTripTimeS = 0;
                         row.TripStatus = TripStatusTypes.NotDefinedOrTested;
-                    } else if (ftri.IsContactClosed) {
-                        row.MeasuredTripTimeS = ftri.TripTimeMs / 1000.0;
+                    } else if (shotResult.IsContactClosed) {
+                        row.MeasuredTripTimeS = shotResult.TripTimeMs / 1000.0;
                         row.TripStatus = TripStatusTypes.Trip;
                     } else if (Driver.IsSimulateContact) {
                         Driver.IsSimulateContact = false;
                         row.TripStatus = TripStatusTypes.Trip;
                     } else {
-                        row.MeasuredTripTimeS = ftri.TripTimeMs / 1000.0;
+                        row.MeasuredTripTimeS = shotResult.TripTimeMs / 1000.0;
                         row.TripStatus = TripStatusTypes.NoTrip;
                     }
                     // After an abort the outputs are not switched off here.
@@ -598,12 +598,12 @@ namespace RtmsApp.LineDiff.AlphaPlaneShot {
         }
 
         private Driver.VectorArray CalcFaultVectors(FaultTypes FaultType, double Ratio, double Angle) {
-            var currents = new Driver.VectorArray(3);
-            var voltages = new Driver.VectorArray(3);
-            LineDiffController.DiffMath.CalcAlphaPlaneCurrents(FaultType, (float)Ratio, (float)Angle, currents, voltages);
+            var setA = new Driver.VectorArray(3);
+            var setB = new Driver.VectorArray(3);
+            LineDiffController.DiffMath.CalcAlphaPlaneCurrents(FaultType, (float)Ratio, (float)Angle, setA, setB);
             var faultVectors = new Driver.VectorArray();
-            faultVectors.Append(currents, 0, 3, true);
-            faultVectors.Append(voltages, 0, 3, true);
+            faultVectors.Append(setA, 0, 3, true);
+            faultVectors.Append(setB, 0, 3, true);
             return faultVectors;
         }
         /// <summary>

@@ -229,17 +229,17 @@ namespace RtmsApp.LineDiff.Pickup
                     RampIncrement = System.Math.Max(UnitAdjustedPickup / 100f, 0.001f),
                     RampStop = UnitAdjustedPickup * 1.2f,
                 };
-                VectorArray prefaultChs = new VectorArray(3);
-                VectorArray faultChs = new VectorArray(3);
+                VectorArray prefaultSetA = new VectorArray(3);
+                VectorArray prefaultSetB = new VectorArray(3);
                 // Pre- and post-fault currents are the stabilizing currents for FT_ABC at the
                 // prefault level, whatever the row's fault type.
                 LineDiffController.DiffMath.CalcStabCurrents(FaultTypes.FT_ABC, this.SettingsModel.PrefaultLevelPct,
-                            prefaultChs, faultChs);
-                // Six channels: the three prefault vectors followed by the three fault vectors.
-                // CalcPickupVectors builds its arrays the same way.
+                            prefaultSetA, prefaultSetB);
+                // Six channels: test set A's three vectors, then set B's. CalcPickupVectors builds
+                // its arrays the same way.
                 VectorArray prePostFaultChs = new VectorArray(0);
-                prePostFaultChs.Append(prefaultChs, 0, 3, true);
-                prePostFaultChs.Append(faultChs, 0, 3, true);
+                prePostFaultChs.Append(prefaultSetA, 0, 3, true);
+                prePostFaultChs.Append(prefaultSetB, 0, 3, true);
                 // A row whose ramp ends or prefault currents fail validation is reset and skipped,
                 // and later rows still run.
                 if (ValidateCurrentsForRow(cb, FaultDurationMs) == false ||
@@ -308,17 +308,18 @@ namespace RtmsApp.LineDiff.Pickup
             }
         }
         /// <summary>
-        /// Returns six vectors, prefault then fault, for the given operate value and side.
+        /// Returns six fault vectors, test set A's three then set B's, for the given operate value
+        /// and side.
         /// </summary>
         private VectorArray CalcPickupVectors(FaultTypes FaultType, float Operate, bool IsLocal)
         {
-            VectorArray preVecs = new VectorArray(3);
-            VectorArray vecs = new VectorArray(3);
-            LineDiffController.DiffMath.CalcPickupCurrents(FaultType, Operate, preVecs, vecs, IsLocal);
-            var pp = new VectorArray(0);
-            pp.Append(preVecs, 0, 3, true);
-            pp.Append(vecs, 0, 3, true);
-            return pp;
+            VectorArray setA = new VectorArray(3);
+            VectorArray setB = new VectorArray(3);
+            LineDiffController.DiffMath.CalcPickupCurrents(FaultType, Operate, setA, setB, IsLocal);
+            var faultCurrents = new VectorArray(0);
+            faultCurrents.Append(setA, 0, 3, true);
+            faultCurrents.Append(setB, 0, 3, true);
+            return faultCurrents;
         }
         /// <summary>
         /// Linear ramp from RampStart toward RampStop in steps of |RampIncrement|, in either
@@ -326,7 +327,7 @@ namespace RtmsApp.LineDiff.Pickup
         /// equality test end the ramp after the shot at RampStop. A contact closure also ends it,
         /// leaving PickupA at the tripping value.
         /// </summary>
-        private void RampCalcCallback(DriverRampTestIncrementCallbackInfo e)
+        private void LinearRampCalcCallback(DriverRampTestIncrementCallbackInfo e)
         {
             PickupCallbackInfo cb = e.CallbackData as PickupCallbackInfo;
             if (cb != null)

@@ -41,16 +41,16 @@ namespace RtmsApp.LineDiff.Slope
 
         private void ChartCanvas_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            if (sender is ChartCanvas viewModel)
+            if (sender is ChartCanvas chart)
             {
-                if (DataContext is SlopeViewModel model)
+                if (DataContext is SlopeViewModel viewModel)
                 {
                     // The click is taken relative to the chart canvas and converted from screen to
                     // chart data coordinates. The new row therefore gets bias and differential
                     // values.
-                    var position = e.GetPosition(viewModel);
-                    position = viewModel.ConvertActualToData(position);
-                    model.AddRowFromClick(position);
+                    var position = e.GetPosition(chart);
+                    position = chart.ConvertActualToData(position);
+                    viewModel.AddRowFromClick(position);
                 }
             }
         }

@@ -83,15 +83,15 @@ namespace RtmsApp.LineDiff.Stabilization
         public static PassFailTypes GetOverallPassFailType(StabilizationSettingsModel Settings, StabilizationResultsModel Results)
         {
             // Instead of duplicating logic for deciding what the overall pass/fail result is,
-            // here we make up a few settings and colors and just let the converter decide.
+            // here we collect the per-fault-type results and just let the converter decide.
             var Converter = new OverallPassFailConverter();
 
-            var ColorList = new List<object>();
+            var passFails = new List<object>();
             foreach(FaultTypes ft in Enum.GetValues(typeof(FaultTypes)))
                 if (Settings.EnabledFaultTypes.IsFaultTypeEnabled(ft))
-                    ColorList.Add(Results.FaultTypeResults[(int)ft].PassFail);
+                    passFails.Add(Results.FaultTypeResults[(int)ft].PassFail);
 
-            return (PassFailTypes)Converter.Convert(ColorList.ToArray(), typeof(PassFailTypes), null, System.Globalization.CultureInfo.CurrentCulture);
+            return (PassFailTypes)Converter.Convert(passFails.ToArray(), typeof(PassFailTypes), null, System.Globalization.CultureInfo.CurrentCulture);
         }
 
         public string TestName

@@ -179,8 +179,7 @@ namespace RtmsApp.LineDiff.Timing
                 Results.FaultTypeResults.Where(x => Settings.EnabledFaultTypes.IsFaultTypeEnabled(x.FaultType))
                                         .Select(ftr => (object)ftr.PassFail)
                                         .ToArray();
-            PassFailTypes pft = (PassFailTypes)converter.Convert(collection, typeof(PassFailTypes), null, System.Globalization.CultureInfo.CurrentCulture);
-            return pft;
+            return (PassFailTypes)converter.Convert(collection, typeof(PassFailTypes), null, System.Globalization.CultureInfo.CurrentCulture);
         }
 
         public void DeleteActiveResults()
@@ -228,7 +227,7 @@ namespace RtmsApp.LineDiff.Timing
                 tableRow.FaultCurrentPctIb = SettingsModel.ThroughFaultCurrentPct;
                 // Expected trip time has a floor of 5 ms and is converted to seconds. For example,
                 // TripTimeMs 30 gives 0.030 s, and TripTimeMs 2 gives 0.005 s.
-                tableRow.ExpectedTripTimeS = Math.Max(5, SettingsModel.TripTimeMs) / 1000f;
+                tableRow.ExpectedTripTimeS = Math.Max(SettingsModel.MIN_TRIP_TIME_MS, SettingsModel.TripTimeMs) / 1000f;
                 // The limit adds a percentage of the expected time plus an absolute margin in ms.
                 // For example, expected 0.030 s, 10 % and 5 ms give 0.030 + 0.003 + 0.005 = 0.038
                 // s.
@@ -263,11 +262,11 @@ namespace RtmsApp.LineDiff.Timing
                 VectorArray postCurrents = new VectorArray(6); postCurrents.AllOnOff(false);
 
                 // Validate that we are no higher than max amps in the test
-                bool bValue = !Driver.ValidateCurrentVectors(faultCurrents, faultDurationMS)
-                    || !Driver.ValidateCurrentVectors(preTestPrefaultCurrents, (int)SettingsModel.PrefaultTimeMs);
+                bool exceedsMaxCurrent = !Driver.ValidateCurrentVectors(faultCurrents, faultDurationMS)
+                    || !Driver.ValidateCurrentVectors(preTestPrefaultCurrents, SettingsModel.PrefaultTimeMs);
                 // If either the fault or the prefault stage exceeds the driver's current limit,
                 // that row is reset and skipped, and the remaining rows still run.
-                if (bValue)
+                if (exceedsMaxCurrent)
                 {
                     // Not allowed
                     App.LineDiffController.LineDiff_SetStatusText(Resources.Status_ErrorTestValuesExceedMaxCurrent);
@@ -281,7 +280,7 @@ namespace RtmsApp.LineDiff.Timing
                 var testResult = testExec.DoShot(new DriverShotTestExecutionParams()
                 {
                     PrefaultCurrents = preTestPrefaultCurrents,
-                    PreTestPrefaultMs = (int)SettingsModel.PrefaultTimeMs,
+                    PreTestPrefaultMs = SettingsModel.PrefaultTimeMs,
                     FaultMs = (int)faultDurationMS,
                     FaultCurrents = faultCurrents,
                     PostFaultCurrents = postCurrents,
