@@ -748,7 +748,6 @@ namespace RtmsApp
             if (tb == null)
                 return;
 
-            BindingExpressionBase TextBinding = GetTextBoxTextBinding(tb);
             if (TouchMode)
             {
                 // Marking handled keeps later GotFocus handlers that ignore handled events from

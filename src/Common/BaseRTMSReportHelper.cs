@@ -247,19 +247,17 @@ namespace RtmsApp.Common
       }
       protected string GetAmpsDispValueTagValue(float val, ElectricalUnits iUnits)
       {
-         float NomCurr;
+         float PowerFactor;
          float TempVal;
-         bool IsPrimary = false;
-         string ReturnString;
+         bool IsThreePhase = false;
          int iNumDec;  //-- Number of decimals to use
 
-         NomCurr = 1.0f;
-         // IsPrimary is always false here, and NomCurr is fixed at 1, so xNom values are scaled
-         // against 1.
+         PowerFactor = 1.0f;
+         // Single-phase with a power factor of 1; xNom values are relative to the CT secondary.
          TempVal = ElectricalConverterCalcs.ConvertFromBase(val, iUnits,
-            IsPrimary,
+            IsThreePhase,
             App.RTMSCfg.IsPrimaryEnabledI, App.RTMSCfg.SecondaryI, App.RTMSCfg.PrimaryI,
-            NomCurr);
+            PowerFactor);
 
          // Decimals match 8930 reports
          switch (iUnits)

@@ -79,9 +79,8 @@ namespace RtmsApp.Common
         /// </summary>
         protected bool SetString(string str, Action<string> setter)
         {
-            bool bRet = true;
             setter(str);
-            return bRet;
+            return true;
         }
 
         /// <summary>

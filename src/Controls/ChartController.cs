@@ -330,7 +330,7 @@ namespace RtmsApp.Controls
                         {
                             Path path = new Path()
                             {
-                                Data = (Geometry)gg,
+                                Data = gg,
                                 Stroke = item.StrokeColor,
                                 Fill = item.FillColor,
                                 StrokeThickness = (item.LineStrokeThickness > 0) ? item.LineStrokeThickness : m_DrawingThickness
@@ -469,7 +469,7 @@ namespace RtmsApp.Controls
             //create the path
             Path path = new Path()
             {
-                Data = (Geometry)symbol,
+                Data = symbol,
                 Stroke = Symbol.StrokeColor,
                 Fill = Symbol.FillColor,
                 StrokeThickness = (Symbol.SymbolStrokeThickness > 0) ? Symbol.SymbolStrokeThickness : m_DrawingThickness
@@ -498,7 +498,7 @@ namespace RtmsApp.Controls
                 Fill = m_ChartBackgroundColor,
                 Stroke = m_ChartBackgroundColor,
                 StrokeThickness = 0,
-                Data = (Geometry)rect,
+                Data = rect,
             };
 
             //Flip.
@@ -532,7 +532,7 @@ namespace RtmsApp.Controls
                 Fill = m_Canvas.Background,
                 Stroke = m_Canvas.Background,
                 StrokeThickness = 0,
-                Data = (Geometry)rectLeft
+                Data = rectLeft
             };
 
             // The strips are added after paths and symbols, so they paint over them; the labels
@@ -547,7 +547,7 @@ namespace RtmsApp.Controls
                 Fill = m_Canvas.Background,
                 Stroke = m_Canvas.Background,
                 StrokeThickness = 0,
-                Data = (Geometry)rectBottom
+                Data = rectBottom
             };
 
             Canvas.SetLeft(backpathBottom, 0);
@@ -600,24 +600,22 @@ namespace RtmsApp.Controls
             // flip.
             GeometryGroup mapGeometry = new GeometryGroup();
 
-            (double defaultXMin, double defaultXMax) = CalcLogicalAxisInfo(0, m_MaxX, m_MarkerTextWidth / m_ScaleX);
+            (double xFirstTick, double xInterval) = CalcLogicalAxisInfo(0, m_MaxX, m_MarkerTextWidth / m_ScaleX);
 
-            (double defaultYMin, double defaultYMax) = CalcLogicalAxisInfo(-m_MaxY, m_MaxY-m_MinY, m_MarkerTextHeight / m_ScaleY);
+            (double yFirstTick, double yInterval) = CalcLogicalAxisInfo(-m_MaxY, m_MaxY-m_MinY, m_MarkerTextHeight / m_ScaleY);
 
             // use the smaller of the two regular intervals for the circles.
-            double start = defaultXMin;
-            // The tuple returned by CalcLogicalAxisInfo holds a first tick and an interval, not a
-            // min and max.
-            double interval = defaultXMax;
+            double start = xFirstTick;
+            double interval = xInterval;
 
             // The smaller valid interval is used so both axes stay readable. Example: x interval 5
             // and y interval 2 give circles every 2.
-            if (defaultXMax > 0 && defaultYMax > 0 && defaultYMax < defaultXMax)
+            if (xInterval > 0 && yInterval > 0 && yInterval < xInterval)
             {
                 // The starting value is only a base; the first circle is drawn one interval past
                 // it.
-                start = defaultYMin;
-                interval = defaultYMax;
+                start = yFirstTick;
+                interval = yInterval;
             }
 
             //add circles
@@ -660,7 +658,7 @@ namespace RtmsApp.Controls
                 Stroke = m_GridColor,
                 StrokeThickness = m_GridThickness,
                 Opacity = 0.5,
-                Data = (Geometry)mapGeometry
+                Data = mapGeometry
             };
 
             // After the flip, positive rotation angles turn counterclockwise on screen. The degree
@@ -691,10 +689,10 @@ namespace RtmsApp.Controls
             // Tick labels are fully opaque, while the grid lines below draw at 0.2 opacity.
             double labelOpacity = 1;
 
-            (double defaultXMin, double defaultXMax) = CalcLogicalAxisInfo(m_MinX, (m_MaxX - m_MinX), marker_text_width_local / m_ScaleX);
+            (double xFirstTick, double xInterval) = CalcLogicalAxisInfo(m_MinX, (m_MaxX - m_MinX), marker_text_width_local / m_ScaleX);
 
             // Ticks run from the first rounded tick up to, but not including, MaxX.
-            for (double i = defaultXMin; i < m_MaxX; i += defaultXMax)
+            for (double i = xFirstTick; i < m_MaxX; i += xInterval)
             {
                 // The line is built in flipped y to match the flip added to this geometry below.
                 LineGeometry line = new LineGeometry()
@@ -716,10 +714,10 @@ namespace RtmsApp.Controls
             }
 
             //horizontal
-            (double defaultYMin, double defaultYMax) = CalcLogicalAxisInfo(-m_MaxY, (m_MaxY - m_MinY), marker_text_height_local / m_ScaleY);
+            (double yFirstTick, double yInterval) = CalcLogicalAxisInfo(-m_MaxY, (m_MaxY - m_MinY), marker_text_height_local / m_ScaleY);
             // The y ticks loop over flipped values, -MaxY to -MinY, in step with the geometry
             // flip.
-            for (double i = defaultYMin; i < -m_MinY; i += defaultYMax)
+            for (double i = yFirstTick; i < -m_MinY; i += yInterval)
             {
                 // Horizontal lines span only MinX..MaxX, so they stay inside the background
                 // rectangle.
@@ -802,7 +800,7 @@ namespace RtmsApp.Controls
         /// <param name="LogicalDataRange">Min value to max value in plot. Used to compute a tick mark size. </param>
         /// <param name="LabelDataRange">The label width if x axis or the label height on y axis. Used to compute the minimum space a label takes in the ticks dimensions in the plot. i.e. compute tick mark size that won't interference. </param>
         /// <returns>The first tick position and the tick interval.</returns>
-        private (double DefaultMin, double DefaultMax) CalcLogicalAxisInfo(double MinVal, double LogicalDataRange, double LabelDataRange)
+        private (double FirstTick, double Interval) CalcLogicalAxisInfo(double MinVal, double LogicalDataRange, double LabelDataRange)
         {
             // This is a 1-2-5 series across two decades; one entry is scaled by the range's power
             // of ten.
@@ -819,28 +817,28 @@ namespace RtmsApp.Controls
 
             // If no candidate is as large as the label size, the interval falls back to a fixed 20
             // data units.
-            double DefaultMax = 20.0;
+            double Interval = 20.0;
             foreach (var val in plottingIntervals)
             {
                 double scaledVal = val * decimalPlaceScale;
 
                 if (scaledVal >= labelRange)
                 {
-                    DefaultMax = scaledVal;
+                    Interval = scaledVal;
                     break;
                 }
             }
 
             // The first tick is MinVal rounded to a multiple of the interval, then moved up if it
             // fell below MinVal. Example: MinVal -7.3 with step 2 gives -8, which is raised to -6.
-            double DefaultMin = Math.Round(MinVal / DefaultMax, MidpointRounding.AwayFromZero) * DefaultMax;
-            if (DefaultMin < MinVal)
+            double FirstTick = Math.Round(MinVal / Interval, MidpointRounding.AwayFromZero) * Interval;
+            if (FirstTick < MinVal)
             {
-                DefaultMin += DefaultMax;
+                FirstTick += Interval;
             }
 
             // return first tick and interval
-            return (DefaultMin, DefaultMax);
+            return (FirstTick, Interval);
         }
 
         /// <summary>
@@ -1215,7 +1213,7 @@ namespace RtmsApp.Controls
                     }
                 case ChartDataSymbolTypes.Square:
                     {
-                        RectangleGeometry ellipse = new RectangleGeometry()
+                        RectangleGeometry square = new RectangleGeometry()
                         {
                             Rect = new Rect()
                             {
@@ -1225,7 +1223,7 @@ namespace RtmsApp.Controls
                                 Height = SymbolInfo.Size
                             }
                         };
-                        symbol.Children.Add(ellipse);
+                        symbol.Children.Add(square);
                         break;
                     }
                 case ChartDataSymbolTypes.Triangle:
@@ -1308,7 +1306,7 @@ namespace RtmsApp.Controls
                         double SymMod = SymbolInfo.Size / 8.0;
 
                         // Create an X shape consisting of 2 lines meeting at the center.
-                        RectangleGeometry RectHorizontal = new RectangleGeometry(
+                        RectangleGeometry RectVertical = new RectangleGeometry(
                                         new Rect()
                                         {
                                             X = SymbolPoint.X - SymMod,
@@ -1320,7 +1318,7 @@ namespace RtmsApp.Controls
                         // The default Y axis is inverted, this will not account for this.
                         // Subtract the Y co-ordinate to set the position as above the given Y co-ordinate.
                         // Add to set the position below the given Y co-ordinate.
-                        RectangleGeometry RectVertical = new RectangleGeometry(
+                        RectangleGeometry RectHorizontal = new RectangleGeometry(
                                         new Rect()
                                         {
                                             X = SymbolPoint.X - radius,
@@ -1331,7 +1329,7 @@ namespace RtmsApp.Controls
 
                         // The union of the two bars makes a plus sign, and the 45 degree rotation
                         // about the center turns it into an X.
-                        CombinedGeometry XShape = new CombinedGeometry(GeometryCombineMode.Union, RectHorizontal, RectVertical);
+                        CombinedGeometry XShape = new CombinedGeometry(GeometryCombineMode.Union, RectVertical, RectHorizontal);
                         // Rotate will be done in the flattened x path.
                         XShape.Transform = new RotateTransform(45, SymbolPoint.X, SymbolPoint.Y);
 

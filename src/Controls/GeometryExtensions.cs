@@ -18,10 +18,10 @@ namespace RtmsApp.Controls
             // AddYFlipTransform relies on this order.
             if (@this.Transform != null)
             {
-                var newTransform = new TransformGroup();
-                newTransform.Children.Add(NewTransform);
-                newTransform.Children.Add(@this.Transform);
-                @this.Transform = newTransform;
+                var group = new TransformGroup();
+                group.Children.Add(NewTransform);
+                group.Children.Add(@this.Transform);
+                @this.Transform = group;
             }
             else
             {

@@ -299,9 +299,9 @@ namespace RtmsApp.Driver
         /// Gets the Maximum Apply Time for the <see cref="VectorArray"/> sent with Current Settings.
         /// </summary>
         /// <param name="CurrentVectors">Current <see cref="VectorArray"/> to be validated.</param>
-        /// <param name="fRequestedApplyTimeMs">Maximum duration (in milliseconds) for current application before auto-off.</param>
+        /// <param name="RequestedApplyTimeMs">Maximum duration (in milliseconds) for current application before auto-off.</param>
         /// <returns>Maximum allowable apply-on time for the supplied vectors, in milliseconds.</returns>
-        int GetMaxApplyTimeForCurrents(VectorArray CurrentVectors, int fRequestedApplyTimeMs);
+        int GetMaxApplyTimeForCurrents(VectorArray CurrentVectors, int RequestedApplyTimeMs);
 
         /// <summary>
         /// Validates if the Current Vectors is in permissible range.

@@ -256,9 +256,9 @@ namespace RtmsApp.Driver
         /// <summary>
         /// No channel limits apply: the requested time is allowed.
         /// </summary>
-        public int GetMaxApplyTimeForCurrents(VectorArray CurrentVectors, int fRequestedApplyTimeMs)
+        public int GetMaxApplyTimeForCurrents(VectorArray CurrentVectors, int RequestedApplyTimeMs)
         {
-            return fRequestedApplyTimeMs;
+            return RequestedApplyTimeMs;
         }
 
         /// <summary>

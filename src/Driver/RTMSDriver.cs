@@ -371,9 +371,9 @@ namespace RtmsApp.Driver
         /// <summary>
         /// The driver does not give its channel limits, so the requested time is allowed.
         /// </summary>
-        public int GetMaxApplyTimeForCurrents(VectorArray CurrentVectors, int fRequestedApplyTimeMs)
+        public int GetMaxApplyTimeForCurrents(VectorArray CurrentVectors, int RequestedApplyTimeMs)
         {
-            return fRequestedApplyTimeMs;
+            return RequestedApplyTimeMs;
         }
 
         /// <summary>

@@ -69,45 +69,45 @@ namespace RtmsApp.Settings
         #region Propeties
         public bool IsEnabledA
         {
-            get => _isFaultTypeEnabled[0];
+            get => _isFaultTypeEnabled[(int)FaultTypes.FT_A];
             // onChanged runs before this flag's own PropertyChanged. So the NumFaultTypesEnabled
             // event is raised first, and a handler for the flag already sees the new count.
-            set => SetProperty(ref _isFaultTypeEnabled[0], value, onChanged: UpdateNumFaultTypesEnabled);
+            set => SetProperty(ref _isFaultTypeEnabled[(int)FaultTypes.FT_A], value, onChanged: UpdateNumFaultTypesEnabled);
         }
         public bool IsEnabledB
         {
-            get => _isFaultTypeEnabled[1];
-            set => SetProperty(ref _isFaultTypeEnabled[1], value, onChanged: UpdateNumFaultTypesEnabled);
+            get => _isFaultTypeEnabled[(int)FaultTypes.FT_B];
+            set => SetProperty(ref _isFaultTypeEnabled[(int)FaultTypes.FT_B], value, onChanged: UpdateNumFaultTypesEnabled);
         }
         public bool IsEnabledC
         {
-            get => _isFaultTypeEnabled[2];
-            set => SetProperty(ref _isFaultTypeEnabled[2], value, onChanged: UpdateNumFaultTypesEnabled);
+            get => _isFaultTypeEnabled[(int)FaultTypes.FT_C];
+            set => SetProperty(ref _isFaultTypeEnabled[(int)FaultTypes.FT_C], value, onChanged: UpdateNumFaultTypesEnabled);
         }
         public bool IsEnabledAB
         {
-            get => _isFaultTypeEnabled[3];
-            set => SetProperty(ref _isFaultTypeEnabled[3], value, onChanged: UpdateNumFaultTypesEnabled);
+            get => _isFaultTypeEnabled[(int)FaultTypes.FT_AB];
+            set => SetProperty(ref _isFaultTypeEnabled[(int)FaultTypes.FT_AB], value, onChanged: UpdateNumFaultTypesEnabled);
         }
         public bool IsEnabledBC
         {
-            get => _isFaultTypeEnabled[4];
-            set => SetProperty(ref _isFaultTypeEnabled[4], value, onChanged: UpdateNumFaultTypesEnabled);
+            get => _isFaultTypeEnabled[(int)FaultTypes.FT_BC];
+            set => SetProperty(ref _isFaultTypeEnabled[(int)FaultTypes.FT_BC], value, onChanged: UpdateNumFaultTypesEnabled);
         }
         public bool IsEnabledCA
         {
-            get => _isFaultTypeEnabled[5];
-            set => SetProperty(ref _isFaultTypeEnabled[5], value, onChanged: UpdateNumFaultTypesEnabled);
+            get => _isFaultTypeEnabled[(int)FaultTypes.FT_CA];
+            set => SetProperty(ref _isFaultTypeEnabled[(int)FaultTypes.FT_CA], value, onChanged: UpdateNumFaultTypesEnabled);
         }
         public bool IsEnabledABC
         {
-            get => _isFaultTypeEnabled[6];
-            set => SetProperty(ref _isFaultTypeEnabled[6], value, onChanged: UpdateNumFaultTypesEnabled);
+            get => _isFaultTypeEnabled[(int)FaultTypes.FT_ABC];
+            set => SetProperty(ref _isFaultTypeEnabled[(int)FaultTypes.FT_ABC], value, onChanged: UpdateNumFaultTypesEnabled);
         }
         public bool IsEnabledN
         {
-            get => _isFaultTypeEnabled[7];
-            set => SetProperty(ref _isFaultTypeEnabled[7], value, onChanged: UpdateNumFaultTypesEnabled);
+            get => _isFaultTypeEnabled[(int)FaultTypes.FT_N];
+            set => SetProperty(ref _isFaultTypeEnabled[(int)FaultTypes.FT_N], value, onChanged: UpdateNumFaultTypesEnabled);
         }
         /// <summary>
         /// This value is derived and left out of JSON. Deserializing through the flag setters

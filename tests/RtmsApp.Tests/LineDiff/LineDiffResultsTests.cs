@@ -9,7 +9,7 @@ using Xunit;
 
 namespace RtmsApp.Tests.LineDiff
 {
-    public class LineDiffPart1ResultsTests
+    public class LineDiffResultsTests
     {
         [Theory]
         [InlineData(TripStatusTypes.NotDefinedOrTested, 0.0, PassFailTypes.Empty)]

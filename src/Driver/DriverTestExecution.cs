@@ -255,12 +255,12 @@ namespace RtmsApp.Driver
                         _driver.ConcatWriteData(true);
 
                         // disable queued reset here in order to queue the PhaseReset at the end of these commmands.
-                        bool b = _driver.GetUseQueuedTimerReset();
+                        bool savedUseQueuedTimerReset = _driver.GetUseQueuedTimerReset();
                         // Queued reset is switched off only for this call, so the timer resets
                         // immediately. The caller's setting is then restored for later commands.
                         _driver.SetUseQueuedTimerReset(false);
                         _driver.ResetTimer();
-                        _driver.SetUseQueuedTimerReset(b);
+                        _driver.SetUseQueuedTimerReset(savedUseQueuedTimerReset);
 
                         // These are deep copies with a fill value of 0, so the caller's arrays are
                         // not touched by the pre-IRIG output.

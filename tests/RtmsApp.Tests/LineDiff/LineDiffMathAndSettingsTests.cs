@@ -7,7 +7,7 @@ using Xunit;
 
 namespace RtmsApp.Tests.LineDiff
 {
-    public class LineDiffPart1MathAndSettingsTests
+    public class LineDiffMathAndSettingsTests
     {
         [Fact]
         public void CalcW1W2Current_FullLoadOverCtRatioTimesInterposingMultiplier()
